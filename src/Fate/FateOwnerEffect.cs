@@ -1,0 +1,12 @@
+using OtherverseCards.Core;
+using OtherverseCards.Util;
+using UnityEngine;
+
+namespace OtherverseCards.Sections.Fate;
+
+/// <summary>
+/// Empty behaviour; it carries no data or logic.
+/// </summary>
+public class FateOwnerEffect : MonoBehaviour
+{
+}
