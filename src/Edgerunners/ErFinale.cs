@@ -12,7 +12,6 @@ using OtherverseCards.Core;
 using OtherverseCards.Util;
 using Visuals = OtherverseCards.Util.Visuals;
 using Gun = global::Gun;
-using CardInfoStat = global::CardInfoStat;
 
 namespace OtherverseCards.Sections.Edgerunners
 {

@@ -4,7 +4,6 @@ using Photon.Pun;
 using UnityEngine;
 using OtherverseCards.Core;
 using OtherverseCards.Util;
-using Gun = global::Gun;
 
 namespace OtherverseCards.Sections.Edgerunners
 {

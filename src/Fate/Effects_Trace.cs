@@ -72,7 +72,7 @@ namespace OtherverseCards.Sections.Fate
             // falls to OnLaunched.
             if (!IsLocal || !Alive || count <= 0) return;
             Vector2 origin = transform.position, fallbackAim = AimOwner();
-            Vector2 target = FateAim.Target(player, origin, fallbackAim);
+            Vector2 target = FateAim.Target(player, origin, fallbackAim, Mathf.Max(4f, FateCfg.GbRange.Value), 10f);
             // Checked before firing, so the volley's side effects cannot change whether this block
             // unfolds.
             bool unfold = HasUbw && count >= MaxSwords && Time.time >= nextUnfold;

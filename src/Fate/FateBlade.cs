@@ -52,7 +52,7 @@ namespace OtherverseCards.Sections.Fate
         /// only the client passed isOwner true checks hits.
         /// </summary>
         internal static void Spawn(Player owner, bool isOwner, int id, int kind, Vector2 from, Vector2 target,
-            float delay, float speed, float length, int variant, Color glowColor, float damage, float ghostDistance)
+            float delay, float speed, float length, int variant, Color glowColor, float damage, float ghostDistance = 0f)
         {
             var blade = new GameObject("OV_FateBlade").AddComponent<FateBlade>();
             blade.owner = owner;

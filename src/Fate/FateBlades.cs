@@ -1,6 +1,5 @@
 using System;
 using Photon.Pun;
-using Sirenix.Serialization;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;

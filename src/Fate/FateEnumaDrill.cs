@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Photon.Pun;
-using Sirenix.Serialization;
 using UnboundLib;
 using UnityEngine;
 

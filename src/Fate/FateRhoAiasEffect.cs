@@ -6,7 +6,6 @@ using UnboundLib;
 using UnboundLib.Networking;
 using OtherverseCards.Core;
 using OtherverseCards.Cards;
-using OtherverseCards.Enums;
 using OtherverseCards.Util;
 
 namespace OtherverseCards.Sections.Fate

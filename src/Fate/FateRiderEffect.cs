@@ -88,7 +88,7 @@ namespace OtherverseCards.Sections.Fate
                                 * (1f + Mathf.Max(0f, FateCfg.RdDamagePerCopy.Value) * (Copies.Of<FateRiderEffect>(player) - 1));
                     // With RdDamagePerCopy 0.5 and 3 copies, the damage is RdDamage × 2.
                     if (hh != null) hh.CallTakeDamage(kn * dmg, who.transform.position, null, player, true);
-                    FateNet.Launch(who, kn * Mathf.Max(0f, FateCfg.RdLaunch.Value), 0.45f);
+                    FateNet.Launch(who, kn * Mathf.Max(0f, FateCfg.RdLaunch.Value), 0.45f, false);
                 }
                 Vector2 mid = Vector2.Lerp(me, who.transform.position, 0.5f);
                 // Run locally first, because RPC_Others skips the sender.

@@ -29,6 +29,7 @@ namespace OtherverseCards.Sections.KillLaKill
         internal static int FlyingCount => Flying.Count;
         internal bool OwnerFlying => ownerFlying;
         private bool Local => Players.IsLocal(data);
+        private float VelocityY() => data.playerVel != null ? ((Vector2)KlkNet.VelocityField.GetValue(data.playerVel)).y : 0f;
         /// <summary>
         /// Floored at 0.1 so the fuel divisions in the gauge and plume never divide by zero.
         /// </summary>

@@ -8,14 +8,10 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using Photon.Pun;
-using Sirenix.Serialization;
 using UnboundLib;
 using UnboundLib.Cards;
 using UnboundLib.GameModes;
-using UnboundLib.Utils;
-using UnboundLib.Utils.UI;
 using UnityEngine;
-using UnityEngine.Rendering;
 using Object = UnityEngine.Object;
 
 namespace OtherverseCards

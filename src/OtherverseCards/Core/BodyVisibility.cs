@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using HarmonyLib;
 using UnityEngine;
 
 namespace OtherverseCards.Core
@@ -117,7 +118,7 @@ namespace OtherverseCards.Core
         /// "Art". Inactive sprites count too, so the slot stays stable while parts toggle. The
         /// sorting layer follows the body renderer when one is found.
         /// </summary>
-        internal static void SortWithBody(Player p, SpriteRenderer sr, bool behind)
+        internal static void SortWithBody(Player p, SpriteRenderer sr, bool behind = false)
         {
             if (p == null || sr == null) return;
             var art = p.transform.Find("Art") ?? (Component)p.transform;
@@ -142,6 +143,13 @@ namespace OtherverseCards.Core
             sr.sortingLayerID = layer;
             sr.sortingOrder = behind ? (lo - 1) : (hi + 1);
         }
+    }
+
+    /// <summary>Registers every fired bullet with its owner, as the gun stamps its stats.</summary>
+    [HarmonyPatch(typeof(Gun), nameof(Gun.ApplyProjectileStats))]
+    internal static class BulletsAddPatch
+    {
+        private static void Postfix(Gun __instance, GameObject obj) => Bullets.Add(obj, __instance != null ? __instance.player : null);
     }
 
     internal static class Bullets

@@ -73,12 +73,12 @@ internal static class MK
     /// <summary>
     /// Pieces are damageable unless stated otherwise, and keys stay null when none are given.
     /// </summary>
-    internal static MapKitPiece P(int kind, float x, float y, float w, float h, float rot, MapKitKey[] keys = null, bool damageable = true)
+    internal static MapKitPiece P(int kind, float x, float y, float w, float h, float rot = 0f, MapKitKey[] keys = null, bool damageable = true)
     {
         return new MapKitPiece { Kind = kind, X = x, Y = y, W = w, H = h, Rot = rot, Damageable = damageable, Keys = keys };
     }
 
-    internal static MapKitKey K(float x, float y, float w, float h, float rot, float duration, int curve)
+    internal static MapKitKey K(float x, float y, float w, float h, float rot, float duration = 1f, int curve = 0)
     {
         return new MapKitKey { X = x, Y = y, W = w, H = h, Rot = rot, Duration = duration, Curve = curve };
     }
@@ -97,13 +97,13 @@ internal static class MK
     /// rgba is packed as 0xRRGGBBAA. The default, all bits set, is opaque white. For example,
     /// 0xFF000080 is red at about 50 % alpha.
     /// </summary>
-    internal static MapKitLayer L(int kind, string file, float x, float y, float w, float h, float rot, int order, uint rgba = 0xFFFFFFFFU, int piece = -1,
-        int motion = 0, float m1 = 0f, float m2 = 0f, float m3 = 0f)
+    internal static MapKitLayer L(int kind, string file, float x, float y, float w, float h, float angle, int order, uint rgba = 0xFFFFFFFFU, int keys = -1,
+        int anim = 0, float spd = 0f, float rot = 0f, float synD = 0f)
     {
         return new MapKitLayer
         {
-            Kind = kind, File = file, X = x, Y = y, W = w, H = h, Rot = rot, Order = order, Piece = piece,
-            Motion = motion, M1 = m1, M2 = m2, M3 = m3,
+            Kind = kind, File = file, X = x, Y = y, W = w, H = h, Rot = angle, Order = order, Piece = keys,
+            Motion = anim, M1 = spd, M2 = rot, M3 = synD,
             Tint = new UnityEngine.Color(((rgba >> 24) & 255U) / 255f, ((rgba >> 16) & 255U) / 255f, ((rgba >> 8) & 255U) / 255f, (rgba & 255U) / 255f)
         };
     }

@@ -1,4 +1,3 @@
-using MapsExt.MapObjects;
 using UnityEngine;
 
 namespace OtherverseCards.Maps.Gen {

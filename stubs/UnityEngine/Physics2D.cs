@@ -1,0 +1,1296 @@
+// Stand-in for the Unity engine (UnityEngine): 2D colliders, Rigidbody2D and Physics2D queries, computed from geometry.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode2D
+    {
+        Force,
+        Impulse
+    }
+
+    public enum RigidbodyType2D
+    {
+        Dynamic,
+        Kinematic,
+        Static
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints2D
+    {
+        None = 0,
+        FreezePositionX = 1,
+        FreezePositionY = 2,
+        FreezePosition = 3,
+        FreezeRotation = 4,
+        FreezeAll = 7
+    }
+
+    public enum RigidbodyInterpolation2D
+    {
+        None,
+        Interpolate,
+        Extrapolate
+    }
+
+    public enum CollisionDetectionMode2D
+    {
+        Discrete,
+        Continuous
+    }
+
+    public enum RigidbodySleepMode2D
+    {
+        NeverSleep,
+        StartAwake,
+        StartAsleep
+    }
+
+    public enum CapsuleDirection2D
+    {
+        Vertical,
+        Horizontal
+    }
+
+    public sealed class PhysicsMaterial2D : Object
+    {
+        public PhysicsMaterial2D()
+        {
+        }
+
+        public PhysicsMaterial2D(string name)
+        {
+            this.name = name;
+        }
+
+        public float friction { get; set; } = 0.4f;
+        public float bounciness { get; set; }
+    }
+
+    /// <summary>A collider's shape in world space: a circle, or a closed polygon (boxes are four-point polygons).</summary>
+    internal struct Shape2D
+    {
+        internal bool isCircle;
+        internal Vector2 c;
+        internal float r;
+        internal Vector2[] p;
+        internal Vector2 min;
+        internal Vector2 max;
+
+        internal static Shape2D Circle(Vector2 center, float radius) =>
+            new Shape2D
+            {
+                isCircle = true,
+                c = center,
+                r = radius,
+                min = center - new Vector2(radius, radius),
+                max = center + new Vector2(radius, radius)
+            };
+
+        internal static Shape2D Poly(Vector2[] points)
+        {
+            var s = new Shape2D { p = points, min = points[0], max = points[0] };
+            Vector2 sum = Vector2.zero;
+            foreach (var q in points)
+            {
+                sum += q;
+                s.min = Vector2.Min(s.min, q);
+                s.max = Vector2.Max(s.max, q);
+            }
+            s.c = sum / points.Length;
+            return s;
+        }
+    }
+
+    /// <summary>Plain 2D geometry on Shape2D (polygons are treated as convex where it matters for pushing out).</summary>
+    internal static class Geo
+    {
+        internal static float Cross(Vector2 a, Vector2 b) => a.x * b.y - a.y * b.x;
+
+        internal static bool BoxesOverlap(Shape2D a, Shape2D b, float margin = 0f) =>
+            a.min.x <= b.max.x + margin && b.min.x <= a.max.x + margin && a.min.y <= b.max.y + margin && b.min.y <= a.max.y + margin;
+
+        internal static bool Contains(Shape2D s, Vector2 q)
+        {
+            if (s.isCircle) return (q - s.c).sqrMagnitude <= s.r * s.r;
+            if (q.x < s.min.x - 1e-5f || q.x > s.max.x + 1e-5f || q.y < s.min.y - 1e-5f || q.y > s.max.y + 1e-5f) return false;
+            bool inside = false;
+            var p = s.p;
+            for (int i = 0, j = p.Length - 1; i < p.Length; j = i++)
+            {
+                if ((p[i].y > q.y) != (p[j].y > q.y) && q.x < (p[j].x - p[i].x) * (q.y - p[i].y) / (p[j].y - p[i].y) + p[i].x)
+                    inside = !inside;
+            }
+            return inside || (Boundary(s, q) - q).sqrMagnitude < 1e-10f;
+        }
+
+        internal static Vector2 OnSegment(Vector2 a, Vector2 b, Vector2 q)
+        {
+            Vector2 ab = b - a;
+            float l = ab.sqrMagnitude;
+            if (l < 1e-12f) return a;
+            return a + ab * Mathf.Clamp01(Vector2.Dot(q - a, ab) / l);
+        }
+
+        /// <summary>The nearest point on the outline.</summary>
+        internal static Vector2 Boundary(Shape2D s, Vector2 q)
+        {
+            if (s.isCircle)
+            {
+                Vector2 d = q - s.c;
+                return d.sqrMagnitude < 1e-12f ? s.c + Vector2.up * s.r : s.c + d.normalized * s.r;
+            }
+            Vector2 best = s.p[0];
+            float bestD = float.MaxValue;
+            for (int i = 0, j = s.p.Length - 1; i < s.p.Length; j = i++)
+            {
+                Vector2 c = OnSegment(s.p[j], s.p[i], q);
+                float d = (c - q).sqrMagnitude;
+                if (d < bestD)
+                {
+                    bestD = d;
+                    best = c;
+                }
+            }
+            return best;
+        }
+
+        internal static float Distance(Shape2D s, Vector2 q) => Contains(s, q) ? 0f : (Boundary(s, q) - q).magnitude;
+
+        internal static Vector2 ClosestPoint(Shape2D s, Vector2 q) => Contains(s, q) ? q : Boundary(s, q);
+
+        internal static Vector2 Outward(Shape2D s, Vector2 a, Vector2 b)
+        {
+            Vector2 e = b - a;
+            Vector2 n = new Vector2(e.y, -e.x).normalized;
+            if (Vector2.Dot(n, (a + b) * 0.5f - s.c) < 0f) n = -n;
+            return n;
+        }
+
+        internal static bool RayCircle(Vector2 o, Vector2 d, Vector2 c, float r, out float t)
+        {
+            t = 0f;
+            Vector2 m = o - c;
+            float b = Vector2.Dot(m, d), cc = m.sqrMagnitude - r * r;
+            if (cc > 0f && b > 0f) return false;
+            float disc = b * b - cc;
+            if (disc < 0f) return false;
+            t = Math.Max(0f, -b - (float)Math.Sqrt(disc));
+            return true;
+        }
+
+        internal static bool RaySegment(Vector2 o, Vector2 d, Vector2 a, Vector2 b, out float t)
+        {
+            t = 0f;
+            Vector2 e = b - a;
+            float den = Cross(d, e);
+            if (Math.Abs(den) < 1e-12f) return false;
+            Vector2 ao = a - o;
+            t = Cross(ao, e) / den;
+            float u = Cross(ao, d) / den;
+            return t >= 0f && u >= -1e-6f && u <= 1f + 1e-6f;
+        }
+
+        /// <summary>A ray from o along unit d; a ray starting inside hits at distance 0 with normal -d.</summary>
+        internal static bool Ray(Shape2D s, Vector2 o, Vector2 d, float max, out float t, out Vector2 n)
+        {
+            t = 0f;
+            n = -d;
+            if (Contains(s, o)) return Physics2D.queriesStartInColliders;
+            if (s.isCircle)
+            {
+                if (!RayCircle(o, d, s.c, s.r, out t) || t > max) return false;
+                n = (o + d * t - s.c).normalized;
+                return true;
+            }
+            float best = float.MaxValue;
+            for (int i = 0, j = s.p.Length - 1; i < s.p.Length; j = i++)
+            {
+                if (RaySegment(o, d, s.p[j], s.p[i], out float tt) && tt < best)
+                {
+                    best = tt;
+                    n = Outward(s, s.p[j], s.p[i]);
+                }
+            }
+            if (best > max) return false;
+            if (Vector2.Dot(n, d) > 0f) n = -n;
+            t = best;
+            return true;
+        }
+
+        /// <summary>A circle of radius r swept from o along unit d.</summary>
+        internal static bool Sweep(Shape2D s, Vector2 o, float r, Vector2 d, float max, out float t, out Vector2 point, out Vector2 n)
+        {
+            t = 0f;
+            if (Distance(s, o) <= r)
+            {
+                point = ClosestPoint(s, o);
+                n = (o - point).sqrMagnitude > 1e-12f ? (o - point).normalized : -d;
+                return Physics2D.queriesStartInColliders;
+            }
+            float best = float.MaxValue;
+            if (s.isCircle)
+            {
+                if (RayCircle(o, d, s.c, s.r + r, out float tc)) best = tc;
+            }
+            else
+            {
+                for (int i = 0, j = s.p.Length - 1; i < s.p.Length; j = i++)
+                {
+                    Vector2 a = s.p[j], b = s.p[i], nn = Outward(s, a, b) * r;
+                    if (RaySegment(o, d, a + nn, b + nn, out float t1)) best = Math.Min(best, t1);
+                    if (RaySegment(o, d, a - nn, b - nn, out float t2)) best = Math.Min(best, t2);
+                    if (RayCircle(o, d, a, r, out float t3)) best = Math.Min(best, t3);
+                    if (RayCircle(o, d, b, r, out float t4)) best = Math.Min(best, t4);
+                }
+            }
+            point = Vector2.zero;
+            n = -d;
+            if (best > max) return false;
+            t = best;
+            Vector2 centroid = o + d * t;
+            point = Boundary(s, centroid);
+            n = (centroid - point).sqrMagnitude > 1e-12f ? (centroid - point).normalized : -d;
+            return true;
+        }
+
+        internal static bool SegmentsCross(Vector2 a, Vector2 b, Vector2 c, Vector2 d)
+        {
+            float d1 = Cross(b - a, c - a), d2 = Cross(b - a, d - a), d3 = Cross(d - c, a - c), d4 = Cross(d - c, b - c);
+            return ((d1 > 0f) != (d2 > 0f)) && ((d3 > 0f) != (d4 > 0f));
+        }
+
+        internal static bool Overlap(Shape2D a, Shape2D b)
+        {
+            if (!BoxesOverlap(a, b)) return false;
+            if (a.isCircle && b.isCircle) return (a.c - b.c).sqrMagnitude <= (a.r + b.r) * (a.r + b.r);
+            if (a.isCircle) return Distance(b, a.c) <= a.r;
+            if (b.isCircle) return Distance(a, b.c) <= b.r;
+            foreach (var q in a.p)
+            {
+                if (Contains(b, q)) return true;
+            }
+            foreach (var q in b.p)
+            {
+                if (Contains(a, q)) return true;
+            }
+            for (int i = 0, j = a.p.Length - 1; i < a.p.Length; j = i++)
+            {
+                for (int k = 0, l = b.p.Length - 1; k < b.p.Length; l = k++)
+                {
+                    if (SegmentsCross(a.p[j], a.p[i], b.p[l], b.p[k])) return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>How far, and along which unit normal (from o towards m), m must move to leave o.</summary>
+        internal static bool Penetration(Shape2D m, Shape2D o, out Vector2 n, out float depth)
+        {
+            n = Vector2.up;
+            depth = 0f;
+            if (!BoxesOverlap(m, o)) return false;
+            if (m.isCircle && o.isCircle)
+            {
+                Vector2 d = m.c - o.c;
+                float dist = d.magnitude;
+                depth = m.r + o.r - dist;
+                if (depth <= 0f) return false;
+                n = dist > 1e-6f ? d / dist : Vector2.up;
+                return true;
+            }
+            if (m.isCircle)
+            {
+                Vector2 q = Boundary(o, m.c);
+                if (Contains(o, m.c))
+                {
+                    Vector2 d = q - m.c;
+                    float len = d.magnitude;
+                    n = len > 1e-6f ? d / len : Vector2.up;
+                    depth = len + m.r;
+                    return true;
+                }
+                Vector2 away = m.c - q;
+                float dist = away.magnitude;
+                if (dist >= m.r) return false;
+                n = dist > 1e-6f ? away / dist : Vector2.up;
+                depth = m.r - dist;
+                return true;
+            }
+            if (o.isCircle)
+            {
+                if (!Penetration(o, m, out n, out depth)) return false;
+                n = -n;
+                return true;
+            }
+            depth = float.MaxValue;
+            if (!Axes(m, m, o, ref n, ref depth) || !Axes(o, m, o, ref n, ref depth)) return false;
+            return true;
+        }
+
+        private static bool Axes(Shape2D from, Shape2D m, Shape2D o, ref Vector2 n, ref float depth)
+        {
+            for (int i = 0, j = from.p.Length - 1; i < from.p.Length; j = i++)
+            {
+                Vector2 e = from.p[i] - from.p[j];
+                if (e.sqrMagnitude < 1e-12f) continue;
+                Vector2 axis = new Vector2(e.y, -e.x).normalized;
+                Project(m, axis, out float minM, out float maxM);
+                Project(o, axis, out float minO, out float maxO);
+                float up = maxO - minM, down = maxM - minO;
+                if (up <= 0f || down <= 0f) return false;
+                if (up < depth)
+                {
+                    depth = up;
+                    n = axis;
+                }
+                if (down < depth)
+                {
+                    depth = down;
+                    n = -axis;
+                }
+            }
+            return true;
+        }
+
+        private static void Project(Shape2D s, Vector2 axis, out float min, out float max)
+        {
+            min = float.MaxValue;
+            max = float.MinValue;
+            foreach (var q in s.p)
+            {
+                float d = Vector2.Dot(q, axis);
+                if (d < min) min = d;
+                if (d > max) max = d;
+            }
+        }
+    }
+
+    public abstract class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+        public Vector2 offset { get; set; }
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+        public float density { get; set; } = 1f;
+        public bool usedByEffector { get; set; }
+        public bool usedByComposite { get; set; }
+
+        public float friction => sharedMaterial != null ? sharedMaterial.friction : 0.4f;
+        public float bounciness => sharedMaterial != null ? sharedMaterial.bounciness : 0f;
+
+        /// <summary>The Rigidbody2D on this object or the nearest parent.</summary>
+        public Rigidbody2D attachedRigidbody
+        {
+            get
+            {
+                for (Transform t = transform; t != null; t = t.parentRef)
+                {
+                    var rb = t.go.GetComponent<Rigidbody2D>();
+                    if (rb != null) return rb;
+                }
+                return null;
+            }
+        }
+
+        internal abstract Shape2D WorldShape();
+
+        public Bounds bounds
+        {
+            get
+            {
+                var s = WorldShape();
+                Vector2 c = (s.min + s.max) * 0.5f, size = s.max - s.min;
+                return new Bounds(new Vector3(c.x, c.y, transform.position.z), new Vector3(size.x, size.y, 0f));
+            }
+        }
+
+        public bool OverlapPoint(Vector2 point) => Geo.Contains(WorldShape(), point);
+
+        /// <summary>The nearest point of the shape; the point itself when inside.</summary>
+        public Vector2 ClosestPoint(Vector2 position) => Geo.ClosestPoint(WorldShape(), position);
+
+        public bool IsTouching(Collider2D collider) => collider != null && Geo.Overlap(WorldShape(), collider.WorldShape());
+
+        public bool IsTouchingLayers(int layerMask = -1)
+        {
+            var s = WorldShape();
+            foreach (var c in Physics2D.colliders.ToArray())
+            {
+                if (c == this || !Physics2D.Live(c) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (Geo.Overlap(s, c.WorldShape())) return true;
+            }
+            return false;
+        }
+
+        internal override void OnAttach() => Physics2D.colliders.Add(this);
+
+        internal override void OnDetach() => Physics2D.colliders.Remove(this);
+
+        internal Vector2 Point(float x, float y) => transform.TransformPoint(new Vector3(x + offset.x, y + offset.y, 0f));
+    }
+
+    public sealed class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        public float edgeRadius { get; set; }
+        public bool autoTiling { get; set; }
+
+        /// <summary>The four corners through the transform: position, z-rotation and scale all count.</summary>
+        internal override Shape2D WorldShape()
+        {
+            float hx = size.x * 0.5f, hy = size.y * 0.5f;
+            return Shape2D.Poly(new[] { Point(-hx, -hy), Point(hx, -hy), Point(hx, hy), Point(-hx, hy) });
+        }
+    }
+
+    public sealed class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+
+        /// <summary>Radius scaled by the larger of |lossyScale.x| and |lossyScale.y|.</summary>
+        internal override Shape2D WorldShape()
+        {
+            Vector3 s = transform.lossyScale;
+            return Shape2D.Circle(Point(0f, 0f), radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
+        }
+    }
+
+    public sealed class CapsuleCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        public CapsuleDirection2D direction { get; set; }
+
+        /// <summary>A 16-sided outline of the capsule.</summary>
+        internal override Shape2D WorldShape()
+        {
+            bool vertical = direction == CapsuleDirection2D.Vertical;
+            float r = (vertical ? size.x : size.y) * 0.5f;
+            float half = Math.Max(0f, (vertical ? size.y : size.x) * 0.5f - r);
+            var pts = new Vector2[16];
+            for (int i = 0; i < 16; i++)
+            {
+                float a = (i < 8 ? i : i - 1) * Mathf.PI / 7f;
+                Vector2 c = new Vector2((float)Math.Cos(a), (float)Math.Sin(a)) * r;
+                bool first = i < 8;
+                pts[i] = vertical
+                    ? Point(first ? c.x : -c.x, (first ? c.y : -c.y) + (first ? half : -half))
+                    : Point((first ? c.y : -c.y) + (first ? half : -half), first ? -c.x : c.x);
+            }
+            return Shape2D.Poly(pts);
+        }
+    }
+
+    public sealed class PolygonCollider2D : Collider2D
+    {
+        private readonly List<Vector2[]> paths = new List<Vector2[]>
+        {
+            new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) }
+        };
+
+        public bool autoTiling { get; set; }
+
+        public Vector2[] points
+        {
+            get => (Vector2[])paths[0].Clone();
+            set => paths[0] = value != null ? (Vector2[])value.Clone() : new Vector2[0];
+        }
+
+        public int pathCount
+        {
+            get => paths.Count;
+            set
+            {
+                while (paths.Count < value) paths.Add(new Vector2[0]);
+                if (value >= 1 && paths.Count > value) paths.RemoveRange(value, paths.Count - value);
+            }
+        }
+
+        public Vector2[] GetPath(int index) => (Vector2[])paths[index].Clone();
+
+        public void SetPath(int index, Vector2[] points)
+        {
+            pathCount = Math.Max(pathCount, index + 1);
+            paths[index] = (Vector2[])points.Clone();
+        }
+
+        public int GetTotalPointCount()
+        {
+            int n = 0;
+            foreach (var p in paths) n += p.Length;
+            return n;
+        }
+
+        internal override void CopyFrom(Component source, Func<object, object> map)
+        {
+            base.CopyFrom(source, map);
+            var s = (PolygonCollider2D)source;
+            paths.Clear();
+            foreach (var p in s.paths) paths.Add((Vector2[])p.Clone());
+        }
+
+        /// <summary>The first path only.</summary>
+        internal override Shape2D WorldShape()
+        {
+            var src = paths[0].Length >= 3 ? paths[0] : new[] { Vector2.zero, Vector2.zero, Vector2.zero };
+            var pts = new Vector2[src.Length];
+            for (int i = 0; i < src.Length; i++) pts[i] = Point(src[i].x, src[i].y);
+            return Shape2D.Poly(pts);
+        }
+    }
+
+    public struct ContactPoint2D
+    {
+        public Vector2 point { get; internal set; }
+        public Vector2 normal { get; internal set; }
+        public float separation { get; internal set; }
+        public float normalImpulse { get; internal set; }
+        public Vector2 relativeVelocity { get; internal set; }
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
+    }
+
+    /// <summary>Sent to OnCollisionEnter2D/Stay2D/Exit2D: collider is the other one, otherCollider the receiver's own.</summary>
+    public class Collision2D
+    {
+        internal ContactPoint2D[] contactList = new ContactPoint2D[0];
+
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+        public Vector2 relativeVelocity { get; internal set; }
+        public bool enabled { get; internal set; } = true;
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
+        public GameObject gameObject => transform?.gameObject;
+        public ContactPoint2D[] contacts => (ContactPoint2D[])contactList.Clone();
+        public int contactCount => contactList.Length;
+
+        public ContactPoint2D GetContact(int index) => contactList[index];
+
+        public int GetContacts(ContactPoint2D[] contacts)
+        {
+            int n = Math.Min(contacts.Length, contactList.Length);
+            Array.Copy(contactList, contacts, n);
+            return n;
+        }
+    }
+
+    public struct RaycastHit2D
+    {
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+        public Vector2 centroid { get; set; }
+        public float distance { get; set; }
+        public float fraction { get; set; }
+        public Collider2D collider { get; set; }
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
+
+        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+    }
+
+    /// <summary>
+    /// Dynamic bodies fall with Physics2D.gravity x gravityScale, move in small sub-steps and are pushed out of the
+    /// solid colliders they overlap (losing the velocity into the surface, with Coulomb friction); they do not tip
+    /// over. Kinematic bodies move by their velocity or MovePosition; static bodies stay.
+    /// </summary>
+    public sealed class Rigidbody2D : Component
+    {
+        internal Vector2 force;
+        internal float torque;
+        internal Vector2? movePosition;
+        internal float? moveRotation;
+        private RigidbodyType2D type;
+
+        public RigidbodyType2D bodyType
+        {
+            get => type;
+            set
+            {
+                type = value;
+                if (value == RigidbodyType2D.Static)
+                {
+                    velocity = Vector2.zero;
+                    angularVelocity = 0f;
+                }
+            }
+        }
+
+        public bool isKinematic
+        {
+            get => type == RigidbodyType2D.Kinematic;
+            set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
+        }
+
+        public bool simulated { get; set; } = true;
+        public Vector2 velocity { get; set; }
+
+        public Vector2 linearVelocity
+        {
+            get => velocity;
+            set => velocity = value;
+        }
+
+        public float angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+
+        public float linearDamping
+        {
+            get => drag;
+            set => drag = value;
+        }
+
+        public float angularDrag { get; set; } = 0.05f;
+
+        public float angularDamping
+        {
+            get => angularDrag;
+            set => angularDrag = value;
+        }
+
+        public float gravityScale { get; set; } = 1f;
+        public float inertia { get; set; } = 1f;
+        public bool useAutoMass { get; set; }
+        public bool useFullKinematicContacts { get; set; }
+        public Vector2 centerOfMass { get; set; }
+        public RigidbodyConstraints2D constraints { get; set; }
+        public RigidbodyInterpolation2D interpolation { get; set; }
+        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
+        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+
+        public bool freezeRotation
+        {
+            get => (constraints & RigidbodyConstraints2D.FreezeRotation) != 0;
+            set => constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation;
+        }
+
+        public Vector2 position
+        {
+            get => transform.position;
+            set => transform.position = new Vector3(value.x, value.y, transform.position.z);
+        }
+
+        /// <summary>Degrees about z.</summary>
+        public float rotation
+        {
+            get => transform.eulerAngles.z;
+            set => transform.rotation = Quaternion.Euler(0f, 0f, value);
+        }
+
+        public Vector2 worldCenterOfMass => position + centerOfMass;
+
+        internal override void OnAttach() => Physics2D.bodies.Add(this);
+
+        internal override void OnDetach() => Physics2D.bodies.Remove(this);
+
+        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
+
+        public void AddForce(Vector2 force, ForceMode2D mode)
+        {
+            if (type != RigidbodyType2D.Dynamic) return;
+            if (mode == ForceMode2D.Impulse) velocity += force / Math.Max(1e-4f, mass);
+            else this.force += force;
+        }
+
+        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force) =>
+            AddForce(transform.TransformDirection(relativeForce), mode);
+
+        public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+        {
+            AddForce(force, mode);
+            AddTorque(Geo.Cross(position - worldCenterOfMass, force) * Mathf.Rad2Deg, mode);
+        }
+
+        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
+        {
+            if (type != RigidbodyType2D.Dynamic) return;
+            if (mode == ForceMode2D.Impulse) angularVelocity += torque / Math.Max(1e-4f, inertia);
+            else this.torque += torque;
+        }
+
+        /// <summary>Applied at the next physics step.</summary>
+        public void MovePosition(Vector2 position) => movePosition = position;
+
+        public void MoveRotation(float angle) => moveRotation = angle;
+
+        public void MoveRotation(Quaternion rotation) => moveRotation = rotation.eulerAngles.z;
+
+        public bool IsAwake() => true;
+
+        public bool IsSleeping() => false;
+
+        public void Sleep()
+        {
+        }
+
+        public void WakeUp()
+        {
+        }
+
+        public Vector2 GetPoint(Vector2 point) => transform.InverseTransformPoint(point);
+
+        public Vector2 GetRelativePoint(Vector2 relativePoint) => transform.TransformPoint(relativePoint);
+
+        public Vector2 GetPointVelocity(Vector2 point) => velocity;
+
+        public int attachedColliderCount => GetAttachedColliders(new List<Collider2D>());
+
+        public int GetAttachedColliders(List<Collider2D> results)
+        {
+            results.Clear();
+            foreach (var c in Physics2D.colliders)
+            {
+                if (!c.destroyed && c.attachedRigidbody == this) results.Add(c);
+            }
+            return results.Count;
+        }
+
+        public bool IsTouching(Collider2D collider)
+        {
+            foreach (var c in Physics2D.colliders.ToArray())
+            {
+                if (!c.destroyed && c.attachedRigidbody == this && c.IsTouching(collider)) return true;
+            }
+            return false;
+        }
+
+        public bool IsTouchingLayers(int layerMask = -1)
+        {
+            foreach (var c in Physics2D.colliders.ToArray())
+            {
+                if (!c.destroyed && c.attachedRigidbody == this && c.IsTouchingLayers(layerMask)) return true;
+            }
+            return false;
+        }
+
+        public bool OverlapPoint(Vector2 point)
+        {
+            foreach (var c in Physics2D.colliders.ToArray())
+            {
+                if (!c.destroyed && c.attachedRigidbody == this && c.OverlapPoint(point)) return true;
+            }
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Queries over the live colliders (enabled, on active objects, not on a body with simulated off), filtered by
+    /// the layer mask, triggers included while queriesHitTriggers. Also runs the Rigidbody2D step and sends
+    /// OnCollision*2D / OnTrigger*2D (Enter, Stay, Exit) to the scripts of both objects.
+    /// </summary>
+    public static class Physics2D
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+
+        internal static readonly List<Collider2D> colliders = new List<Collider2D>();
+        internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
+        private static readonly HashSet<long> ignoredPairs = new HashSet<long>();
+        private static readonly bool[,] ignoredLayers = new bool[32, 32];
+        private static Dictionary<long, Contact> lastContacts = new Dictionary<long, Contact>();
+        private static Dictionary<long, Contact> lastTriggers = new Dictionary<long, Contact>();
+
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -20f);
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool queriesStartInColliders { get; set; } = true;
+        public static bool autoSimulation { get; set; } = true;
+        public static bool callbacksOnDisable { get; set; } = true;
+        public static int velocityIterations { get; set; } = 8;
+        public static int positionIterations { get; set; } = 3;
+
+        internal static bool Live(Collider2D c)
+        {
+            if (c.destroyed || !c.enabled || !c.gameObject.activeInHierarchy) return false;
+            var rb = c.attachedRigidbody;
+            return rb == null || rb.simulated;
+        }
+
+        private static bool Eligible(Collider2D c, int layerMask) =>
+            Live(c) && (layerMask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger);
+
+        internal static void Compact()
+        {
+            colliders.RemoveAll(c => c.destroyed);
+            bodies.RemoveAll(b => b.destroyed);
+        }
+
+        // ---- rays ----
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var hits = RaycastAll(origin, direction, distance, layerMask);
+            return hits.Length > 0 ? hits[0] : default;
+        }
+
+        /// <summary>Every collider the ray crosses, nearest first.</summary>
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var list = new List<RaycastHit2D>();
+            if (direction.sqrMagnitude < 1e-12f) return list.ToArray();
+            Vector2 d = direction.normalized;
+            foreach (var c in colliders.ToArray())
+            {
+                if (!Eligible(c, layerMask)) continue;
+                if (Geo.Ray(c.WorldShape(), origin, d, distance, out float t, out Vector2 n))
+                {
+                    list.Add(new RaycastHit2D
+                    {
+                        collider = c,
+                        point = origin + d * t,
+                        centroid = origin + d * t,
+                        normal = n,
+                        distance = t,
+                        fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance
+                    });
+                }
+            }
+            Sort(list);
+            return list.ToArray();
+        }
+
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers) => Fill(RaycastAll(origin, direction, distance, layerMask), results);
+
+        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
+            Raycast(start, end - start, (end - start).magnitude, layerMask);
+
+        public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
+            RaycastAll(start, end - start, (end - start).magnitude, layerMask);
+
+        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var hits = CircleCastAll(origin, radius, direction, distance, layerMask);
+            return hits.Length > 0 ? hits[0] : default;
+        }
+
+        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var list = new List<RaycastHit2D>();
+            Vector2 d = direction.sqrMagnitude > 1e-12f ? direction.normalized : Vector2.zero;
+            foreach (var c in colliders.ToArray())
+            {
+                if (!Eligible(c, layerMask)) continue;
+                var s = c.WorldShape();
+                bool hit;
+                float t;
+                Vector2 p, n;
+                if (d == Vector2.zero)
+                {
+                    hit = Geo.Distance(s, origin) <= radius;
+                    t = 0f;
+                    p = Geo.ClosestPoint(s, origin);
+                    n = Vector2.up;
+                }
+                else hit = Geo.Sweep(s, origin, radius, d, distance, out t, out p, out n);
+                if (!hit) continue;
+                list.Add(new RaycastHit2D
+                {
+                    collider = c,
+                    point = p,
+                    centroid = origin + d * t,
+                    normal = n,
+                    distance = t,
+                    fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance
+                });
+            }
+            Sort(list);
+            return list.ToArray();
+        }
+
+        public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results,
+            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Fill(CircleCastAll(origin, radius, direction, distance, layerMask), results);
+
+        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers)
+        {
+            var hits = BoxCastAll(origin, size, angle, direction, distance, layerMask);
+            return hits.Length > 0 ? hits[0] : default;
+        }
+
+        /// <summary>Sweeps the box in steps of a quarter of its smaller side, then narrows each first touch down.</summary>
+        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction,
+            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            var list = new List<RaycastHit2D>();
+            Vector2 d = direction.sqrMagnitude > 1e-12f ? direction.normalized : Vector2.zero;
+            float max = float.IsInfinity(distance) ? 1000f : Math.Max(0f, distance);
+            float step = Math.Max(0.01f, Math.Min(Math.Abs(size.x), Math.Abs(size.y)) * 0.25f);
+            foreach (var c in colliders.ToArray())
+            {
+                if (!Eligible(c, layerMask)) continue;
+                var s = c.WorldShape();
+                float found = -1f;
+                float prev = 0f;
+                for (float t = 0f; ; t = Math.Min(max, t + step))
+                {
+                    if (Geo.Overlap(Box(origin + d * t, size, angle), s))
+                    {
+                        float lo = prev, hi = t;
+                        if (t > 0f)
+                        {
+                            for (int i = 0; i < 12; i++)
+                            {
+                                float mid = (lo + hi) * 0.5f;
+                                if (Geo.Overlap(Box(origin + d * mid, size, angle), s)) hi = mid;
+                                else lo = mid;
+                            }
+                        }
+                        found = t > 0f ? hi : 0f;
+                        break;
+                    }
+                    prev = t;
+                    if (t >= max || d == Vector2.zero) break;
+                }
+                if (found < 0f) continue;
+                Vector2 centroid = origin + d * found;
+                Vector2 p = Geo.ClosestPoint(s, centroid);
+                list.Add(new RaycastHit2D
+                {
+                    collider = c,
+                    point = p,
+                    centroid = centroid,
+                    normal = (centroid - p).sqrMagnitude > 1e-12f ? (centroid - p).normalized : -d,
+                    distance = found,
+                    fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : found / distance
+                });
+            }
+            Sort(list);
+            return list.ToArray();
+        }
+
+        private static void Sort(List<RaycastHit2D> list)
+        {
+            // A stable sort keeps equal distances in collider order.
+            var keyed = new List<KeyValuePair<int, RaycastHit2D>>();
+            for (int i = 0; i < list.Count; i++) keyed.Add(new KeyValuePair<int, RaycastHit2D>(i, list[i]));
+            keyed.Sort((a, b) => a.Value.distance != b.Value.distance ? a.Value.distance.CompareTo(b.Value.distance) : a.Key.CompareTo(b.Key));
+            for (int i = 0; i < list.Count; i++) list[i] = keyed[i].Value;
+        }
+
+        private static int Fill<T>(T[] found, T[] results)
+        {
+            int n = Math.Min(found.Length, results.Length);
+            Array.Copy(found, results, n);
+            return n;
+        }
+
+        // ---- overlaps ----
+
+        private static Collider2D[] OverlapAll(Shape2D s, int layerMask)
+        {
+            var list = new List<Collider2D>();
+            foreach (var c in colliders.ToArray())
+            {
+                if (Eligible(c, layerMask) && Geo.Overlap(s, c.WorldShape())) list.Add(c);
+            }
+            return list.ToArray();
+        }
+
+        private static Shape2D Box(Vector2 center, Vector2 size, float angle)
+        {
+            Quaternion q = Quaternion.Euler(0f, 0f, angle);
+            float hx = Math.Abs(size.x) * 0.5f, hy = Math.Abs(size.y) * 0.5f;
+            Vector2 P(float x, float y) => center + (Vector2)(q * new Vector3(x, y, 0f));
+            return Shape2D.Poly(new[] { P(-hx, -hy), P(hx, -hy), P(hx, hy), P(-hx, hy) });
+        }
+
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+        {
+            var all = OverlapPointAll(point, layerMask);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
+        {
+            var list = new List<Collider2D>();
+            foreach (var c in colliders.ToArray())
+            {
+                if (Eligible(c, layerMask) && Geo.Contains(c.WorldShape(), point)) list.Add(c);
+            }
+            return list.ToArray();
+        }
+
+        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
+            Fill(OverlapPointAll(point, layerMask), results);
+
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
+        {
+            var all = OverlapCircleAll(point, radius, layerMask);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapAll(Shape2D.Circle(point, radius), layerMask);
+
+        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
+            Fill(OverlapCircleAll(point, radius, layerMask), results);
+
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
+        {
+            var all = OverlapBoxAll(point, size, angle, layerMask);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapAll(Box(point, size, angle), layerMask);
+
+        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
+            Fill(OverlapBoxAll(point, size, angle, layerMask), results);
+
+        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers)
+        {
+            var all = OverlapAreaAll(pointA, pointB, layerMask);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers) =>
+            OverlapAll(Box((pointA + pointB) * 0.5f, pointB - pointA, 0f), layerMask);
+
+        public static Collider2D OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle,
+            int layerMask = DefaultRaycastLayers) => OverlapBox(point, size, angle, layerMask);
+
+        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) =>
+            ignoredPairs.Contains(Key(collider1, collider2));
+
+        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
+        {
+            if (collider1 == null || collider2 == null) return;
+            if (ignore) ignoredPairs.Add(Key(collider1, collider2));
+            else ignoredPairs.Remove(Key(collider1, collider2));
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1 & 31, layer2 & 31];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            ignoredLayers[layer1 & 31, layer2 & 31] = ignore;
+            ignoredLayers[layer2 & 31, layer1 & 31] = ignore;
+        }
+
+        public static void SyncTransforms()
+        {
+        }
+
+        private static long Key(Collider2D a, Collider2D b)
+        {
+            long x = a.GetInstanceID(), y = b.GetInstanceID();
+            return x < y ? (x << 32) | (uint)y : (y << 32) | (uint)x;
+        }
+
+        // ---- simulation ----
+
+        private sealed class Entry
+        {
+            internal Collider2D collider;
+            internal Rigidbody2D body;
+            internal Shape2D shape;
+        }
+
+        private struct Contact
+        {
+            internal Collider2D a;
+            internal Collider2D b;
+            internal Vector2 normal;
+            internal Vector2 point;
+            internal Vector2 relativeVelocity;
+        }
+
+        /// <summary>One physics step of the given length; World.Step runs it after FixedUpdate.</summary>
+        public static bool Simulate(float step)
+        {
+            if (step <= 0f) return false;
+            var entries = new List<Entry>();
+            foreach (var c in colliders.ToArray())
+            {
+                if (!Live(c)) continue;
+                entries.Add(new Entry { collider = c, body = c.attachedRigidbody, shape = c.WorldShape() });
+            }
+            var contacts = new Dictionary<long, Contact>();
+            foreach (var rb in bodies.ToArray())
+            {
+                if (rb.destroyed || !rb.simulated || !rb.gameObject.activeInHierarchy) continue;
+                Move(rb, step, entries, contacts);
+                rb.force = Vector2.zero;
+                rb.torque = 0f;
+                rb.movePosition = null;
+                rb.moveRotation = null;
+            }
+            var triggers = new Dictionary<long, Contact>();
+            foreach (var t in entries)
+            {
+                if (!t.collider.isTrigger) continue;
+                foreach (var o in entries)
+                {
+                    if (o == t || (t.body == null && o.body == null) || (o.body != null && o.body == t.body)) continue;
+                    if (o.collider.isTrigger && o.collider.GetInstanceID() < t.collider.GetInstanceID()) continue;
+                    if (!Geo.Overlap(t.shape, o.shape)) continue;
+                    triggers[Key(t.collider, o.collider)] = new Contact { a = t.collider, b = o.collider };
+                }
+            }
+            Dispatch(lastContacts, contacts, true);
+            Dispatch(lastTriggers, triggers, false);
+            lastContacts = contacts;
+            lastTriggers = triggers;
+            return true;
+        }
+
+        internal static void AutoSimulate(float step)
+        {
+            if (autoSimulation) Simulate(step);
+        }
+
+        private static void Move(Rigidbody2D rb, float dt, List<Entry> entries, Dictionary<long, Contact> contacts)
+        {
+            var t = rb.transform;
+            if (rb.bodyType == RigidbodyType2D.Static) return;
+            Vector2 pos = t.position;
+            float rot = t.eulerAngles.z;
+            var c = rb.constraints;
+            if (rb.bodyType == RigidbodyType2D.Kinematic)
+            {
+                pos = rb.movePosition ?? pos + rb.velocity * dt;
+                rot = rb.moveRotation ?? rot + rb.angularVelocity * dt;
+                Place(t, pos, rot);
+                Refresh(rb, entries);
+                return;
+            }
+            Vector2 v = rb.velocity + (gravity * rb.gravityScale + rb.force / Math.Max(1e-4f, rb.mass)) * dt;
+            v *= 1f / (1f + rb.drag * dt);
+            float w = (rb.angularVelocity + rb.torque / Math.Max(1e-4f, rb.inertia) * dt) * (1f / (1f + rb.angularDrag * dt));
+            if ((c & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0f;
+            if ((c & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
+            if ((c & RigidbodyConstraints2D.FreezeRotation) != 0) w = 0f;
+            rot = rb.moveRotation ?? rot + w * dt;
+
+            var own = entries.FindAll(e => e.body == rb && !e.collider.isTrigger);
+            var others = entries.FindAll(e => e.body != rb && !e.collider.isTrigger);
+            // Small sub-steps, so fast bodies do not pass through thin ground.
+            Vector2 travel = rb.movePosition.HasValue ? rb.movePosition.Value - pos : v * dt;
+            int steps = Mathf.Clamp(Mathf.CeilToInt(travel.magnitude / 0.25f), 1, 16);
+            for (int s = 0; s < steps; s++)
+            {
+                pos += rb.movePosition.HasValue ? travel / steps : v * (dt / steps);
+                Place(t, pos, rot);
+                for (int iter = 0; iter < 4; iter++)
+                {
+                    bool pushed = false;
+                    foreach (var mine in own)
+                    {
+                        var shape = mine.collider.WorldShape();
+                        foreach (var o in others)
+                        {
+                            if (ignoredLayers[mine.collider.gameObject.layer & 31, o.collider.gameObject.layer & 31]) continue;
+                            if (ignoredPairs.Count > 0 && ignoredPairs.Contains(Key(mine.collider, o.collider))) continue;
+                            if (!Geo.Penetration(shape, o.shape, out Vector2 n, out float depth) || depth <= 1e-5f) continue;
+                            pos += n * depth;
+                            Place(t, pos, rot);
+                            shape = mine.collider.WorldShape();
+                            float vn = Vector2.Dot(v, n);
+                            Vector2 relative = v - (o.body != null ? o.body.velocity : Vector2.zero);
+                            if (vn < 0f)
+                            {
+                                float bounce = Math.Max(mine.collider.bounciness, o.collider.bounciness);
+                                v -= n * vn * (1f + bounce);
+                                float mu = (float)Math.Sqrt(mine.collider.friction * o.collider.friction);
+                                Vector2 vt = v - n * Vector2.Dot(v, n);
+                                float drop = mu * -vn;
+                                v = vt.magnitude <= drop ? v - vt : v - vt.normalized * drop;
+                            }
+                            contacts[Key(mine.collider, o.collider)] = new Contact
+                            {
+                                a = mine.collider,
+                                b = o.collider,
+                                normal = n,
+                                point = Geo.ClosestPoint(o.shape, shape.c),
+                                relativeVelocity = relative
+                            };
+                            pushed = true;
+                        }
+                    }
+                    if (!pushed) break;
+                }
+            }
+            rb.velocity = v;
+            rb.angularVelocity = w;
+            Refresh(rb, entries);
+        }
+
+        private static void Place(Transform t, Vector2 pos, float rot)
+        {
+            t.position = new Vector3(pos.x, pos.y, t.position.z);
+            if (Math.Abs(Mathf.DeltaAngle(t.eulerAngles.z, rot)) > 1e-4f) t.rotation = Quaternion.Euler(0f, 0f, rot);
+        }
+
+        private static void Refresh(Rigidbody2D rb, List<Entry> entries)
+        {
+            foreach (var e in entries)
+            {
+                if (e.body == rb) e.shape = e.collider.WorldShape();
+            }
+        }
+
+        private static void Dispatch(Dictionary<long, Contact> before, Dictionary<long, Contact> now, bool collision)
+        {
+            string enter = collision ? "OnCollisionEnter2D" : "OnTriggerEnter2D";
+            string stay = collision ? "OnCollisionStay2D" : "OnTriggerStay2D";
+            string exit = collision ? "OnCollisionExit2D" : "OnTriggerExit2D";
+            foreach (var kv in now) Both(kv.Value, before.ContainsKey(kv.Key) ? stay : enter, collision);
+            foreach (var kv in before)
+            {
+                if (now.ContainsKey(kv.Key)) continue;
+                if (kv.Value.a.destroyed || kv.Value.b.destroyed) continue;
+                Both(kv.Value, exit, collision);
+            }
+        }
+
+        private static void Both(Contact c, string message, bool collision)
+        {
+            Send(c.a, c.b, message, collision, c.normal, c);
+            Send(c.b, c.a, message, collision, -c.normal, c);
+        }
+
+        private static void Send(Collider2D self, Collider2D other, string message, bool collision, Vector2 normal, Contact c)
+        {
+            if (self.destroyed || other.destroyed) return;
+            object arg = other;
+            if (collision)
+            {
+                arg = new Collision2D
+                {
+                    collider = other,
+                    otherCollider = self,
+                    relativeVelocity = c.relativeVelocity,
+                    contactList = new[]
+                    {
+                        new ContactPoint2D { point = c.point, normal = normal, collider = other, otherCollider = self, relativeVelocity = c.relativeVelocity }
+                    }
+                };
+            }
+            var targets = new List<GameObject> { self.gameObject };
+            var rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
+            foreach (var g in targets)
+            {
+                if (g.destroyed || !g.activeInHierarchy) continue;
+                foreach (var comp in g.components.ToArray())
+                {
+                    if (comp is MonoBehaviour mb && !mb.destroyed) World.SendTo(mb, message, arg);
+                }
+            }
+        }
+    }
+}
