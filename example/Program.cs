@@ -140,8 +140,10 @@ internal static class Program
         }
         foreach (var kv in World.Created.Where(kv => kv.Key.StartsWith("OV_")).OrderBy(kv => kv.Key, StringComparer.Ordinal))
             Console.WriteLine("spawned " + kv.Key + " " + kv.Value);
-        var ground = MapManager.instance.currentMap.Map.GetComponentsInChildren<Collider2D>();
-        Console.WriteLine("terrain " + ground.Count(c => c.attachedRigidbody == null));
+        var ground = MapManager.instance.currentMap.Map.GetComponentsInChildren<Collider2D>().Where(c => c.attachedRigidbody == null).ToList();
+        float area = ground.Sum(c => c is BoxCollider2D b ? Mathf.Abs(b.size.x * b.transform.lossyScale.x * b.size.y * b.transform.lossyScale.y)
+            : c is CircleCollider2D k ? Mathf.PI * k.radius * k.radius * k.transform.lossyScale.x * k.transform.lossyScale.x : 0f);
+        Console.WriteLine(string.Format(Inv, "terrain {0} area {1:0.0}", ground.Count, area));
         if (offer)
         {
             for (int w = 0; w < 2; w++)

@@ -22,7 +22,8 @@ public class PlayerVelocity : MonoBehaviour
 
     private Vector2 velocity;
     private bool simulated = true;
-    private bool isKinematic;
+    // Read by plug-in patches (___isKinematic); players here are never kinematic.
+    private bool isKinematic = false;
     private CharacterData data;
     private PlayerJump jump;
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace OtherverseCards.Terrain
@@ -5,8 +6,8 @@ namespace OtherverseCards.Terrain
     /// <summary>
     /// Cuts the current map's ground: the static Collider2D children of the map object that are
     /// not tagged "Indestructible". A piece wholly inside the shape is removed; a piece partly
-    /// inside loses its collider and its art and gets tiles (boxes of about Tile units, a row's
-    /// neighbouring tiles merged into one strip) where it lies outside the shape. The result
+    /// inside loses its collider and its art and gets tiles where it lies outside the shape: a grid
+    /// of cells about Tile units across, neighbouring kept cells joined into larger boxes. The result
     /// depends only on the call and the map, so every client that replays the call cuts the same.
     /// </summary>
     internal static class TerrainCarve
@@ -120,31 +121,45 @@ namespace OtherverseCards.Terrain
             Object.Destroy(c);
             foreach (var r in go.GetComponentsInChildren<Renderer>(true)) r.enabled = false;
 
-            // Tiles are children of the piece in its local units, so they ride along if it moves.
+            // The kept cells as boxes: each row's neighbouring cells form a run, and a run is
+            // joined with the same run in the row below (x0, x1, first row, rows).
+            var boxes = new List<int[]>();
+            var open = new List<int[]>();
             for (int j = 0; j < ny; j++)
             {
+                var next = new List<int[]>();
                 int i = 0;
                 while (i < nx)
                 {
                     if (!keep[j * nx + i]) { i++; continue; }
                     int start = i;
                     while (i < nx && keep[j * nx + i]) i++;
-                    var tile = new GameObject("OV_CarveTile");
-                    tile.layer = go.layer;
-                    tile.transform.SetParent(t, false);
-                    tile.transform.localPosition = new Vector3(offset.x - half.x + (start + i) * 0.5f * cw,
-                        offset.y - half.y + (j + 0.5f) * ch, 0f);
-                    tile.transform.localRotation = Quaternion.identity;
-                    tile.transform.localScale = new Vector3((i - start) * cw, ch, 1f);
-                    tile.AddComponent<BoxCollider2D>().size = Vector2.one;
-                    var tsr = tile.AddComponent<SpriteRenderer>();
-                    tsr.sprite = CarveGfx.Square;
-                    tsr.color = tint;
-                    tsr.sortingLayerID = sortLayer;
-                    tsr.sortingOrder = sortOrder;
-                    tile.AddComponent<CarveTile>().Thickness = thickness;
-                    if (mask != null) CarveGfx.CloneMask(mask, tile, CarveGfx.Square, true);
+                    var r = open.Find(o => o[0] == start && o[1] == i);
+                    if (r != null) r[3]++;
+                    else { r = new[] { start, i, j, 1 }; boxes.Add(r); }
+                    next.Add(r);
                 }
+                open = next;
+            }
+
+            // Tiles are children of the piece in its local units, so they ride along if it moves.
+            foreach (var r in boxes)
+            {
+                var tile = new GameObject("OV_CarveTile");
+                tile.layer = go.layer;
+                tile.transform.SetParent(t, false);
+                tile.transform.localPosition = new Vector3(offset.x - half.x + (r[0] + r[1]) * 0.5f * cw,
+                    offset.y - half.y + (r[2] + r[3] * 0.5f) * ch, 0f);
+                tile.transform.localRotation = Quaternion.identity;
+                tile.transform.localScale = new Vector3((r[1] - r[0]) * cw, r[3] * ch, 1f);
+                tile.AddComponent<BoxCollider2D>().size = Vector2.one;
+                var tsr = tile.AddComponent<SpriteRenderer>();
+                tsr.sprite = CarveGfx.Square;
+                tsr.color = tint;
+                tsr.sortingLayerID = sortLayer;
+                tsr.sortingOrder = sortOrder;
+                tile.AddComponent<CarveTile>().Thickness = thickness;
+                if (mask != null) CarveGfx.CloneMask(mask, tile, CarveGfx.Square, true);
             }
             return true;
         }
