@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 
 namespace OtherverseCards.Core
@@ -24,7 +23,7 @@ namespace OtherverseCards.Core
             if (data != null && data.block != null)
             {
                 hooked = data.block;
-                hooked.BlockAction += Blocked;
+                hooked.BlockAction += OnBlock;
             }
             // A coroutine, not Start: subclasses may declare their own Start.
             if (gameObject.activeInHierarchy) StartCoroutine(StartNextFrame());
@@ -33,33 +32,13 @@ namespace OtherverseCards.Core
         /// <summary>Subclasses override and call base.OnDestroy().</summary>
         protected virtual void OnDestroy()
         {
-            if (hooked != null) hooked.BlockAction -= Blocked;
-            hooked = null;
+            if (hooked != null) hooked.BlockAction -= OnBlock;
         }
 
         private IEnumerator StartNextFrame()
         {
             yield return null;
             Started();
-        }
-
-        private void Blocked()
-        {
-            // A destroyed component whose unhook was skipped drops out here.
-            if (this == null)
-            {
-                if (hooked != null) hooked.BlockAction -= Blocked;
-                return;
-            }
-            try
-            {
-                OnBlock();
-            }
-            catch (Exception e)
-            {
-                // One card's failure must not stop the other block handlers.
-                Plugin.Log?.LogWarning(GetType().Name + " block: " + e);
-            }
         }
     }
 }

@@ -2,10 +2,7 @@ using UnityEngine;
 
 namespace OtherverseCards.Core
 {
-    /// <summary>
-    /// The playable area: the main camera's orthographic view around the camera. Without a camera,
-    /// the game's default view (half height 20, aspect 16:9) around the origin.
-    /// </summary>
+    /// <summary>The playable area: the main camera's orthographic view around the camera.</summary>
     internal static class MapBounds
     {
         internal static float Top
@@ -33,9 +30,9 @@ namespace OtherverseCards.Core
         private static void View(out float xMin, out float xMax, out float yMin, out float yMax)
         {
             var cam = Camera.main;
-            float h = cam != null ? cam.orthographicSize : 20f;
-            float w = h * (cam != null ? cam.aspect : 16f / 9f);
-            Vector2 c = cam != null ? (Vector2)cam.transform.position : Vector2.zero;
+            float h = cam.orthographicSize;
+            float w = h * cam.aspect;
+            Vector2 c = cam.transform.position;
             xMin = c.x - w;
             xMax = c.x + w;
             yMin = c.y - h;

@@ -97,15 +97,10 @@ namespace OtherverseCards.Core
             return mm.currentMap.Map.transform;
         }
 
-        /// <summary>
-        /// Ground: a solid static collider (no rigidbody) under the current map, never part of a
-        /// player or a bullet. Without a loaded map any such static collider counts.
-        /// </summary>
+        /// <summary>Ground: an enabled solid static collider (no rigidbody) under the current map.</summary>
         private static bool IsGround(Collider2D c, Transform map)
         {
-            if (c == null || !c.enabled || c.isTrigger || c.attachedRigidbody != null) return false;
-            if (c.GetComponentInParent<Player>() != null || c.GetComponentInParent<ProjectileHit>() != null) return false;
-            if (map == null) return true;
+            if (map == null || c == null || !c.enabled || c.isTrigger || c.attachedRigidbody != null) return false;
             for (var t = c.transform; t != null; t = t.parent)
                 if (t == map) return true;
             return false;
