@@ -4,20 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode
-    {
-        Logarithmic,
-        Linear,
-        Custom
-    }
-
-    public enum AudioDataLoadState
-    {
-        Unloaded,
-        Loading,
-        Loaded,
-        Failed
-    }
 
     public sealed class AudioClip : Object
     {
@@ -27,7 +13,6 @@ namespace UnityEngine
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
         public float length => frequency > 0 ? samples / (float)frequency : 0f;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -50,20 +35,6 @@ namespace UnityEngine
             Array.Copy(data, 0, this.data, start, n);
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null) return false;
-            int start = offsetSamples * channels;
-            int n = Math.Min(data.Length, this.data.Length - start);
-            if (n <= 0) return false;
-            Array.Copy(this.data, start, data, 0, n);
-            return true;
-        }
-
-        public bool LoadAudioData() => true;
-
-        public bool UnloadAudioData() => true;
     }
 
     /// <summary>
@@ -84,21 +55,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
-        public int priority { get; set; } = 128;
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
-        public AudioRolloffMode rolloffMode { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public bool bypassEffects { get; set; }
-        public float time { get; set; }
-
-        public bool isPlaying => !paused && (looping || Time.now < playingUntil);
 
         internal override void OnActivated()
         {
@@ -116,12 +72,6 @@ namespace UnityEngine
             playingUntil = Time.now + clip.length / Math.Max(0.01f, Math.Abs(pitch));
         }
 
-        public void Play(ulong delay) => Play();
-
-        public void PlayDelayed(float delay) => Play();
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null || !isActiveAndEnabled) return;
@@ -136,23 +86,5 @@ namespace UnityEngine
             paused = false;
             playingUntil = double.NegativeInfinity;
         }
-
-        public void Pause() => paused = true;
-
-        public void UnPause() => paused = false;
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-            if (clip == null) return;
-            Played.Add((clip.name, volume, 1f));
-        }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -4,15 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode2D
-    {
-        Force,
-        Impulse
-    }
 
     public enum RigidbodyType2D
     {
-        Dynamic,
         Kinematic,
         Static
     }
@@ -20,50 +14,12 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints2D
     {
-        None = 0,
         FreezePositionX = 1,
         FreezePositionY = 2,
-        FreezePosition = 3,
-        FreezeRotation = 4,
-        FreezeAll = 7
-    }
-
-    public enum RigidbodyInterpolation2D
-    {
-        None,
-        Interpolate,
-        Extrapolate
-    }
-
-    public enum CollisionDetectionMode2D
-    {
-        Discrete,
-        Continuous
-    }
-
-    public enum RigidbodySleepMode2D
-    {
-        NeverSleep,
-        StartAwake,
-        StartAsleep
-    }
-
-    public enum CapsuleDirection2D
-    {
-        Vertical,
-        Horizontal
-    }
+        FreezeRotation = 4    }
 
     public sealed class PhysicsMaterial2D : Object
     {
-        public PhysicsMaterial2D()
-        {
-        }
-
-        public PhysicsMaterial2D(string name)
-        {
-            this.name = name;
-        }
 
         public float friction { get; set; } = 0.4f;
         public float bounciness { get; set; }
@@ -220,42 +176,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>A circle of radius r swept from o along unit d.</summary>
-        internal static bool Sweep(Shape2D s, Vector2 o, float r, Vector2 d, float max, out float t, out Vector2 point, out Vector2 n)
-        {
-            t = 0f;
-            if (Distance(s, o) <= r)
-            {
-                point = ClosestPoint(s, o);
-                n = (o - point).sqrMagnitude > 1e-12f ? (o - point).normalized : -d;
-                return Physics2D.queriesStartInColliders;
-            }
-            float best = float.MaxValue;
-            if (s.isCircle)
-            {
-                if (RayCircle(o, d, s.c, s.r + r, out float tc)) best = tc;
-            }
-            else
-            {
-                for (int i = 0, j = s.p.Length - 1; i < s.p.Length; j = i++)
-                {
-                    Vector2 a = s.p[j], b = s.p[i], nn = Outward(s, a, b) * r;
-                    if (RaySegment(o, d, a + nn, b + nn, out float t1)) best = Math.Min(best, t1);
-                    if (RaySegment(o, d, a - nn, b - nn, out float t2)) best = Math.Min(best, t2);
-                    if (RayCircle(o, d, a, r, out float t3)) best = Math.Min(best, t3);
-                    if (RayCircle(o, d, b, r, out float t4)) best = Math.Min(best, t4);
-                }
-            }
-            point = Vector2.zero;
-            n = -d;
-            if (best > max) return false;
-            t = best;
-            Vector2 centroid = o + d * t;
-            point = Boundary(s, centroid);
-            n = (centroid - point).sqrMagnitude > 1e-12f ? (centroid - point).normalized : -d;
-            return true;
-        }
-
         internal static bool SegmentsCross(Vector2 a, Vector2 b, Vector2 c, Vector2 d)
         {
             float d1 = Cross(b - a, c - a), d2 = Cross(b - a, d - a), d3 = Cross(d - c, a - c), d4 = Cross(d - c, b - c);
@@ -373,9 +293,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         public PhysicsMaterial2D sharedMaterial { get; set; }
-        public float density { get; set; } = 1f;
-        public bool usedByEffector { get; set; }
-        public bool usedByComposite { get; set; }
 
         public float friction => sharedMaterial != null ? sharedMaterial.friction : 0.4f;
         public float bounciness => sharedMaterial != null ? sharedMaterial.bounciness : 0f;
@@ -411,19 +328,6 @@ namespace UnityEngine
         /// <summary>The nearest point of the shape; the point itself when inside.</summary>
         public Vector2 ClosestPoint(Vector2 position) => Geo.ClosestPoint(WorldShape(), position);
 
-        public bool IsTouching(Collider2D collider) => collider != null && Geo.Overlap(WorldShape(), collider.WorldShape());
-
-        public bool IsTouchingLayers(int layerMask = -1)
-        {
-            var s = WorldShape();
-            foreach (var c in Physics2D.colliders.ToArray())
-            {
-                if (c == this || !Physics2D.Live(c) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                if (Geo.Overlap(s, c.WorldShape())) return true;
-            }
-            return false;
-        }
-
         internal override void OnAttach() => Physics2D.colliders.Add(this);
 
         internal override void OnDetach() => Physics2D.colliders.Remove(this);
@@ -434,8 +338,6 @@ namespace UnityEngine
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
-        public bool autoTiling { get; set; }
 
         /// <summary>The four corners through the transform: position, z-rotation and scale all count.</summary>
         internal override Shape2D WorldShape()
@@ -457,100 +359,13 @@ namespace UnityEngine
         }
     }
 
-    public sealed class CapsuleCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = Vector2.one;
-        public CapsuleDirection2D direction { get; set; }
-
-        /// <summary>A 16-sided outline of the capsule.</summary>
-        internal override Shape2D WorldShape()
-        {
-            bool vertical = direction == CapsuleDirection2D.Vertical;
-            float r = (vertical ? size.x : size.y) * 0.5f;
-            float half = Math.Max(0f, (vertical ? size.y : size.x) * 0.5f - r);
-            var pts = new Vector2[16];
-            for (int i = 0; i < 16; i++)
-            {
-                float a = (i < 8 ? i : i - 1) * Mathf.PI / 7f;
-                Vector2 c = new Vector2((float)Math.Cos(a), (float)Math.Sin(a)) * r;
-                bool first = i < 8;
-                pts[i] = vertical
-                    ? Point(first ? c.x : -c.x, (first ? c.y : -c.y) + (first ? half : -half))
-                    : Point((first ? c.y : -c.y) + (first ? half : -half), first ? -c.x : c.x);
-            }
-            return Shape2D.Poly(pts);
-        }
-    }
-
-    public sealed class PolygonCollider2D : Collider2D
-    {
-        private readonly List<Vector2[]> paths = new List<Vector2[]>
-        {
-            new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) }
-        };
-
-        public bool autoTiling { get; set; }
-
-        public Vector2[] points
-        {
-            get => (Vector2[])paths[0].Clone();
-            set => paths[0] = value != null ? (Vector2[])value.Clone() : new Vector2[0];
-        }
-
-        public int pathCount
-        {
-            get => paths.Count;
-            set
-            {
-                while (paths.Count < value) paths.Add(new Vector2[0]);
-                if (value >= 1 && paths.Count > value) paths.RemoveRange(value, paths.Count - value);
-            }
-        }
-
-        public Vector2[] GetPath(int index) => (Vector2[])paths[index].Clone();
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            pathCount = Math.Max(pathCount, index + 1);
-            paths[index] = (Vector2[])points.Clone();
-        }
-
-        public int GetTotalPointCount()
-        {
-            int n = 0;
-            foreach (var p in paths) n += p.Length;
-            return n;
-        }
-
-        internal override void CopyFrom(Component source, Func<object, object> map)
-        {
-            base.CopyFrom(source, map);
-            var s = (PolygonCollider2D)source;
-            paths.Clear();
-            foreach (var p in s.paths) paths.Add((Vector2[])p.Clone());
-        }
-
-        /// <summary>The first path only.</summary>
-        internal override Shape2D WorldShape()
-        {
-            var src = paths[0].Length >= 3 ? paths[0] : new[] { Vector2.zero, Vector2.zero, Vector2.zero };
-            var pts = new Vector2[src.Length];
-            for (int i = 0; i < src.Length; i++) pts[i] = Point(src[i].x, src[i].y);
-            return Shape2D.Poly(pts);
-        }
-    }
-
     public struct ContactPoint2D
     {
         public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
-        public float separation { get; internal set; }
-        public float normalImpulse { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
     }
 
     /// <summary>Sent to OnCollisionEnter2D/Stay2D/Exit2D: collider is the other one, otherCollider the receiver's own.</summary>
@@ -561,22 +376,6 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
-        public bool enabled { get; internal set; } = true;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
-        public GameObject gameObject => transform?.gameObject;
-        public ContactPoint2D[] contacts => (ContactPoint2D[])contactList.Clone();
-        public int contactCount => contactList.Length;
-
-        public ContactPoint2D GetContact(int index) => contactList[index];
-
-        public int GetContacts(ContactPoint2D[] contacts)
-        {
-            int n = Math.Min(contacts.Length, contactList.Length);
-            Array.Copy(contactList, contacts, n);
-            return n;
-        }
     }
 
     public struct RaycastHit2D
@@ -587,10 +386,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public float fraction { get; set; }
         public Collider2D collider { get; set; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     /// <summary>
@@ -620,55 +415,18 @@ namespace UnityEngine
             }
         }
 
-        public bool isKinematic
-        {
-            get => type == RigidbodyType2D.Kinematic;
-            set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
-        }
-
         public bool simulated { get; set; } = true;
         public Vector2 velocity { get; set; }
-
-        public Vector2 linearVelocity
-        {
-            get => velocity;
-            set => velocity = value;
-        }
 
         public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
 
-        public float linearDamping
-        {
-            get => drag;
-            set => drag = value;
-        }
-
         public float angularDrag { get; set; } = 0.05f;
-
-        public float angularDamping
-        {
-            get => angularDrag;
-            set => angularDrag = value;
-        }
 
         public float gravityScale { get; set; } = 1f;
         public float inertia { get; set; } = 1f;
-        public bool useAutoMass { get; set; }
-        public bool useFullKinematicContacts { get; set; }
-        public Vector2 centerOfMass { get; set; }
         public RigidbodyConstraints2D constraints { get; set; }
-        public RigidbodyInterpolation2D interpolation { get; set; }
-        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
-        public PhysicsMaterial2D sharedMaterial { get; set; }
-
-        public bool freezeRotation
-        {
-            get => (constraints & RigidbodyConstraints2D.FreezeRotation) != 0;
-            set => constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation;
-        }
 
         public Vector2 position
         {
@@ -676,107 +434,9 @@ namespace UnityEngine
             set => transform.position = new Vector3(value.x, value.y, transform.position.z);
         }
 
-        /// <summary>Degrees about z.</summary>
-        public float rotation
-        {
-            get => transform.eulerAngles.z;
-            set => transform.rotation = Quaternion.Euler(0f, 0f, value);
-        }
-
-        public Vector2 worldCenterOfMass => position + centerOfMass;
-
         internal override void OnAttach() => Physics2D.bodies.Add(this);
 
         internal override void OnDetach() => Physics2D.bodies.Remove(this);
-
-        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
-
-        public void AddForce(Vector2 force, ForceMode2D mode)
-        {
-            if (type != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) velocity += force / Math.Max(1e-4f, mass);
-            else this.force += force;
-        }
-
-        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force) =>
-            AddForce(transform.TransformDirection(relativeForce), mode);
-
-        public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
-        {
-            AddForce(force, mode);
-            AddTorque(Geo.Cross(position - worldCenterOfMass, force) * Mathf.Rad2Deg, mode);
-        }
-
-        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (type != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) angularVelocity += torque / Math.Max(1e-4f, inertia);
-            else this.torque += torque;
-        }
-
-        /// <summary>Applied at the next physics step.</summary>
-        public void MovePosition(Vector2 position) => movePosition = position;
-
-        public void MoveRotation(float angle) => moveRotation = angle;
-
-        public void MoveRotation(Quaternion rotation) => moveRotation = rotation.eulerAngles.z;
-
-        public bool IsAwake() => true;
-
-        public bool IsSleeping() => false;
-
-        public void Sleep()
-        {
-        }
-
-        public void WakeUp()
-        {
-        }
-
-        public Vector2 GetPoint(Vector2 point) => transform.InverseTransformPoint(point);
-
-        public Vector2 GetRelativePoint(Vector2 relativePoint) => transform.TransformPoint(relativePoint);
-
-        public Vector2 GetPointVelocity(Vector2 point) => velocity;
-
-        public int attachedColliderCount => GetAttachedColliders(new List<Collider2D>());
-
-        public int GetAttachedColliders(List<Collider2D> results)
-        {
-            results.Clear();
-            foreach (var c in Physics2D.colliders)
-            {
-                if (!c.destroyed && c.attachedRigidbody == this) results.Add(c);
-            }
-            return results.Count;
-        }
-
-        public bool IsTouching(Collider2D collider)
-        {
-            foreach (var c in Physics2D.colliders.ToArray())
-            {
-                if (!c.destroyed && c.attachedRigidbody == this && c.IsTouching(collider)) return true;
-            }
-            return false;
-        }
-
-        public bool IsTouchingLayers(int layerMask = -1)
-        {
-            foreach (var c in Physics2D.colliders.ToArray())
-            {
-                if (!c.destroyed && c.attachedRigidbody == this && c.IsTouchingLayers(layerMask)) return true;
-            }
-            return false;
-        }
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            foreach (var c in Physics2D.colliders.ToArray())
-            {
-                if (!c.destroyed && c.attachedRigidbody == this && c.OverlapPoint(point)) return true;
-            }
-            return false;
-        }
     }
 
     /// <summary>
@@ -786,9 +446,7 @@ namespace UnityEngine
     /// </summary>
     public static class Physics2D
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
@@ -801,9 +459,6 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
         public static bool autoSimulation { get; set; } = true;
-        public static bool callbacksOnDisable { get; set; } = true;
-        public static int velocityIterations { get; set; } = 8;
-        public static int positionIterations { get; set; } = 3;
 
         internal static bool Live(Collider2D c)
         {
@@ -819,15 +474,6 @@ namespace UnityEngine
         {
             colliders.RemoveAll(c => c.destroyed);
             bodies.RemoveAll(b => b.destroyed);
-        }
-
-        // ---- rays ----
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            var hits = RaycastAll(origin, direction, distance, layerMask);
-            return hits.Length > 0 ? hits[0] : default;
         }
 
         /// <summary>Every collider the ray crosses, nearest first.</summary>
@@ -857,119 +503,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers) => Fill(RaycastAll(origin, direction, distance, layerMask), results);
-
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
-            Raycast(start, end - start, (end - start).magnitude, layerMask);
-
-        public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
-            RaycastAll(start, end - start, (end - start).magnitude, layerMask);
-
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            var hits = CircleCastAll(origin, radius, direction, distance, layerMask);
-            return hits.Length > 0 ? hits[0] : default;
-        }
-
-        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            var list = new List<RaycastHit2D>();
-            Vector2 d = direction.sqrMagnitude > 1e-12f ? direction.normalized : Vector2.zero;
-            foreach (var c in colliders.ToArray())
-            {
-                if (!Eligible(c, layerMask)) continue;
-                var s = c.WorldShape();
-                bool hit;
-                float t;
-                Vector2 p, n;
-                if (d == Vector2.zero)
-                {
-                    hit = Geo.Distance(s, origin) <= radius;
-                    t = 0f;
-                    p = Geo.ClosestPoint(s, origin);
-                    n = Vector2.up;
-                }
-                else hit = Geo.Sweep(s, origin, radius, d, distance, out t, out p, out n);
-                if (!hit) continue;
-                list.Add(new RaycastHit2D
-                {
-                    collider = c,
-                    point = p,
-                    centroid = origin + d * t,
-                    normal = n,
-                    distance = t,
-                    fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance
-                });
-            }
-            Sort(list);
-            return list.ToArray();
-        }
-
-        public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Fill(CircleCastAll(origin, radius, direction, distance, layerMask), results);
-
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers)
-        {
-            var hits = BoxCastAll(origin, size, angle, direction, distance, layerMask);
-            return hits.Length > 0 ? hits[0] : default;
-        }
-
-        /// <summary>Sweeps the box in steps of a quarter of its smaller side, then narrows each first touch down.</summary>
-        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            var list = new List<RaycastHit2D>();
-            Vector2 d = direction.sqrMagnitude > 1e-12f ? direction.normalized : Vector2.zero;
-            float max = float.IsInfinity(distance) ? 1000f : Math.Max(0f, distance);
-            float step = Math.Max(0.01f, Math.Min(Math.Abs(size.x), Math.Abs(size.y)) * 0.25f);
-            foreach (var c in colliders.ToArray())
-            {
-                if (!Eligible(c, layerMask)) continue;
-                var s = c.WorldShape();
-                float found = -1f;
-                float prev = 0f;
-                for (float t = 0f; ; t = Math.Min(max, t + step))
-                {
-                    if (Geo.Overlap(Box(origin + d * t, size, angle), s))
-                    {
-                        float lo = prev, hi = t;
-                        if (t > 0f)
-                        {
-                            for (int i = 0; i < 12; i++)
-                            {
-                                float mid = (lo + hi) * 0.5f;
-                                if (Geo.Overlap(Box(origin + d * mid, size, angle), s)) hi = mid;
-                                else lo = mid;
-                            }
-                        }
-                        found = t > 0f ? hi : 0f;
-                        break;
-                    }
-                    prev = t;
-                    if (t >= max || d == Vector2.zero) break;
-                }
-                if (found < 0f) continue;
-                Vector2 centroid = origin + d * found;
-                Vector2 p = Geo.ClosestPoint(s, centroid);
-                list.Add(new RaycastHit2D
-                {
-                    collider = c,
-                    point = p,
-                    centroid = centroid,
-                    normal = (centroid - p).sqrMagnitude > 1e-12f ? (centroid - p).normalized : -d,
-                    distance = found,
-                    fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : found / distance
-                });
-            }
-            Sort(list);
-            return list.ToArray();
-        }
-
         private static void Sort(List<RaycastHit2D> list)
         {
             // A stable sort keeps equal distances in collider order.
@@ -977,112 +510,6 @@ namespace UnityEngine
             for (int i = 0; i < list.Count; i++) keyed.Add(new KeyValuePair<int, RaycastHit2D>(i, list[i]));
             keyed.Sort((a, b) => a.Value.distance != b.Value.distance ? a.Value.distance.CompareTo(b.Value.distance) : a.Key.CompareTo(b.Key));
             for (int i = 0; i < list.Count; i++) list[i] = keyed[i].Value;
-        }
-
-        private static int Fill<T>(T[] found, T[] results)
-        {
-            int n = Math.Min(found.Length, results.Length);
-            Array.Copy(found, results, n);
-            return n;
-        }
-
-        // ---- overlaps ----
-
-        private static Collider2D[] OverlapAll(Shape2D s, int layerMask)
-        {
-            var list = new List<Collider2D>();
-            foreach (var c in colliders.ToArray())
-            {
-                if (Eligible(c, layerMask) && Geo.Overlap(s, c.WorldShape())) list.Add(c);
-            }
-            return list.ToArray();
-        }
-
-        private static Shape2D Box(Vector2 center, Vector2 size, float angle)
-        {
-            Quaternion q = Quaternion.Euler(0f, 0f, angle);
-            float hx = Math.Abs(size.x) * 0.5f, hy = Math.Abs(size.y) * 0.5f;
-            Vector2 P(float x, float y) => center + (Vector2)(q * new Vector3(x, y, 0f));
-            return Shape2D.Poly(new[] { P(-hx, -hy), P(hx, -hy), P(hx, hy), P(-hx, hy) });
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var all = OverlapPointAll(point, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var list = new List<Collider2D>();
-            foreach (var c in colliders.ToArray())
-            {
-                if (Eligible(c, layerMask) && Geo.Contains(c.WorldShape(), point)) list.Add(c);
-            }
-            return list.ToArray();
-        }
-
-        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
-            Fill(OverlapPointAll(point, layerMask), results);
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var all = OverlapCircleAll(point, radius, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            OverlapAll(Shape2D.Circle(point, radius), layerMask);
-
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
-            Fill(OverlapCircleAll(point, radius, layerMask), results);
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        {
-            var all = OverlapBoxAll(point, size, angle, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            OverlapAll(Box(point, size, angle), layerMask);
-
-        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
-            Fill(OverlapBoxAll(point, size, angle, layerMask), results);
-
-        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers)
-        {
-            var all = OverlapAreaAll(pointA, pointB, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers) =>
-            OverlapAll(Box((pointA + pointB) * 0.5f, pointB - pointA, 0f), layerMask);
-
-        public static Collider2D OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle,
-            int layerMask = DefaultRaycastLayers) => OverlapBox(point, size, angle, layerMask);
-
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) =>
-            ignoredPairs.Contains(Key(collider1, collider2));
-
-        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
-        {
-            if (collider1 == null || collider2 == null) return;
-            if (ignore) ignoredPairs.Add(Key(collider1, collider2));
-            else ignoredPairs.Remove(Key(collider1, collider2));
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1 & 31, layer2 & 31];
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            ignoredLayers[layer1 & 31, layer2 & 31] = ignore;
-            ignoredLayers[layer2 & 31, layer1 & 31] = ignore;
-        }
-
-        public static void SyncTransforms()
-        {
         }
 
         private static long Key(Collider2D a, Collider2D b)

@@ -128,14 +128,6 @@ namespace UnityEngine
             created[newName] = m + 1;
         }
 
-        internal static IEnumerable<GameObject> LiveObjects()
-        {
-            foreach (var g in objects.ToArray())
-            {
-                if (!g.destroyed) yield return g;
-            }
-        }
-
         internal static void KeepOnReset(Object target)
         {
             GameObject g = target as GameObject ?? (target as Component)?.gameObject;
@@ -516,16 +508,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine, string methodName)
-        {
-            foreach (var c in coroutines.ToArray())
-            {
-                if (c.done || c.owner != owner) continue;
-                if ((co != null && c == co) || (routine != null && c.routine == routine) || (methodName != null && c.methodName == methodName))
-                    Finish(c, false);
-            }
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (var c in coroutines.ToArray())
@@ -673,28 +655,6 @@ namespace UnityEngine
             internal bool cancelled;
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            invokes.Add(new InvokeTimer { owner = owner, method = method, due = Time.now + Math.Max(0f, time), repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            foreach (var i in invokes)
-            {
-                if (i.owner == owner && (method == null || i.method == method)) i.cancelled = true;
-            }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            foreach (var i in invokes)
-            {
-                if (!i.cancelled && i.owner == owner && (method == null || i.method == method)) return true;
-            }
-            return false;
-        }
-
         private static void RunInvokes()
         {
             foreach (var i in invokes.ToArray())
@@ -705,118 +665,6 @@ namespace UnityEngine
                 else i.cancelled = true;
                 CallByName(i.owner, i.method);
             }
-        }
-
-        // ---- Instantiate ----
-
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
-        {
-            if ((object)original == null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null) return original.CloneObject();
-
-            var map = new Dictionary<Object, Object>();
-            var pairs = new List<KeyValuePair<Component, Component>>();
-            GameObject copy = CloneTree(source, map, pairs);
-            copy.name = source.name + "(Clone)";
-            foreach (var p in pairs) p.Value.CopyFrom(p.Key, v => v is Object o && map.TryGetValue(o, out var m) ? m : v);
-            foreach (var p in pairs) p.Value.OnAttach();
-
-            var t = copy.transform;
-            if (position.HasValue)
-            {
-                if (parent != null) t.SetParent(parent, false);
-                t.position = position.Value;
-                t.rotation = rotation ?? Quaternion.identity;
-            }
-            else if (parent != null) t.SetParent(parent, worldPositionStays);
-
-            copy.activeFlag = source.activeFlag;
-            if (copy.activeInHierarchy) ActiveChanged(copy, false);
-            if (original is GameObject) return copy;
-            return map.TryGetValue(original, out var result) ? result : null;
-        }
-
-        private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
-        {
-            var copy = new GameObject(source.name) { layer = source.layer, tag = source.tag, hideFlags = source.hideFlags };
-            // Built inactive so that no script wakes before every field is copied.
-            copy.activeFlag = false;
-            map[source] = copy;
-            var st = source.transform;
-            if (st is RectTransform && !(copy.transform is RectTransform)) copy.ReplaceTransform(new RectTransform());
-            var ct = copy.transform;
-            ct.localPosition = st.localPosition;
-            ct.localRotation = st.localRotation;
-            ct.localScale = st.localScale;
-            if (st is RectTransform sr && ct is RectTransform cr)
-            {
-                cr.anchorMin = sr.anchorMin;
-                cr.anchorMax = sr.anchorMax;
-                cr.pivot = sr.pivot;
-                cr.sizeDelta = sr.sizeDelta;
-            }
-            map[st] = ct;
-            foreach (var c in source.components)
-            {
-                if (c is Transform || c.destroyed) continue;
-                var n = (Component)Activator.CreateInstance(c.GetType(), true);
-                n.go = copy;
-                if (c is Behaviour b) ((Behaviour)n).enabledFlag = b.enabledFlag;
-                copy.components.Add(n);
-                map[c] = n;
-                pairs.Add(new KeyValuePair<Component, Component>(c, n));
-            }
-            foreach (var child in st.children.ToArray())
-            {
-                if (child.destroyed) continue;
-                var cc = CloneTree(child.go, map, pairs);
-                cc.activeFlag = child.go.activeFlag;
-                cc.transform.parentRef = ct;
-                ct.children.Add(cc.transform);
-            }
-            return copy;
-        }
-
-        /// <summary>
-        /// Field copy for Instantiate. Engine types copy every field; scripts copy what Unity serializes (public or
-        /// [SerializeField], not readonly, no delegates), references into the cloned tree mapped to their copies.
-        /// </summary>
-        internal static void CopyFields(Component source, Component target, Func<object, object> map)
-        {
-            for (var k = source.GetType(); k != null && k != typeof(MonoBehaviour) && k != typeof(Behaviour) && k != typeof(Component); k = k.BaseType)
-            {
-                bool engine = k.Namespace != null && (k.Namespace.StartsWith("UnityEngine") || k.Namespace.StartsWith("TMPro"));
-                foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!engine)
-                    {
-                        if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                        if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    }
-                    f.SetValue(target, CopyValue(f.GetValue(source), map));
-                }
-            }
-        }
-
-        private static object CopyValue(object value, Func<object, object> map)
-        {
-            if (value == null) return null;
-            if (value is Object) return map(value);
-            if (value is Array arr)
-            {
-                var copy = (Array)arr.Clone();
-                for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(arr.GetValue(i), map), i);
-                return copy;
-            }
-            var t = value.GetType();
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                var list = (IList)Activator.CreateInstance(t);
-                foreach (var item in (IList)value) list.Add(CopyValue(item, map));
-                return list;
-            }
-            return value;
         }
     }
 
@@ -842,67 +690,6 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A yield that waits while keepWaiting is true (checked once a frame, after Update).</summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext() => keepWaiting;
-
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float until = -1f;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup + 1e-5f < until) return true;
-                until = -1f;
-                return false;
-            }
-        }
-    }
-
     /// <summary>A running routine of a MonoBehaviour; yielding it waits until it ends.</summary>
     public sealed class Coroutine : YieldInstruction
     {
@@ -918,7 +705,6 @@ namespace UnityEngine
 
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal readonly List<Coroutine> waiters = new List<Coroutine>();
         internal bool done;

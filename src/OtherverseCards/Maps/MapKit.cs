@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using BepInEx.Configuration;
 using BepInEx.Logging;
+using OtherverseCards.Core;
 using OtherverseCards.Terrain;
+using OtherverseCards.Util;
 using UnityEngine;
 
 namespace OtherverseCards.Maps;
@@ -39,27 +40,16 @@ internal static class MapKit
         Loaded.Clear();
         try
         {
-            Type[] types;
-            try { types = typeof(MapKit).Assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types; }
             var found = new List<Type>();
-            foreach (var t in types)
-                if (t != null && t.IsDefined(typeof(MapKitDataAttribute), false)) found.Add(t);
+            foreach (var t in typeof(MapKit).Assembly.GetTypes())
+                if (t.IsDefined(typeof(MapKitDataAttribute), false)) found.Add(t);
             found.Sort((x, y) => string.CompareOrdinal(x.FullName, y.FullName));
             foreach (var t in found)
             {
                 try
                 {
-                    var build = t.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public,
-                        null, Type.EmptyTypes, null);
-                    if (build == null || build.ReturnType != typeof(MapKitMap))
-                    {
-                        log?.LogWarning("[" + name + "] map kit: " + t.Name + " has no static MapKitMap Build(); skipped.");
-                        continue;
-                    }
-                    var map = (MapKitMap)build.Invoke(null, null);
-                    if (map == null || string.IsNullOrEmpty(map.Id)) throw new InvalidDataException("no map or no Id");
-                    Loaded.Add(map);
+                    var build = t.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                    Loaded.Add((MapKitMap)build.Invoke(null, null));
                 }
                 catch (Exception e)
                 {
@@ -75,21 +65,12 @@ internal static class MapKit
     /// <summary>Registers every built map with the game under its Id and Name.</summary>
     internal static void Start()
     {
-        var mm = MapManager.instance;
-        if (mm == null)
-        {
-            Log?.LogWarning("[" + Name + "] map kit: no MapManager; maps not registered.");
-            return;
-        }
         foreach (var map in Loaded)
         {
-            try
-            {
-                var m = map;
-                mm.RegisterMap(m.Id, m.Name, root => Load(m, root));
-            }
-            catch (Exception e) { Log?.LogWarning("[" + Name + "] map kit: " + map.Name + " not registered: " + e.Message); }
+            var m = map;
+            MapManager.instance.RegisterMap(m.Id, m.Name, root => Load(m, root));
         }
+        Log?.LogInfo("[" + Name + "] map kit: " + Loaded.Count + " map(s) registered.");
     }
 
     /// <summary>Builds the map's objects under the game's map object.</summary>
@@ -128,7 +109,7 @@ internal static class MapKit
         if (p.Kind == MapKitKind.GroundCircle)
         {
             go.AddComponent<CircleCollider2D>().radius = 0.5f;
-            sr.sprite = Disc;
+            sr.sprite = Visuals.DotSprite;
             sr.color = GroundTint;
         }
         else
@@ -152,7 +133,8 @@ internal static class MapKit
 
     private static void BuildLayer(MapKitMap m, MapKitLayer l, Transform root, Transform[] pieces)
     {
-        var sprite = l.Kind == MapKitLayerKind.Base ? null : Art(m.Key, l.File);
+        // Layer art: Assets/<Key>/<File>.png beside the plug-in DLL.
+        var sprite = l.Kind == MapKitLayerKind.Base ? null : Fx.Sprite(m.Key + "/" + l.File);
         var go = new GameObject("OV_Layer_" + (l.File ?? "base"));
         var sr = go.AddComponent<SpriteRenderer>();
         sr.sprite = sprite != null ? sprite : CarveGfx.Square;
@@ -204,91 +186,10 @@ internal static class MapKit
         return go;
     }
 
-    /// <summary>
-    /// The camera's half height is 20 at a 1080 px viewport (the game's own size), scaled by the
-    /// map's ViewportPx, and raised if a piece, key or spawn would still lie outside the view.
-    /// </summary>
+    /// <summary>The camera's half height is 20 at a 1080 px viewport (the game's own size), scaled by the map's ViewportPx.</summary>
     private static void FitCamera(MapKitMap m)
     {
-        var cam = Camera.main;
-        if (cam == null) return;
-        float aspect = cam.aspect > 0f ? cam.aspect : 16f / 9f;
-        Vector2 c = cam.transform.position;
-        float size = m.ViewportPx > 0 ? 20f * m.ViewportPx / 1080f : 20f;
-        float need = 0f;
-        void Fit(float x, float y, float w, float h, float rot)
-        {
-            float r = rot * Mathf.Deg2Rad, cos = Mathf.Abs(Mathf.Cos(r)), sin = Mathf.Abs(Mathf.Sin(r));
-            float hx = (Mathf.Abs(w) * cos + Mathf.Abs(h) * sin) * 0.5f, hy = (Mathf.Abs(w) * sin + Mathf.Abs(h) * cos) * 0.5f;
-            need = Mathf.Max(need, Mathf.Abs(y - c.y) + hy, (Mathf.Abs(x - c.x) + hx) / aspect);
-        }
-        foreach (var p in m.Pieces)
-        {
-            Fit(p.X, p.Y, p.W, p.H, p.Rot);
-            if (p.Keys != null) foreach (var k in p.Keys) Fit(k.X, k.Y, k.W, k.H, k.Rot);
-        }
-        // A player (radius 0.5) standing at a spawn.
-        foreach (var s in m.Spawns) Fit(s.X, s.Y, 1f, 1f, 0f);
-        cam.orthographicSize = Mathf.Max(size, need);
-    }
-
-    // Layer art: Assets/<Key>/<File>.png beside the plug-in DLL, loaded once (misses cached too).
-    private static readonly Dictionary<string, Sprite> art = new Dictionary<string, Sprite>();
-
-    private static Sprite Art(string key, string file)
-    {
-        if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(file)) return null;
-        string dir = Path.GetDirectoryName(typeof(Plugin).Assembly.Location);
-        if (string.IsNullOrEmpty(dir)) return null;
-        string path = Path.Combine(dir, "Assets", key, file + ".png");
-        if (art.TryGetValue(path, out var s)) return s;
-        s = null;
-        try
-        {
-            if (File.Exists(path))
-            {
-                var tex = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                if (tex.LoadImage(File.ReadAllBytes(path)))
-                {
-                    tex.name = key + "/" + file;
-                    tex.hideFlags = HideFlags.HideAndDontSave;
-                    s = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f, 0, SpriteMeshType.FullRect);
-                    s.name = key + "/" + file;
-                    s.hideFlags = HideFlags.HideAndDontSave;
-                }
-            }
-        }
-        catch (Exception e) { Log?.LogWarning("[" + Name + "] map kit: " + path + " unreadable: " + e.Message); s = null; }
-        art[path] = s;
-        return s;
-    }
-
-    private static Sprite disc;
-
-    /// <summary>A white disc one unit across, for round ground.</summary>
-    private static Sprite Disc
-    {
-        get
-        {
-            if (disc == null)
-            {
-                const int n = 32;
-                var px = new Color32[n * n];
-                for (int y = 0; y < n; y++)
-                    for (int x = 0; x < n; x++)
-                    {
-                        float dx = x + 0.5f - n / 2f, dy = y + 0.5f - n / 2f;
-                        px[y * n + x] = dx * dx + dy * dy <= n * n / 4f ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 0);
-                    }
-                var tex = new Texture2D(n, n, TextureFormat.RGBA32, false) { name = "OV_disc", hideFlags = HideFlags.HideAndDontSave };
-                tex.SetPixels32(px);
-                tex.Apply(false, true);
-                disc = Sprite.Create(tex, new Rect(0, 0, n, n), new Vector2(0.5f, 0.5f), n, 0, SpriteMeshType.FullRect);
-                disc.name = "OV_disc";
-                disc.hideFlags = HideFlags.HideAndDontSave;
-            }
-            return disc;
-        }
+        Camera.main.orthographicSize = 20f * m.ViewportPx / 1080f;
     }
 }
 

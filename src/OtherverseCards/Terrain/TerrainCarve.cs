@@ -96,7 +96,7 @@ namespace OtherverseCards.Terrain
                     Vector2 local = offset - half + new Vector2((i + 0.5f) * cw, (j + 0.5f) * ch);
                     Vector2 world = t.TransformPoint(local);
                     if (round && (world - worldCenter).sqrMagnitude > worldR * worldR) continue;
-                    if (SqrDistanceToSegment(world, a, b) <= radius * radius) removed++;
+                    if (Core.Bullets.DistanceToSegment(world, a, b) <= radius) removed++;
                     else { keep[j * nx + i] = true; kept++; }
                 }
             if (removed == 0) return false;
@@ -162,14 +162,6 @@ namespace OtherverseCards.Terrain
                 if (mask != null) CarveGfx.CloneMask(mask, tile, CarveGfx.Square, true);
             }
             return true;
-        }
-
-        private static float SqrDistanceToSegment(Vector2 p, Vector2 a, Vector2 b)
-        {
-            Vector2 ab = b - a;
-            float len = ab.sqrMagnitude;
-            float f = len > 1e-8f ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / len) : 0f;
-            return (p - (a + ab * f)).sqrMagnitude;
         }
     }
 
