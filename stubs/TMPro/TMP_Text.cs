@@ -1,6 +1,5 @@
 // Stand-in for TextMesh Pro (TMPro): text components as data, measured plainly from font size and character count.
 using System;
-using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,20 +8,15 @@ namespace TMPro
 {
     public enum TextOverflowModes
     {
-        Ellipsis    }
-
-    public enum TextWrappingModes
-    {
-        NoWrap,
-        Normal,
-        PreserveWhitespace    }
+        Ellipsis
+    }
 
     /// <summary>
     /// Text as data. GetPreferredValues measures plainly: rich-text tags are dropped, each character is 0.55 x
     /// fontSize wide, each line 1.2 x fontSize high, and lines wrap at word boundaries at the given width when word
     /// wrapping is on (a word longer than a line is broken). Margins are not included.
     /// </summary>
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         public const float CharWidth = 0.55f;
         public const float LineHeight = 1.2f;
@@ -30,16 +24,11 @@ namespace TMPro
         private static readonly Regex Tags = new Regex("<[^<>]*>");
 
         private string textValue = "";
-        private TextWrappingModes wrapping = TextWrappingModes.Normal;
 
         public string text
         {
             get => textValue;
-            set
-            {
-                textValue = value ?? "";
-                havePropertiesChanged = true;
-            }
+            set => textValue = value ?? "";
         }
 
         public float fontSize { get; set; } = 36f;
@@ -47,27 +36,19 @@ namespace TMPro
         public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
         public TextOverflowModes overflowMode { get; set; }
-        public Vector4 margin { get; set; }
-        public bool richText { get; set; } = true;
-        public bool havePropertiesChanged { get; set; }
+        public Vector4 margin { get; }
+        public bool enableWordWrapping { get; set; } = true;
 
-        public bool enableWordWrapping
-        {
-            get => wrapping == TextWrappingModes.Normal || wrapping == TextWrappingModes.PreserveWhitespace;
-            set => wrapping = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
-        }
+        public Vector2 GetPreferredValues(string text, float width, float height) => Measure(text, width);
 
-        public Vector2 GetPreferredValues(string text, float width, float height) => Measure(text, width, out _);
-
-        private string Plain(string s)
+        private static string Plain(string s)
         {
             s = (s ?? "").Replace("\r", "").Replace("<br>", "\n");
-            return richText ? Tags.Replace(s, "") : s;
+            return Tags.Replace(s, "");
         }
 
-        private Vector2 Measure(string s, float width, out int lineCount)
+        private Vector2 Measure(string s, float width)
         {
-            lineCount = 0;
             string plain = Plain(s);
             if (plain.Length == 0) return Vector2.zero;
             float cw = CharWidth * fontSize, lh = LineHeight * fontSize;
@@ -107,7 +88,6 @@ namespace TMPro
                 }
                 widest = Math.Max(widest, Math.Max(cur, 0));
             }
-            lineCount = lines;
             return new Vector2(widest * cw, lines * lh);
         }
     }

@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Time, Random, Debug, Application, Screen, LayerMask, attributes, enums.
+// Stand-in for the Unity engine (UnityEngine): Time, Random, Debug, HideFlags, UnityException.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -8,22 +7,12 @@ namespace UnityEngine
     public static class Time
     {
         internal static double now;
-        internal static double unscaledNow;
-        private static float scale = 1f;
 
         public static float time => (float)now;
-        public static float unscaledTime => (float)unscaledNow;
+        public static float unscaledTime => (float)now;
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; internal set; } = 0.02f;
         public static int frameCount { get; internal set; }
-        public static bool inFixedTimeStep { get; internal set; }
-
-        public static float timeScale
-        {
-            get => scale;
-            set => scale = Math.Max(0f, value);
-        }
     }
 
     /// <summary>Seeded, so a run repeats itself.</summary>
@@ -75,27 +64,8 @@ namespace UnityEngine
 
     public class UnityException : Exception
     {
-
         public UnityException(string message) : base(message)
         {
-        }
-    }
-
-    public class ScriptableObject : Object
-    {
-    }
-
-    /// <summary>AddComponent adds the named components first when they are missing.</summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
-
-        public RequireComponent(Type requiredComponent)
-        {
-            m_Type0 = requiredComponent;
         }
     }
 }

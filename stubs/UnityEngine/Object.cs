@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -58,19 +57,19 @@ namespace UnityEngine
 
         public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
-        /// <summary>At the end of the frame, or once t seconds of game time have passed.</summary>
-        public static void Destroy(Object obj, float t = 0f) => World.QueueDestroy(obj, t);
+        /// <summary>At the end of the frame.</summary>
+        public static void Destroy(Object obj) => World.QueueDestroy(obj);
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => World.DestroyNow(obj);
+        public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target) => World.KeepOnReset(target);
 
-        public static T[] FindObjectsOfType<T>() where T : Object => World.FindAll<T>(false);
+        public static T[] FindObjectsOfType<T>() where T : Object => World.FindAll<T>().ToArray();
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            var all = World.FindAll(typeof(T), false);
-            return all.Count > 0 ? (T)all[0] : null;
+            var all = World.FindAll<T>();
+            return all.Count > 0 ? all[0] : null;
         }
     }
 
@@ -146,26 +145,15 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (destroyed || componentType == null) return null;
-            if (typeof(Transform).IsAssignableFrom(componentType))
+            if (componentType == typeof(RectTransform))
             {
-                if (componentType == typeof(RectTransform) && !(transformRef is RectTransform))
-                {
-                    ReplaceTransform(new RectTransform());
-                    return transformRef;
-                }
-                return componentType.IsInstanceOfType(transformRef) ? transformRef : null;
+                if (!(transformRef is RectTransform)) ReplaceTransform(new RectTransform());
+                return transformRef;
             }
             if (componentType.IsAbstract || !typeof(Component).IsAssignableFrom(componentType))
             {
                 Debug.LogError("AddComponent: cannot add " + componentType.FullName);
                 return null;
-            }
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponent(rt);
-                }
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.go = this;
@@ -196,17 +184,11 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
-            GetComponents(list);
-            return list.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
             foreach (var c in components)
             {
-                if (c is T t && !c.destroyed) results.Add(t);
+                if (c is T t && !c.destroyed) list.Add(t);
             }
+            return list.ToArray();
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -281,7 +263,7 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Called when the component's object becomes active in the hierarchy (scripts get Awake/OnEnable instead).</summary>
+        /// <summary>Called when the component's object becomes active in the hierarchy (scripts get Awake instead).</summary>
         internal virtual void OnActivated()
         {
         }
@@ -315,21 +297,15 @@ namespace UnityEngine
                 if (enabledFlag == value) return;
                 enabledFlag = value;
                 if (this is MonoBehaviour mb) World.Refresh(mb);
-                else OnEnabledChanged();
             }
         }
 
         public bool isActiveAndEnabled => enabledFlag && !destroyed && go != null && go.activeInHierarchy;
-
-        /// <summary>Engine behaviours that react to their enabled flag override this.</summary>
-        internal virtual void OnEnabledChanged()
-        {
-        }
     }
 
     /// <summary>
-    /// Script base: Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable and OnDestroy are found by
-    /// name on the most derived type (any visibility) and called by the world.
+    /// Script base: Awake, Start, FixedUpdate, Update, LateUpdate, OnDisable and OnDestroy are found by name on the
+    /// most derived type (any visibility) and called by the world.
     /// </summary>
     public class MonoBehaviour : Behaviour
     {

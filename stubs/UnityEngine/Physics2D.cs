@@ -4,27 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-
-    public enum RigidbodyType2D
-    {
-        Kinematic,
-        Static
-    }
-
-    [Flags]
-    public enum RigidbodyConstraints2D
-    {
-        FreezePositionX = 1,
-        FreezePositionY = 2,
-        FreezeRotation = 4    }
-
-    public sealed class PhysicsMaterial2D : Object
-    {
-
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
-    }
-
     /// <summary>A collider's shape in world space: a circle, or a closed polygon (boxes are four-point polygons).</summary>
     internal struct Shape2D
     {
@@ -65,8 +44,8 @@ namespace UnityEngine
     {
         internal static float Cross(Vector2 a, Vector2 b) => a.x * b.y - a.y * b.x;
 
-        internal static bool BoxesOverlap(Shape2D a, Shape2D b, float margin = 0f) =>
-            a.min.x <= b.max.x + margin && b.min.x <= a.max.x + margin && a.min.y <= b.max.y + margin && b.min.y <= a.max.y + margin;
+        internal static bool BoxesOverlap(Shape2D a, Shape2D b) =>
+            a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y;
 
         internal static bool Contains(Shape2D s, Vector2 q)
         {
@@ -113,8 +92,6 @@ namespace UnityEngine
             return best;
         }
 
-        internal static float Distance(Shape2D s, Vector2 q) => Contains(s, q) ? 0f : (Boundary(s, q) - q).magnitude;
-
         internal static Vector2 ClosestPoint(Shape2D s, Vector2 q) => Contains(s, q) ? q : Boundary(s, q);
 
         internal static Vector2 Outward(Shape2D s, Vector2 a, Vector2 b)
@@ -154,7 +131,7 @@ namespace UnityEngine
         {
             t = 0f;
             n = -d;
-            if (Contains(s, o)) return Physics2D.queriesStartInColliders;
+            if (Contains(s, o)) return true;
             if (s.isCircle)
             {
                 if (!RayCircle(o, d, s.c, s.r, out t) || t > max) return false;
@@ -174,36 +151,6 @@ namespace UnityEngine
             if (Vector2.Dot(n, d) > 0f) n = -n;
             t = best;
             return true;
-        }
-
-        internal static bool SegmentsCross(Vector2 a, Vector2 b, Vector2 c, Vector2 d)
-        {
-            float d1 = Cross(b - a, c - a), d2 = Cross(b - a, d - a), d3 = Cross(d - c, a - c), d4 = Cross(d - c, b - c);
-            return ((d1 > 0f) != (d2 > 0f)) && ((d3 > 0f) != (d4 > 0f));
-        }
-
-        internal static bool Overlap(Shape2D a, Shape2D b)
-        {
-            if (!BoxesOverlap(a, b)) return false;
-            if (a.isCircle && b.isCircle) return (a.c - b.c).sqrMagnitude <= (a.r + b.r) * (a.r + b.r);
-            if (a.isCircle) return Distance(b, a.c) <= a.r;
-            if (b.isCircle) return Distance(a, b.c) <= b.r;
-            foreach (var q in a.p)
-            {
-                if (Contains(b, q)) return true;
-            }
-            foreach (var q in b.p)
-            {
-                if (Contains(a, q)) return true;
-            }
-            for (int i = 0, j = a.p.Length - 1; i < a.p.Length; j = i++)
-            {
-                for (int k = 0, l = b.p.Length - 1; k < b.p.Length; l = k++)
-                {
-                    if (SegmentsCross(a.p[j], a.p[i], b.p[l], b.p[k])) return true;
-                }
-            }
-            return false;
         }
 
         /// <summary>How far, and along which unit normal (from o towards m), m must move to leave o.</summary>
@@ -290,12 +237,8 @@ namespace UnityEngine
 
     public abstract class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
-
-        public float friction => sharedMaterial != null ? sharedMaterial.friction : 0.4f;
-        public float bounciness => sharedMaterial != null ? sharedMaterial.bounciness : 0f;
+        public bool isTrigger { get; }
+        public Vector2 offset { get; }
 
         /// <summary>The Rigidbody2D on this object or the nearest parent.</summary>
         public Rigidbody2D attachedRigidbody
@@ -359,80 +302,24 @@ namespace UnityEngine
         }
     }
 
-    public struct ContactPoint2D
+    public struct RaycastHit2D
     {
         public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
-        public Vector2 relativeVelocity { get; internal set; }
+        public float distance { get; internal set; }
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-    }
-
-    /// <summary>Sent to OnCollisionEnter2D/Stay2D/Exit2D: collider is the other one, otherCollider the receiver's own.</summary>
-    public class Collision2D
-    {
-        internal ContactPoint2D[] contactList = new ContactPoint2D[0];
-
-        public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Vector2 relativeVelocity { get; internal set; }
-    }
-
-    public struct RaycastHit2D
-    {
-        public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
-        public Vector2 centroid { get; set; }
-        public float distance { get; set; }
-        public float fraction { get; set; }
-        public Collider2D collider { get; set; }
     }
 
     /// <summary>
-    /// Dynamic bodies fall with Physics2D.gravity x gravityScale, move in small sub-steps and are pushed out of the
-    /// solid colliders they overlap (losing the velocity into the surface, with Coulomb friction); they do not tip
-    /// over. Kinematic bodies move by their velocity or MovePosition; static bodies stay.
+    /// A dynamic body: it falls with Physics2D gravity, moves in small sub-steps and is pushed out of the solid
+    /// colliders it overlaps (losing the velocity into the surface, with friction 0.4); it does not turn.
     /// </summary>
     public sealed class Rigidbody2D : Component
     {
-        internal Vector2 force;
-        internal float torque;
-        internal Vector2? movePosition;
-        internal float? moveRotation;
-        private RigidbodyType2D type;
-
-        public RigidbodyType2D bodyType
-        {
-            get => type;
-            set
-            {
-                type = value;
-                if (value == RigidbodyType2D.Static)
-                {
-                    velocity = Vector2.zero;
-                    angularVelocity = 0f;
-                }
-            }
-        }
-
-        public bool simulated { get; set; } = true;
         public Vector2 velocity { get; set; }
-
-        public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
 
-        public float angularDrag { get; set; } = 0.05f;
-
-        public float gravityScale { get; set; } = 1f;
-        public float inertia { get; set; } = 1f;
-        public RigidbodyConstraints2D constraints { get; set; }
-
-        public Vector2 position
-        {
-            get => transform.position;
-            set => transform.position = new Vector3(value.x, value.y, transform.position.z);
-        }
+        public Vector2 position => transform.position;
 
         internal override void OnAttach() => Physics2D.bodies.Add(this);
 
@@ -440,35 +327,17 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Queries over the live colliders (enabled, on active objects, not on a body with simulated off), filtered by
-    /// the layer mask, triggers included while queriesHitTriggers. Also runs the Rigidbody2D step and sends
-    /// OnCollision*2D / OnTrigger*2D (Enter, Stay, Exit) to the scripts of both objects.
+    /// RaycastAll over the live colliders (enabled, on active objects), and the Rigidbody2D step.
     /// </summary>
     public static class Physics2D
     {
-        public const int DefaultRaycastLayers = -5;
+        private static readonly Vector2 Gravity = new Vector2(0f, -20f);
+        private const float Friction = 0.4f;
 
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
-        private static readonly HashSet<long> ignoredPairs = new HashSet<long>();
-        private static readonly bool[,] ignoredLayers = new bool[32, 32];
-        private static Dictionary<long, Contact> lastContacts = new Dictionary<long, Contact>();
-        private static Dictionary<long, Contact> lastTriggers = new Dictionary<long, Contact>();
 
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -20f);
-        public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesStartInColliders { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
-
-        internal static bool Live(Collider2D c)
-        {
-            if (c.destroyed || !c.enabled || !c.gameObject.activeInHierarchy) return false;
-            var rb = c.attachedRigidbody;
-            return rb == null || rb.simulated;
-        }
-
-        private static bool Eligible(Collider2D c, int layerMask) =>
-            Live(c) && (layerMask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger);
+        private static bool Live(Collider2D c) => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy;
 
         internal static void Compact()
         {
@@ -477,27 +346,16 @@ namespace UnityEngine
         }
 
         /// <summary>Every collider the ray crosses, nearest first.</summary>
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity)
         {
             var list = new List<RaycastHit2D>();
             if (direction.sqrMagnitude < 1e-12f) return list.ToArray();
             Vector2 d = direction.normalized;
             foreach (var c in colliders.ToArray())
             {
-                if (!Eligible(c, layerMask)) continue;
+                if (!Live(c)) continue;
                 if (Geo.Ray(c.WorldShape(), origin, d, distance, out float t, out Vector2 n))
-                {
-                    list.Add(new RaycastHit2D
-                    {
-                        collider = c,
-                        point = origin + d * t,
-                        centroid = origin + d * t,
-                        normal = n,
-                        distance = t,
-                        fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance
-                    });
-                }
+                    list.Add(new RaycastHit2D { collider = c, point = origin + d * t, normal = n, distance = t });
             }
             Sort(list);
             return list.ToArray();
@@ -512,12 +370,6 @@ namespace UnityEngine
             for (int i = 0; i < list.Count; i++) list[i] = keyed[i].Value;
         }
 
-        private static long Key(Collider2D a, Collider2D b)
-        {
-            long x = a.GetInstanceID(), y = b.GetInstanceID();
-            return x < y ? (x << 32) | (uint)y : (y << 32) | (uint)x;
-        }
-
         // ---- simulation ----
 
         private sealed class Entry
@@ -527,91 +379,38 @@ namespace UnityEngine
             internal Shape2D shape;
         }
 
-        private struct Contact
-        {
-            internal Collider2D a;
-            internal Collider2D b;
-            internal Vector2 normal;
-            internal Vector2 point;
-            internal Vector2 relativeVelocity;
-        }
-
         /// <summary>One physics step of the given length; World.Step runs it after FixedUpdate.</summary>
-        public static bool Simulate(float step)
+        internal static void Simulate(float step)
         {
-            if (step <= 0f) return false;
+            if (step <= 0f) return;
             var entries = new List<Entry>();
             foreach (var c in colliders.ToArray())
             {
                 if (!Live(c)) continue;
                 entries.Add(new Entry { collider = c, body = c.attachedRigidbody, shape = c.WorldShape() });
             }
-            var contacts = new Dictionary<long, Contact>();
             foreach (var rb in bodies.ToArray())
             {
-                if (rb.destroyed || !rb.simulated || !rb.gameObject.activeInHierarchy) continue;
-                Move(rb, step, entries, contacts);
-                rb.force = Vector2.zero;
-                rb.torque = 0f;
-                rb.movePosition = null;
-                rb.moveRotation = null;
+                if (rb.destroyed || !rb.gameObject.activeInHierarchy) continue;
+                Move(rb, step, entries);
             }
-            var triggers = new Dictionary<long, Contact>();
-            foreach (var t in entries)
-            {
-                if (!t.collider.isTrigger) continue;
-                foreach (var o in entries)
-                {
-                    if (o == t || (t.body == null && o.body == null) || (o.body != null && o.body == t.body)) continue;
-                    if (o.collider.isTrigger && o.collider.GetInstanceID() < t.collider.GetInstanceID()) continue;
-                    if (!Geo.Overlap(t.shape, o.shape)) continue;
-                    triggers[Key(t.collider, o.collider)] = new Contact { a = t.collider, b = o.collider };
-                }
-            }
-            Dispatch(lastContacts, contacts, true);
-            Dispatch(lastTriggers, triggers, false);
-            lastContacts = contacts;
-            lastTriggers = triggers;
-            return true;
         }
 
-        internal static void AutoSimulate(float step)
-        {
-            if (autoSimulation) Simulate(step);
-        }
-
-        private static void Move(Rigidbody2D rb, float dt, List<Entry> entries, Dictionary<long, Contact> contacts)
+        private static void Move(Rigidbody2D rb, float dt, List<Entry> entries)
         {
             var t = rb.transform;
-            if (rb.bodyType == RigidbodyType2D.Static) return;
             Vector2 pos = t.position;
-            float rot = t.eulerAngles.z;
-            var c = rb.constraints;
-            if (rb.bodyType == RigidbodyType2D.Kinematic)
-            {
-                pos = rb.movePosition ?? pos + rb.velocity * dt;
-                rot = rb.moveRotation ?? rot + rb.angularVelocity * dt;
-                Place(t, pos, rot);
-                Refresh(rb, entries);
-                return;
-            }
-            Vector2 v = rb.velocity + (gravity * rb.gravityScale + rb.force / Math.Max(1e-4f, rb.mass)) * dt;
-            v *= 1f / (1f + rb.drag * dt);
-            float w = (rb.angularVelocity + rb.torque / Math.Max(1e-4f, rb.inertia) * dt) * (1f / (1f + rb.angularDrag * dt));
-            if ((c & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0f;
-            if ((c & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
-            if ((c & RigidbodyConstraints2D.FreezeRotation) != 0) w = 0f;
-            rot = rb.moveRotation ?? rot + w * dt;
+            Vector2 v = rb.velocity + Gravity * dt;
 
-            var own = entries.FindAll(e => e.body == rb && !e.collider.isTrigger);
-            var others = entries.FindAll(e => e.body != rb && !e.collider.isTrigger);
+            var own = entries.FindAll(e => e.body == rb);
+            var others = entries.FindAll(e => e.body != rb);
             // Small sub-steps, so fast bodies do not pass through thin ground.
-            Vector2 travel = rb.movePosition.HasValue ? rb.movePosition.Value - pos : v * dt;
+            Vector2 travel = v * dt;
             int steps = Mathf.Clamp(Mathf.CeilToInt(travel.magnitude / 0.25f), 1, 16);
             for (int s = 0; s < steps; s++)
             {
-                pos += rb.movePosition.HasValue ? travel / steps : v * (dt / steps);
-                Place(t, pos, rot);
+                pos += v * (dt / steps);
+                Place(t, pos);
                 for (int iter = 0; iter < 4; iter++)
                 {
                     bool pushed = false;
@@ -620,31 +419,18 @@ namespace UnityEngine
                         var shape = mine.collider.WorldShape();
                         foreach (var o in others)
                         {
-                            if (ignoredLayers[mine.collider.gameObject.layer & 31, o.collider.gameObject.layer & 31]) continue;
-                            if (ignoredPairs.Count > 0 && ignoredPairs.Contains(Key(mine.collider, o.collider))) continue;
                             if (!Geo.Penetration(shape, o.shape, out Vector2 n, out float depth) || depth <= 1e-5f) continue;
                             pos += n * depth;
-                            Place(t, pos, rot);
+                            Place(t, pos);
                             shape = mine.collider.WorldShape();
                             float vn = Vector2.Dot(v, n);
-                            Vector2 relative = v - (o.body != null ? o.body.velocity : Vector2.zero);
                             if (vn < 0f)
                             {
-                                float bounce = Math.Max(mine.collider.bounciness, o.collider.bounciness);
-                                v -= n * vn * (1f + bounce);
-                                float mu = (float)Math.Sqrt(mine.collider.friction * o.collider.friction);
+                                v -= n * vn;
                                 Vector2 vt = v - n * Vector2.Dot(v, n);
-                                float drop = mu * -vn;
+                                float drop = Friction * -vn;
                                 v = vt.magnitude <= drop ? v - vt : v - vt.normalized * drop;
                             }
-                            contacts[Key(mine.collider, o.collider)] = new Contact
-                            {
-                                a = mine.collider,
-                                b = o.collider,
-                                normal = n,
-                                point = Geo.ClosestPoint(o.shape, shape.c),
-                                relativeVelocity = relative
-                            };
                             pushed = true;
                         }
                     }
@@ -652,72 +438,12 @@ namespace UnityEngine
                 }
             }
             rb.velocity = v;
-            rb.angularVelocity = w;
-            Refresh(rb, entries);
-        }
-
-        private static void Place(Transform t, Vector2 pos, float rot)
-        {
-            t.position = new Vector3(pos.x, pos.y, t.position.z);
-            if (Math.Abs(Mathf.DeltaAngle(t.eulerAngles.z, rot)) > 1e-4f) t.rotation = Quaternion.Euler(0f, 0f, rot);
-        }
-
-        private static void Refresh(Rigidbody2D rb, List<Entry> entries)
-        {
             foreach (var e in entries)
             {
                 if (e.body == rb) e.shape = e.collider.WorldShape();
             }
         }
 
-        private static void Dispatch(Dictionary<long, Contact> before, Dictionary<long, Contact> now, bool collision)
-        {
-            string enter = collision ? "OnCollisionEnter2D" : "OnTriggerEnter2D";
-            string stay = collision ? "OnCollisionStay2D" : "OnTriggerStay2D";
-            string exit = collision ? "OnCollisionExit2D" : "OnTriggerExit2D";
-            foreach (var kv in now) Both(kv.Value, before.ContainsKey(kv.Key) ? stay : enter, collision);
-            foreach (var kv in before)
-            {
-                if (now.ContainsKey(kv.Key)) continue;
-                if (kv.Value.a.destroyed || kv.Value.b.destroyed) continue;
-                Both(kv.Value, exit, collision);
-            }
-        }
-
-        private static void Both(Contact c, string message, bool collision)
-        {
-            Send(c.a, c.b, message, collision, c.normal, c);
-            Send(c.b, c.a, message, collision, -c.normal, c);
-        }
-
-        private static void Send(Collider2D self, Collider2D other, string message, bool collision, Vector2 normal, Contact c)
-        {
-            if (self.destroyed || other.destroyed) return;
-            object arg = other;
-            if (collision)
-            {
-                arg = new Collision2D
-                {
-                    collider = other,
-                    otherCollider = self,
-                    relativeVelocity = c.relativeVelocity,
-                    contactList = new[]
-                    {
-                        new ContactPoint2D { point = c.point, normal = normal, collider = other, otherCollider = self, relativeVelocity = c.relativeVelocity }
-                    }
-                };
-            }
-            var targets = new List<GameObject> { self.gameObject };
-            var rb = self.attachedRigidbody;
-            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
-            foreach (var g in targets)
-            {
-                if (g.destroyed || !g.activeInHierarchy) continue;
-                foreach (var comp in g.components.ToArray())
-                {
-                    if (comp is MonoBehaviour mb && !mb.destroyed) World.SendTo(mb, message, arg);
-                }
-            }
-        }
+        private static void Place(Transform t, Vector2 pos) => t.position = new Vector3(pos.x, pos.y, t.position.z);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): renderers, sprites, materials, sorting layers and the camera, as data.
+// Stand-in for the Unity engine (UnityEngine): renderers, sprites, textures, sorting layers and the camera, as data.
 using System;
 using System.Collections.Generic;
 
@@ -10,18 +10,14 @@ namespace UnityEngine
         Tight
     }
 
-    public enum SpriteDrawMode
-    {
-        Simple    }
-
     public enum SpriteSortPoint
     {
+        Center
     }
 
     /// <summary>Something drawn; drawing itself is not simulated.</summary>
     public class Renderer : Component
     {
-
         public bool enabled { get; set; } = true;
         public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
@@ -48,21 +44,12 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
-        public Vector2 size { get; set; } = Vector2.one;
 
-        /// <summary>The sprite's rect around its pivot, or size around the pivot when sliced/tiled.</summary>
+        /// <summary>The sprite's rect around its pivot.</summary>
         internal override Rect LocalBounds()
         {
             if (sprite == null) return new Rect(0f, 0f, 0f, 0f);
             Bounds sb = sprite.bounds;
-            if (drawMode != SpriteDrawMode.Simple)
-            {
-                Vector2 pv = sprite.rect.width > 0f && sprite.rect.height > 0f
-                    ? new Vector2(sprite.pivot.x / sprite.rect.width, sprite.pivot.y / sprite.rect.height)
-                    : new Vector2(0.5f, 0.5f);
-                return new Rect(-pv.x * size.x, -pv.y * size.y, size.x, size.y);
-            }
             return new Rect(sb.min.x, sb.min.y, sb.size.x, sb.size.y);
         }
     }
@@ -95,7 +82,6 @@ namespace UnityEngine
         /// <summary>Pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
 
         public Bounds bounds
         {
@@ -108,7 +94,7 @@ namespace UnityEngine
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
-            SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
+            SpriteMeshType meshType = SpriteMeshType.Tight)
         {
             if (texture == null) return null;
             return new Sprite
@@ -117,7 +103,6 @@ namespace UnityEngine
                 rect = rect,
                 pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
                 pixelsPerUnit = pixelsPerUnit > 0f ? pixelsPerUnit : 100f,
-                border = border,
                 name = texture.name
             };
         }
@@ -125,102 +110,55 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGBA32 = 4    }
+        RGBA32
+    }
 
     public enum TextureWrapMode
     {
-        Clamp    }
+        Clamp
+    }
 
     public enum FilterMode
     {
-        Bilinear    }
-
-    public class Texture : Object
-    {
-        public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        Bilinear
     }
 
-    /// <summary>Pixels kept in memory as Color32, bottom row first.</summary>
-    public sealed class Texture2D : Texture
+    /// <summary>A texture's size and settings as data; the pixels are not kept.</summary>
+    public sealed class Texture2D : Object
     {
-        internal Color32[] pixels;
-        private int w;
-        private int h;
+        public Texture2D(int width, int height)
+        {
+            this.width = Math.Max(1, width);
+            this.height = Math.Max(1, height);
+        }
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
         {
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
+        public int width { get; private set; }
+        public int height { get; private set; }
+        public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; }
+
+        public void SetPixels32(Color32[] colors)
         {
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        public void Apply()
         {
-            format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
-            Allocate(width, height);
-            // Starts opaque white, so a tint of an unfilled texture still shows.
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color32(255, 255, 255, 255);
         }
 
-        private void Allocate(int width, int height)
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
-            w = Math.Max(1, width);
-            h = Math.Max(1, height);
-            pixels = new Color32[w * h];
-        }
-
-        public override int width
-        {
-            get => w;
-            set { }
-        }
-
-        public override int height
-        {
-            get => h;
-            set { }
-        }
-
-        public TextureFormat format { get; private set; }
-        public int mipmapCount { get; private set; }
-        public bool isReadable { get; private set; } = true;
-
-        public void SetPixels32(Color32[] colors) => SetPixels32(0, 0, w, h, colors);
-
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    int k = j * blockWidth + i;
-                    int px = x + i, py = y + j;
-                    if (k < colors.Length && px >= 0 && py >= 0 && px < w && py < h) pixels[py * w + px] = colors[k];
-                }
-            }
-        }
-
-        public void Apply() => Apply(true, false);
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
-        {
-            if (makeNoLongerReadable) isReadable = false;
         }
 
         /// <summary>For ImageConversion.LoadImage.</summary>
-        internal void Load(int width, int height, Color32[] data)
+        internal void Load(int width, int height)
         {
-            w = width;
-            h = height;
-            pixels = data;
+            this.width = width;
+            this.height = height;
         }
-    }
-
-    public class Material : Object
-    {
     }
 
     /// <summary>Sorting layers by name; "Default" is 0, other names get ids in the order first asked for.</summary>
@@ -246,7 +184,7 @@ namespace UnityEngine
     {
         private static readonly List<Camera> cameras = new List<Camera>();
         public float orthographicSize { get; set; } = 20f;
-        public float aspect { get; set; } = 16f / 9f;
+        public float aspect { get; } = 16f / 9f;
 
         public static Camera main
         {
@@ -267,8 +205,4 @@ namespace UnityEngine
 
         internal override void OnDetach() => cameras.Remove(this);
     }
-}
-
-namespace UnityEngine.Rendering
-{
 }

@@ -1,25 +1,19 @@
 // Stand-in for the Unity engine (UnityEngine): Transform hierarchy and RectTransform.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     /// <summary>Local position, rotation and scale under a parent; world values are composed up the chain.</summary>
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentRef;
         internal readonly List<Transform> children = new List<Transform>();
-        private Vector3 localPos;
-        private Quaternion localRot = Quaternion.identity;
-        private Vector3 localScl = Vector3.one;
-
-        public bool hasChanged { get; set; }
 
         internal void CopyPlacement(Transform old)
         {
-            localPos = old.localPos;
-            localRot = old.localRot;
-            localScl = old.localScl;
+            localPosition = old.localPosition;
+            localRotation = old.localRotation;
+            localScale = old.localScale;
             parentRef = old.parentRef;
             if (parentRef != null)
             {
@@ -31,74 +25,30 @@ namespace UnityEngine
             old.children.Clear();
         }
 
-        public Vector3 localPosition
-        {
-            get => localPos;
-            set
-            {
-                localPos = value;
-                hasChanged = true;
-            }
-        }
-
-        public Quaternion localRotation
-        {
-            get => localRot;
-            set
-            {
-                localRot = value;
-                hasChanged = true;
-            }
-        }
-
-        public Vector3 localScale
-        {
-            get => localScl;
-            set
-            {
-                localScl = value;
-                hasChanged = true;
-            }
-        }
+        public Vector3 localPosition { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 position
         {
-            get => parentRef == null ? localPos : parentRef.TransformPoint(localPos);
+            get => parentRef == null ? localPosition : parentRef.TransformPoint(localPosition);
             set => localPosition = parentRef == null ? value : parentRef.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
         {
-            get => parentRef == null ? localRot : parentRef.rotation * localRot;
+            get => parentRef == null ? localRotation : parentRef.rotation * localRotation;
             set => localRotation = parentRef == null ? value : Quaternion.Inverse(parentRef.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         /// <summary>Parent scale times local scale, component by component (exact for the 2D cases here).</summary>
-        public Vector3 lossyScale => parentRef == null ? localScl : Vector3.Scale(parentRef.lossyScale, localScl);
+        public Vector3 lossyScale => parentRef == null ? localScale : Vector3.Scale(parentRef.lossyScale, localScale);
 
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-        }
+        public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 up
-        {
-            get => rotation * Vector3.up;
-            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
-        }
+        public Vector3 up => rotation * Vector3.up;
 
-        public Transform parent
-        {
-            get => parentRef;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentRef;
 
         public Transform root
         {
@@ -149,7 +99,6 @@ namespace UnityEngine
                 }
                 else localScale = ws;
             }
-            hasChanged = true;
             World.ActiveChanged(go, wasActive);
         }
 
@@ -157,15 +106,15 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            Vector3 v = localPos + localRot * Vector3.Scale(localScl, p);
+            Vector3 v = localPosition + localRotation * Vector3.Scale(localScale, p);
             return parentRef == null ? v : parentRef.TransformPoint(v);
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 q = parentRef == null ? p : parentRef.InverseTransformPoint(p);
-            Vector3 v = Quaternion.Inverse(localRot) * (q - localPos);
-            return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
+            Vector3 v = Quaternion.Inverse(localRotation) * (q - localPosition);
+            return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
         /// <summary>A direct child by name, or a path of names separated by '/'; inactive children included.</summary>
@@ -190,31 +139,13 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
-    /// <summary>UI placement as data: anchors, pivot, size; rect is derived from them and the parent rect.</summary>
+    /// <summary>UI placement as data: a size around the centre (anchors and pivot at the centre).</summary>
     public class RectTransform : Transform
     {
-
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
-        public Rect rect
-        {
-            get
-            {
-                Vector2 size = sizeDelta;
-                if (parent is RectTransform p)
-                {
-                    Rect pr = p.rect;
-                    size += new Vector2(pr.width * (anchorMax.x - anchorMin.x), pr.height * (anchorMax.y - anchorMin.y));
-                }
-                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
-            }
-        }
+        public Rect rect => new Rect(-0.5f * sizeDelta.x, -0.5f * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 }

@@ -1,7 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine.UI and UI parts of UnityEngine): canvas, layout groups and graphics, as data.
+// Stand-in for the Unity engine (UnityEngine.UI and UI parts of UnityEngine): layout groups and graphics, as data.
 namespace UnityEngine
 {
-
     public class RectOffset
     {
         public RectOffset()
@@ -21,8 +20,6 @@ namespace UnityEngine
         public int top { get; set; }
         public int bottom { get; set; }
         public int horizontal => left + right;
-
-        public override string ToString() => "RectOffset (l:" + left + " r:" + right + " t:" + top + " b:" + bottom + ")";
     }
 }
 
@@ -37,7 +34,6 @@ namespace UnityEngine.UI
 {
     using UnityEngine.EventSystems;
 
-    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
@@ -60,30 +56,24 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        public Vector2 cellSize { get; } = new Vector2(100f, 100f);
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode
         {
-            Unconstrained        }
+            Unconstrained
+        }
 
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
+        public FitMode horizontalFit { get; }
+        public FitMode verticalFit { get; }
     }
 
-    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
+        public Color color { get; set; } = Color.white;
 
         public RectTransform rectTransform => transform as RectTransform;
-    }
-
-    public abstract class MaskableGraphic : Graphic
-    {
     }
 }

@@ -9,92 +9,69 @@ namespace UnityEngine
 {
     /// <summary>
     /// Drives the engine stand-in, which has no player loop of its own. Step runs one frame: time advances, then
-    /// Start for new behaviours, FixedUpdate, the Rigidbody2D simulation, Update, coroutines and Invokes, LateUpdate,
-    /// end-of-frame coroutines and the end-of-frame destroys. Reset destroys everything not kept by DontDestroyOnLoad.
+    /// Start for new behaviours, FixedUpdate, the Rigidbody2D simulation, Update, coroutines, LateUpdate and the
+    /// end-of-frame destroys. Reset destroys everything not kept by DontDestroyOnLoad.
     /// </summary>
     public static class World
     {
-        private enum Phase
-        {
-            Idle,
-            Fixed,
-            Update,
-            Late,
-            EndOfFrame
-        }
-
         private const double TimeEpsilon = 1e-5;
 
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<PendingDestroy> pending = new List<PendingDestroy>();
-        private static readonly List<InvokeTimer> invokes = new List<InvokeTimer>();
+        private static readonly List<Object> pending = new List<Object>();
         private static readonly Dictionary<string, int> created = new Dictionary<string, int>();
         private static readonly Dictionary<Type, Messages> messageCache = new Dictionary<Type, Messages>();
-        private static Phase phase = Phase.Idle;
+        private static bool inFrame;
 
         /// <summary>Count of GameObjects ever created, by name (an object renamed while alive counts under its new name).</summary>
         public static IReadOnlyDictionary<string, int> Created => created;
 
-        /// <summary>One frame of dt seconds (scaled by Time.timeScale).</summary>
+        /// <summary>One frame of dt seconds.</summary>
         public static void Step(float dt)
         {
-            if (phase != Phase.Idle) throw new InvalidOperationException("World.Step called inside a frame");
+            if (inFrame) throw new InvalidOperationException("World.Step called inside a frame");
             try
             {
-                Time.unscaledDeltaTime = dt;
-                Time.unscaledNow += dt;
-                float sdt = dt * Time.timeScale;
-                Time.deltaTime = sdt;
-                Time.fixedDeltaTime = sdt;
-                Time.now += sdt;
+                inFrame = true;
+                Time.deltaTime = dt;
+                Time.fixedDeltaTime = dt;
+                Time.now += dt;
                 Time.frameCount++;
 
-                phase = Phase.Fixed;
                 RunStarts();
-                Time.inFixedTimeStep = true;
                 foreach (var mb in behaviours.ToArray())
                 {
                     if (mb.live && mb.started && mb.messages.FixedUpdate != null) Call(mb, mb.messages.FixedUpdate);
                 }
-                Physics2D.AutoSimulate(sdt);
-                ResumeCoroutines(Phase.Fixed);
-                Time.inFixedTimeStep = false;
+                Physics2D.Simulate(dt);
 
-                phase = Phase.Update;
                 RunStarts();
                 foreach (var mb in behaviours.ToArray())
                 {
                     if (mb.live && mb.started && mb.messages.Update != null) Call(mb, mb.messages.Update);
                 }
-                ResumeCoroutines(Phase.Update);
-                RunInvokes();
-                ParticleSystem.Tick(sdt);
+                ResumeCoroutines();
 
-                phase = Phase.Late;
                 RunStarts();
                 foreach (var mb in behaviours.ToArray())
                 {
                     if (mb.live && mb.started && mb.messages.LateUpdate != null) Call(mb, mb.messages.LateUpdate);
                 }
 
-                phase = Phase.EndOfFrame;
-                ResumeCoroutines(Phase.EndOfFrame);
                 FlushDestroys();
                 Compact();
             }
             finally
             {
-                phase = Phase.Idle;
-                Time.inFixedTimeStep = false;
+                inFrame = false;
             }
         }
 
         /// <summary>Destroys every object not kept by DontDestroyOnLoad (OnDisable/OnDestroy run). Time is not rewound.</summary>
         public static void Reset()
         {
-            if (phase != Phase.Idle) throw new InvalidOperationException("World.Reset called inside a frame");
+            if (inFrame) throw new InvalidOperationException("World.Reset called inside a frame");
             foreach (var g in objects.ToArray())
             {
                 if (g.destroyed || g.transform.parentRef != null) continue;
@@ -135,25 +112,18 @@ namespace UnityEngine
             g.transform.root.gameObject.keepOnReset = true;
         }
 
-        internal static T[] FindAll<T>(bool includeInactive) where T : Object
+        /// <summary>The live objects and components of type T on active objects, in creation order.</summary>
+        internal static List<T> FindAll<T>() where T : Object
         {
-            var list = FindAll(typeof(T), includeInactive);
-            var result = new T[list.Count];
-            for (int i = 0; i < result.Length; i++) result[i] = (T)list[i];
-            return result;
-        }
-
-        internal static List<Object> FindAll(Type type, bool includeInactive)
-        {
-            var list = new List<Object>();
-            bool wantObjects = type.IsAssignableFrom(typeof(GameObject));
+            var list = new List<T>();
+            bool wantObjects = typeof(T).IsAssignableFrom(typeof(GameObject));
             foreach (var g in objects.ToArray())
             {
-                if (g.destroyed || (!includeInactive && !g.activeInHierarchy)) continue;
-                if (wantObjects) list.Add(g);
+                if (g.destroyed || !g.activeInHierarchy) continue;
+                if (wantObjects) list.Add((T)(Object)g);
                 foreach (var c in g.components)
                 {
-                    if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
+                    if (!c.destroyed && c is T t) list.Add(t);
                 }
             }
             return list;
@@ -164,8 +134,7 @@ namespace UnityEngine
             objects.RemoveAll(g => g.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
             coroutines.RemoveAll(c => c.done);
-            invokes.RemoveAll(i => i.cancelled || i.owner.destroyed);
-            pending.RemoveAll(p => p.target.destroyed);
+            pending.RemoveAll(o => o.destroyed);
             Physics2D.Compact();
         }
 
@@ -174,44 +143,35 @@ namespace UnityEngine
         /// <summary>The message methods of one script type, compiled to direct calls of the real methods.</summary>
         internal sealed class Messages
         {
-            internal Action<object> Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy;
-            internal Func<object, IEnumerator> StartRoutine;
+            internal Action<object> Awake, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy;
         }
 
-        internal static Messages MessagesOf(Type t)
+        private static Messages MessagesOf(Type t)
         {
             if (messageCache.TryGetValue(t, out var m)) return m;
             m = new Messages
             {
                 Awake = Compile(t, "Awake"),
-                OnEnable = Compile(t, "OnEnable"),
+                Start = Compile(t, "Start"),
                 FixedUpdate = Compile(t, "FixedUpdate"),
                 Update = Compile(t, "Update"),
                 LateUpdate = Compile(t, "LateUpdate"),
                 OnDisable = Compile(t, "OnDisable"),
                 OnDestroy = Compile(t, "OnDestroy")
             };
-            var start = FindMethod(t, "Start", 0);
-            if (start != null && typeof(IEnumerator).IsAssignableFrom(start.ReturnType))
-            {
-                var p = Expression.Parameter(typeof(object), "self");
-                var call = Expression.Call(Expression.Convert(p, start.DeclaringType), start);
-                m.StartRoutine = Expression.Lambda<Func<object, IEnumerator>>(Expression.Convert(call, typeof(IEnumerator)), p).Compile();
-            }
-            else m.Start = Compile(t, "Start");
             messageCache[t] = m;
             return m;
         }
 
-        /// <summary>The most derived instance method of that name with that many parameters, any visibility.</summary>
-        internal static MethodInfo FindMethod(Type t, string name, int parameterCount)
+        /// <summary>The most derived instance method of that name without parameters, any visibility.</summary>
+        private static MethodInfo FindMethod(Type t, string name)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (var k = t; k != null && k != typeof(MonoBehaviour) && k != typeof(ScriptableObject) && k != typeof(object); k = k.BaseType)
+            for (var k = t; k != null && k != typeof(MonoBehaviour) && k != typeof(object); k = k.BaseType)
             {
                 foreach (var mi in k.GetMethods(flags))
                 {
-                    if (mi.Name == name && !mi.IsGenericMethodDefinition && mi.GetParameters().Length == parameterCount) return mi;
+                    if (mi.Name == name && !mi.IsGenericMethodDefinition && mi.GetParameters().Length == 0) return mi;
                 }
             }
             return null;
@@ -219,7 +179,7 @@ namespace UnityEngine
 
         private static Action<object> Compile(Type t, string name)
         {
-            var mi = FindMethod(t, name, 0);
+            var mi = FindMethod(t, name);
             if (mi == null) return null;
             var p = Expression.Parameter(typeof(object), "self");
             Expression call = Expression.Call(Expression.Convert(p, mi.DeclaringType), mi);
@@ -236,43 +196,6 @@ namespace UnityEngine
             {
                 Debug.LogException(e);
             }
-        }
-
-        internal static void CallByName(object target, string name)
-        {
-            var mi = FindMethod(target.GetType(), name, 0);
-            if (mi == null) return;
-            try
-            {
-                mi.Invoke(target, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException ?? e);
-            }
-        }
-
-        private static readonly Dictionary<(Type, string), MethodInfo> receivers = new Dictionary<(Type, string), MethodInfo>();
-
-        /// <summary>SendMessage-style call of a one- or no-parameter method by name; false when there is none.</summary>
-        internal static bool SendTo(MonoBehaviour mb, string name, object value)
-        {
-            var key = (mb.GetType(), name);
-            if (!receivers.TryGetValue(key, out var mi))
-            {
-                mi = FindMethod(mb.GetType(), name, 1) ?? FindMethod(mb.GetType(), name, 0);
-                receivers[key] = mi;
-            }
-            if (mi == null) return false;
-            try
-            {
-                mi.Invoke(mb, mi.GetParameters().Length == 1 ? new[] { value } : null);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException ?? e);
-            }
-            return true;
         }
 
         /// <summary>A component just added to, or found on, an object that is active in the hierarchy.</summary>
@@ -296,7 +219,7 @@ namespace UnityEngine
             else c.OnActivated();
         }
 
-        /// <summary>OnEnable / OnDisable when the behaviour's enabled-and-active state changed.</summary>
+        /// <summary>OnDisable (or live again) when the behaviour's enabled-and-active state changed.</summary>
         internal static void Refresh(MonoBehaviour mb)
         {
             if (mb.messages == null) return;
@@ -307,11 +230,7 @@ namespace UnityEngine
                 Activate(mb);
                 return;
             }
-            if (should && !mb.live)
-            {
-                mb.live = true;
-                if (mb.messages.OnEnable != null) Call(mb, mb.messages.OnEnable);
-            }
+            if (should && !mb.live) mb.live = true;
             else if (!should && mb.live)
             {
                 mb.live = false;
@@ -353,57 +272,25 @@ namespace UnityEngine
             {
                 if (mb.destroyed || !mb.live || mb.started) continue;
                 mb.started = true;
-                if (mb.messages.StartRoutine != null)
-                {
-                    IEnumerator routine = null;
-                    try
-                    {
-                        routine = mb.messages.StartRoutine(mb);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
-                    if (routine != null) StartCoroutine(mb, routine);
-                }
-                else if (mb.messages.Start != null) Call(mb, mb.messages.Start);
+                if (mb.messages.Start != null) Call(mb, mb.messages.Start);
             }
         }
 
         // ---- destroying ----
 
-        private struct PendingDestroy
-        {
-            internal Object target;
-            internal double due;
-        }
-
-        internal static void QueueDestroy(Object obj, float t)
+        internal static void QueueDestroy(Object obj)
         {
             if ((object)obj == null || obj.destroyed) return;
-            pending.Add(new PendingDestroy { target = obj, due = Time.now + Math.Max(0f, t) });
+            pending.Add(obj);
         }
 
+        /// <summary>The queued destroys, in order; destroys queued by OnDisable/OnDestroy run in a further round.</summary>
         private static void FlushDestroys()
         {
-            for (int round = 0; round < 64; round++)
+            for (int round = 0; round < 64 && pending.Count > 0; round++)
             {
-                var due = new List<Object>();
-                for (int i = pending.Count - 1; i >= 0; i--)
-                {
-                    var p = pending[i];
-                    if (p.target.destroyed)
-                    {
-                        pending.RemoveAt(i);
-                        continue;
-                    }
-                    if (p.due <= Time.now + TimeEpsilon)
-                    {
-                        due.Insert(0, p.target);
-                        pending.RemoveAt(i);
-                    }
-                }
-                if (due.Count == 0) return;
+                var due = pending.ToArray();
+                pending.Clear();
                 foreach (var o in due) DestroyNow(o);
             }
         }
@@ -502,7 +389,6 @@ namespace UnityEngine
                 return null;
             }
             var co = new Coroutine { owner = owner, routine = routine };
-            co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
             return co;
@@ -512,167 +398,52 @@ namespace UnityEngine
         {
             foreach (var c in coroutines.ToArray())
             {
-                if (!c.done && ReferenceEquals(c.owner, owner)) Finish(c, false);
+                if (ReferenceEquals(c.owner, owner)) c.done = true;
             }
         }
 
-        private static void Finish(Coroutine co, bool resumeWaiters)
-        {
-            if (co.done) return;
-            co.done = true;
-            co.stack.Clear();
-            var waiters = co.waiters.ToArray();
-            co.waiters.Clear();
-            foreach (var w in waiters)
-            {
-                if (w.done) continue;
-                if (resumeWaiters)
-                {
-                    w.wait = Coroutine.Wait.None;
-                    Advance(w);
-                }
-                else
-                {
-                    // A stopped routine releases its waiters on the next frame.
-                    w.wait = Coroutine.Wait.Frame;
-                    w.readyFrame = Time.frameCount + 1;
-                }
-            }
-        }
-
+        /// <summary>Runs the routine to its next yield: WaitForSeconds waits that long, anything else one frame.</summary>
         private static void Advance(Coroutine co)
         {
-            for (int guard = 0; guard < 100000; guard++)
+            if (co.done) return;
+            if (co.owner.destroyed)
             {
-                if (co.done) return;
-                if (co.owner.destroyed)
-                {
-                    Finish(co, false);
-                    return;
-                }
-                var top = co.stack.Peek();
-                bool more;
-                try
-                {
-                    more = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    Finish(co, false);
-                    return;
-                }
-                if (co.done) return;
-                if (!more)
-                {
-                    co.stack.Pop();
-                    if (co.stack.Count == 0)
-                    {
-                        Finish(co, true);
-                        return;
-                    }
-                    continue;
-                }
-                object y = top.Current;
-                if (y is IEnumerator nested)
-                {
-                    co.stack.Push(nested);
-                    continue;
-                }
-                if (y is Coroutine other)
-                {
-                    if (other.done) continue;
-                    co.wait = Coroutine.Wait.Other;
-                    other.waiters.Add(co);
-                    return;
-                }
-                bool inFrame = phase != Phase.Idle;
-                if (y is WaitForSeconds ws)
-                {
-                    co.wait = Coroutine.Wait.Seconds;
-                    co.resumeAt = Time.now + ws.seconds;
-                    co.readyFrame = Time.frameCount + 1;
-                }
-                else if (y is WaitForFixedUpdate)
-                {
-                    co.wait = Coroutine.Wait.Fixed;
-                    co.readyFrame = inFrame && phase == Phase.Fixed ? Time.frameCount : Time.frameCount + 1;
-                }
-                else if (y is WaitForEndOfFrame)
-                {
-                    co.wait = Coroutine.Wait.EndOfFrame;
-                    co.readyFrame = inFrame && phase != Phase.EndOfFrame ? Time.frameCount : Time.frameCount + 1;
-                }
-                else
-                {
-                    co.wait = Coroutine.Wait.Frame;
-                    co.readyFrame = Time.frameCount + 1;
-                }
+                co.done = true;
                 return;
             }
-            Debug.LogError("Coroutine of " + co.owner.name + " yields nested routines without end; stopped.");
-            Finish(co, false);
+            bool more;
+            try
+            {
+                more = co.routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                co.done = true;
+                return;
+            }
+            if (co.done) return;
+            if (!more)
+            {
+                co.done = true;
+                return;
+            }
+            co.readyFrame = Time.frameCount + 1;
+            co.resumeAt = co.routine.Current is WaitForSeconds ws ? Time.now + ws.seconds : Time.now;
         }
 
-        private static void ResumeCoroutines(Phase at)
+        /// <summary>After Update: resumes the routines whose wait is over.</summary>
+        private static void ResumeCoroutines()
         {
             foreach (var co in coroutines.ToArray())
             {
-                if (co.done || Time.frameCount < co.readyFrame) continue;
-                bool ready;
-                switch (co.wait)
-                {
-                    case Coroutine.Wait.Frame:
-                        ready = at == Phase.Update;
-                        break;
-                    case Coroutine.Wait.Seconds:
-                        ready = at == Phase.Update && Time.now + TimeEpsilon >= co.resumeAt;
-                        break;
-                    case Coroutine.Wait.Fixed:
-                        ready = at == Phase.Fixed;
-                        break;
-                    case Coroutine.Wait.EndOfFrame:
-                        ready = at == Phase.EndOfFrame;
-                        break;
-                    default:
-                        ready = false;
-                        break;
-                }
-                if (!ready) continue;
-                co.wait = Coroutine.Wait.None;
+                if (co.done || Time.frameCount < co.readyFrame || Time.now + TimeEpsilon < co.resumeAt) continue;
                 Advance(co);
             }
         }
-
-        // ---- Invoke ----
-
-        private sealed class InvokeTimer
-        {
-            internal MonoBehaviour owner;
-            internal string method;
-            internal double due;
-            internal float repeat;
-            internal bool cancelled;
-        }
-
-        private static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (i.cancelled || i.owner.destroyed) continue;
-                if (Time.now + TimeEpsilon < i.due || !i.owner.go.activeInHierarchy) continue;
-                if (i.repeat > 0f) i.due += i.repeat;
-                else i.cancelled = true;
-                CallByName(i.owner, i.method);
-            }
-        }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -682,33 +453,12 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
+    /// <summary>A running routine of a MonoBehaviour.</summary>
+    public sealed class Coroutine
     {
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    /// <summary>A running routine of a MonoBehaviour; yielding it waits until it ends.</summary>
-    public sealed class Coroutine : YieldInstruction
-    {
-        internal enum Wait
-        {
-            None,
-            Frame,
-            Seconds,
-            Fixed,
-            EndOfFrame,
-            Other
-        }
-
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly List<Coroutine> waiters = new List<Coroutine>();
         internal bool done;
-        internal Wait wait;
         internal int readyFrame;
         internal double resumeAt;
     }
