@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The current map's solid colliders (enabled, not triggers, anywhere under the map object), gathered
-/// once a frame, and circle contacts against them: boxes and circles exactly (position, z-rotation,
-/// lossyScale, offset), other shapes through ClosestPoint.
+/// once a frame, and circle contacts against them: boxes and circles (position, z-rotation,
+/// lossyScale, offset).
 /// </summary>
 internal static class Solids
 {
@@ -131,12 +131,6 @@ internal static class Solids
             return true;
         }
 
-        Vector2 cp = c.ClosestPoint(p);
-        Vector2 away = p - cp;
-        float gap = away.magnitude;
-        if (gap >= r || gap < 1e-6f) return false;
-        normal = away / gap;
-        depth = r - gap;
-        return true;
+        return false;
     }
 }

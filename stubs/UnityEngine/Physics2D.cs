@@ -92,8 +92,6 @@ namespace UnityEngine
             return best;
         }
 
-        internal static Vector2 ClosestPoint(Shape2D s, Vector2 q) => Contains(s, q) ? q : Boundary(s, q);
-
         internal static Vector2 Outward(Shape2D s, Vector2 a, Vector2 b)
         {
             Vector2 e = b - a;
@@ -267,9 +265,6 @@ namespace UnityEngine
         }
 
         public bool OverlapPoint(Vector2 point) => Geo.Contains(WorldShape(), point);
-
-        /// <summary>The nearest point of the shape; the point itself when inside.</summary>
-        public Vector2 ClosestPoint(Vector2 position) => Geo.ClosestPoint(WorldShape(), position);
 
         internal override void OnAttach() => Physics2D.colliders.Add(this);
 
