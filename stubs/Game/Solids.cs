@@ -41,28 +41,22 @@ internal static class Solids
     /// <summary>Pushes a circle out of the deepest solid it overlaps; false when it overlaps none.</summary>
     internal static bool Push(ref Vector2 pos, float r, out Vector2 normal)
     {
-        normal = Vector2.zero;
-        float deepest = 0f;
-        foreach (var c in Current())
-        {
-            if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) continue;
-            if (Contact(c, pos, r, out Vector2 n, out float depth) && depth > deepest)
-            {
-                deepest = depth;
-                normal = n;
-            }
-        }
-        if (deepest <= 0f) return false;
-        pos += normal * (deepest + 0.001f);
+        if (!Deepest(pos, r, out _, out normal, out float depth)) return false;
+        pos += normal * (depth + 0.001f);
         return true;
     }
 
     /// <summary>Whether a circle overlaps any solid; the solid and its surface normal.</summary>
     internal static bool Overlap(Vector2 pos, float r, out Collider2D solid, out Vector2 normal)
     {
+        return Deepest(pos, r, out solid, out normal, out _);
+    }
+
+    private static bool Deepest(Vector2 pos, float r, out Collider2D solid, out Vector2 normal, out float deepest)
+    {
         solid = null;
         normal = Vector2.zero;
-        float deepest = 0f;
+        deepest = 0f;
         foreach (var c in Current())
         {
             if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) continue;
