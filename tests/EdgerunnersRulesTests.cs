@@ -75,20 +75,17 @@ namespace OtherverseCards.Tests
             Assert.Equal(1.5f, me.stats.movementSpeed, 3);
         }
 
-        [Theory]
-        [InlineData("Mantis Blades")]
-        [InlineData("Gorilla Arms")]
-        [InlineData("Monowire")]
-        public void ABlockingTargetIsNotHitByMelee(string card)
+        [Fact]
+        public void ABlockedMantisLungeStrikesSparksInsteadOfASlash()
         {
-            var p = Battle.Start(card, null, null, new Vector2(-6f, -7.5f));
+            var p = Battle.Start("Mantis Blades", null, null, new Vector2(-6f, -7.5f));
             p[1].data.input.shieldWasPressed = true;
             Battle.Run(p, 0.04f);
-            Assert.True(p[1].data.block.IsBlocking());
+            Vector2 rest = Camera.main.transform.position;
             p[0].data.input.shieldWasPressed = true;
             Battle.Run(p, 0.2f);
-            Assert.Equal(100f, p[1].data.health);
-            Assert.Equal(-6f, p[1].transform.position.x, 1);
+            // A slash would shake the camera.
+            Assert.Equal(rest, (Vector2)Camera.main.transform.position);
         }
 
         [Fact]

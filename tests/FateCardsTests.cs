@@ -16,13 +16,18 @@ namespace OtherverseCards.Tests
             p[0].data.input.shieldWasPressed = true;
             Battle.Run(p, 0.3f);
             Assert.Equal(125f, p[1].data.health); // still charging
+            Vector2 rest = Camera.main.transform.position;
 
-            Battle.Run(p, 1f);
+            Battle.Run(p, 0.3f);
+            Assert.True(Vector2.Distance(rest, Camera.main.transform.position) > 0.1f, "the hit shakes the camera");
+            Battle.Run(p, 0.7f);
             // 90 over five ticks, +30% for the second copy.
             Assert.Equal(125f - 117f, p[1].data.health, 0.1f);
             Assert.True(p[1].transform.position.x > 15f, "launched along the beam");
             Assert.True(Battle.Terrain() > ground, "the beam cut the ground");
             Assert.Equal(0, p[0].GetComponent<FateExcaliburEffect>().GaugeLit); // cooling down
+            Battle.Run(p, 1f);
+            Assert.True(Vector2.Distance(rest, Camera.main.transform.position) < 0.01f, "the camera is back at rest");
         }
 
         [Fact]

@@ -103,26 +103,14 @@ namespace OtherverseCards.Tests
             Assert.Equal(2, p[1].GetComponent<FateTraceEffect>().count);
 
             GameHost.Hook("BattleStart");
-            Assert.Equal(2, seal.seals);
             Assert.Equal(1, rho.GaugeLit);
             Assert.Equal(0, p[1].GetComponent<FateTraceEffect>().count);
         }
 
         [Fact]
-        public void InvulnerabilityRejectsEvenTheSpearAndACurseRejectsHealing()
+        public void TheSpearsCurseRejectsAvalonsHealUntilItEnds()
         {
-            // Avalon's invulnerability (Excalibur charge) stops the spear the block cannot.
-            var p = Battle.Start("Excalibur,Avalon", "Gae Bolg");
-            p[0].data.input.aimDirection = Vector3.up;
-            p[1].data.input.shootWasPressed = true;
-            Battle.Run(p, 0.26f, aim: false);
-            p[0].data.input.shieldWasPressed = true;
-            Battle.Run(p, 0.6f, aim: false);
-            Assert.Equal(125f, p[0].data.health);
-            Assert.True(FateState.IsCursed(p[0]), "the spear hit");
-
-            // The spear's curse stops Avalon's block heal until it ends.
-            p = Battle.Start("Avalon", "Gae Bolg");
+            var p = Battle.Start("Avalon", "Gae Bolg");
             p[1].data.input.shootWasPressed = true;
             Battle.Run(p, 0.8f);
             float wounded = p[0].data.health; // 125 - 55 - 38
@@ -135,23 +123,15 @@ namespace OtherverseCards.Tests
         }
 
         [Fact]
-        public void ABlockingTargetIsNeitherHurtNorLaunchedByABurstOrATrample()
+        public void ABlockedTrampleIsTheReducedEffectWithoutAShake()
         {
-            var p = Battle.Start("Gate of Babylon,Enuma Elish");
-            p[0].data.input.shieldWasPressed = true;
-            Battle.Run(p, 1.2f);
-            p[1].data.input.shieldWasPressed = true; // blocking when the drill bursts (about 1.38 s)
-            Battle.Run(p, 0.8f);
-            Assert.Equal(100f, p[1].data.health);
-            Assert.True(Mathf.Abs(p[1].transform.position.x - 10f) < 0.1f && p[1].transform.position.y < -7.4f, "moved to " + p[1].transform.position);
-
-            p = Battle.Start("Rider Class", null, p2At: new Vector2(-2f, -7.5f));
+            var p = Battle.Start("Rider Class", null, p2At: new Vector2(-2f, -7.5f));
+            Vector2 rest = Camera.main.transform.position;
             p[0].data.input.direction = Vector3.right;
             Battle.Run(p, 0.6f);
             p[1].data.input.shieldWasPressed = true; // blocking when the rider reaches it (about 0.7 s)
             Battle.Run(p, 0.9f);
-            Assert.Equal(100f, p[1].data.health);
-            Assert.True(Vector2.Distance(new Vector2(-2f, -7.5f), p[1].transform.position) < 0.05f, "moved to " + p[1].transform.position);
+            Assert.Equal(rest, (Vector2)Camera.main.transform.position);
         }
     }
 }

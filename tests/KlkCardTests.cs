@@ -78,6 +78,7 @@ namespace OtherverseCards.Tests
 
             Assert.Empty(Object.FindObjectsOfType<ProjectileHit>());
             Assert.Equal(0, Ground(new Vector2(-6.7f, -5.6f)));
+            Assert.Equal(1, Ground(new Vector2(-6.7f, -9.4f))); // the floor under the fan is too thick to cut
             Assert.Equal(55f, p[1].data.health, 1);
             Battle.Run(p, 0.3f);
             Assert.True(X(p[1]) > -5f, "knocked back to " + X(p[1]));

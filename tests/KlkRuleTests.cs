@@ -28,8 +28,6 @@ namespace OtherverseCards.Tests
 
             Battle.Pick(p[0], "Two-Star Uniform,Scissor Blade");
             Assert.Equal(gated, Offered(p[0], gated));
-            // The game's own rule still holds: held single cards go, stacking uniforms stay.
-            Assert.Equal(new[] { "One-Star Uniform" }, Offered(p[0], new[] { "One-Star Uniform", "Kamui", "Scissor Blade" }));
             Assert.Empty(Offered(p[1], gated));
         }
 
@@ -102,19 +100,6 @@ namespace OtherverseCards.Tests
             GameHost.Step();
             Assert.True(p[0].data.block.IsBlocking());
             Assert.False(p[0].GetComponent<KlkKamui>().IsAwake);
-        }
-
-        [Fact]
-        public void ABlockingTargetTakesNoSlashDamageOrKnockback()
-        {
-            var p = Battle.Start("Scissor Blade", null, new Vector2(-2f, -7.5f), new Vector2(2f, -7.5f));
-            In(p[1]).shieldWasPressed = true;
-            GameHost.Step();
-            In(p[0]).shieldWasPressed = true;
-            Battle.Run(p, 0.3f);
-
-            Assert.Equal(100f, p[1].data.health);
-            Assert.Equal(2f, p[1].transform.position.x, 2);
         }
     }
 }

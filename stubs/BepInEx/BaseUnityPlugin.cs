@@ -19,13 +19,11 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
     }
 
@@ -39,24 +37,16 @@ namespace BepInEx
             SoftDependency = 2
         }
 
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
         }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInProcess : Attribute
     {
-        public string ProcessName { get; }
-
         public BepInProcess(string ProcessName)
         {
-            this.ProcessName = ProcessName;
         }
     }
 

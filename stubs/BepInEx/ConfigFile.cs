@@ -29,14 +29,12 @@ namespace BepInEx.Configuration
         protected ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, string description)
         {
             ConfigFile = configFile;
-            Definition = definition;
             SettingType = settingType;
             DefaultValue = defaultValue;
             Description = description;
         }
 
         public ConfigFile ConfigFile { get; }
-        public ConfigDefinition Definition { get; }
         public Type SettingType { get; }
         public object DefaultValue { get; }
         public string Description { get; }

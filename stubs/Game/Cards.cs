@@ -77,7 +77,7 @@ public static class CardOffer
 /// What a pick does to the player's stats. Multipliers multiply (Gun damage, attackSpeed, knockback,
 /// projectileSpeed; CharacterStatModifiers health, movementSpeed; Block cdMultiplier); counts and amounts
 /// add (Gun ammo, bursts, slow, timeBetweenBullets; CharacterStatModifiers lifeSteal; Block healing,
-/// cooldown). Health multiplies maxHealth and health alike. Removing a card undoes its pick.
+/// cooldown). Health multiplies maxHealth and health alike.
 /// </summary>
 internal static class CardStats
 {
@@ -100,52 +100,44 @@ internal static class CardStats
         block.healing = 0f;
     }
 
-    internal static void Apply(Player player, CardInfo card, bool add)
+    internal static void Apply(Player player, CardInfo card)
     {
         var data = player != null ? player.data : null;
         var source = card.sourceCard != null ? card.sourceCard : card;
         if (data == null || source == null) return;
-        int sign = add ? 1 : -1;
 
         var g = source.GetComponent<Gun>();
         var gun = data.weaponHandler != null ? data.weaponHandler.gun : null;
         if (g != null && gun != null)
         {
-            gun.damage = Mul(gun.damage, g.damage, add);
-            gun.attackSpeed = Mul(gun.attackSpeed, g.attackSpeed, add);
-            gun.knockback = Mul(gun.knockback, g.knockback, add);
-            gun.projectileSpeed = Mul(gun.projectileSpeed, g.projectileSpeed, add);
-            gun.slow += sign * g.slow;
-            gun.ammo += sign * g.ammo;
-            gun.bursts += sign * g.bursts;
-            gun.timeBetweenBullets += sign * g.timeBetweenBullets;
+            gun.damage *= g.damage;
+            gun.attackSpeed *= g.attackSpeed;
+            gun.knockback *= g.knockback;
+            gun.projectileSpeed *= g.projectileSpeed;
+            gun.slow += g.slow;
+            gun.ammo += g.ammo;
+            gun.bursts += g.bursts;
+            gun.timeBetweenBullets += g.timeBetweenBullets;
             var ammo = gun.GetComponentInChildren<GunAmmo>();
-            if (ammo != null && g.ammo != 0) ammo.SetMax(ammo.maxAmmo + sign * g.ammo);
+            if (ammo != null && g.ammo != 0) ammo.SetMax(ammo.maxAmmo + g.ammo);
         }
 
         var s = source.GetComponent<CharacterStatModifiers>();
         if (s != null && data.stats != null)
         {
-            float f = Mul(1f, s.health, add);
-            data.stats.health *= f;
-            data.maxHealth *= f;
-            data.health *= f;
-            data.stats.movementSpeed = Mul(data.stats.movementSpeed, s.movementSpeed, add);
-            data.stats.lifeSteal += sign * s.lifeSteal;
+            data.stats.health *= s.health;
+            data.maxHealth *= s.health;
+            data.health *= s.health;
+            data.stats.movementSpeed *= s.movementSpeed;
+            data.stats.lifeSteal += s.lifeSteal;
         }
 
         var b = source.GetComponent<Block>();
         if (b != null && data.block != null)
         {
-            data.block.cdMultiplier = Mul(data.block.cdMultiplier, b.cdMultiplier, add);
-            data.block.cooldown += sign * b.cooldown;
-            data.block.healing += sign * b.healing;
+            data.block.cdMultiplier *= b.cdMultiplier;
+            data.block.cooldown += b.cooldown;
+            data.block.healing += b.healing;
         }
-    }
-
-    private static float Mul(float value, float by, bool add)
-    {
-        if (add) return value * by;
-        return by != 0f ? value / by : value;
     }
 }

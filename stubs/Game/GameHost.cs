@@ -92,20 +92,10 @@ public static class GameHost
     public static void Pick(Player p, CardInfo card)
     {
         if (p == null || p.data == null || card == null) return;
-        CardStats.Apply(p, card, true);
+        CardStats.Apply(p, card);
         p.data.currentCards.Add(card);
         var custom = Custom(card);
         if (custom != null) custom.OnAddCard(p);
-    }
-
-    /// <summary>Undoes a pick: currentCards loses the card, its stats are reversed, OnRemoveCard runs.</summary>
-    public static void Remove(Player p, CardInfo card)
-    {
-        if (p == null || p.data == null || card == null) return;
-        if (!p.data.currentCards.Remove(card)) return;
-        CardStats.Apply(p, card, false);
-        var custom = Custom(card);
-        if (custom != null) custom.OnRemoveCard(p);
     }
 
     private static CustomCard Custom(CardInfo card)
@@ -138,7 +128,7 @@ public static class GameHost
 
     /// <summary>
     /// Between battles and tests: World.Reset() (everything not kept is destroyed), the player list
-    /// emptied, no current map, time scale 1, team scores 0, camera back at (0, 0) with size 20.
+    /// emptied, no current map, time scale 1, team scores 0, camera back at (0, 0) with size 20 and a new game feel.
     /// </summary>
     public static void Reset()
     {
@@ -174,5 +164,6 @@ public static class GameHost
         var cam = UnityEngine.Camera.main;
         cam.orthographicSize = 20f;
         cam.transform.position = new Vector3(0f, 0f, -10f);
+        new GameObject("Gamefeel").AddComponent<GamefeelManager>();
     }
 }

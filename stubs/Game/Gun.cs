@@ -55,18 +55,15 @@ public class Gun : MonoBehaviour
     /// those checks and the ammo). One bullet per shot, bursts shots timeBetweenBullets apart.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool Attack(float charge, bool forceAttack = false, float damageM = 1f, bool useAmmo = true)
+    public bool Attack(float charge, bool forceAttack = false, float damageM = 1f)
     {
         var data = player != null ? player.data : null;
         if (data == null || data.dead) return false;
         if (!forceAttack)
         {
             if (data.isSilenced || data.isStunned || isReloading || !IsReady(0f)) return false;
-            if (useAmmo)
-            {
-                if (gunAmmo == null) gunAmmo = GetComponentInChildren<GunAmmo>();
-                if (gunAmmo != null && !gunAmmo.Use()) return false;
-            }
+            if (gunAmmo == null) gunAmmo = GetComponentInChildren<GunAmmo>();
+            if (gunAmmo != null && !gunAmmo.Use()) return false;
         }
         sinceAttack = 0f;
         Fire(damageM);
@@ -156,8 +153,6 @@ public class GunAmmo : MonoBehaviour
         reloadLeft = 0f;
         if (gun != null) gun.isReloading = false;
     }
-
-    internal int Current => currentAmmo;
 
     internal void SetMax(int max)
     {

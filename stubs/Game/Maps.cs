@@ -29,6 +29,8 @@ public class MapManager : MonoBehaviour
 {
     public static MapManager instance;
     public MapWrapper currentMap;
+    /// <summary>The theme particles shown behind every map (active by default; nothing simulated).</summary>
+    public GameObject themeParticles;
 
     private readonly List<string> ids = new List<string>();
     private readonly Dictionary<string, string> names = new Dictionary<string, string>();
@@ -38,6 +40,8 @@ public class MapManager : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        themeParticles = new GameObject("ThemeParticles");
+        themeParticles.transform.SetParent(transform, false);
     }
 
     public IReadOnlyList<string> MapIds => ids;

@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): AudioClip and AudioSource; a play is recorded, not heard.
+// Stand-in for the Unity engine (UnityEngine): AudioClip and AudioSource; nothing is heard.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -26,18 +25,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Plays are recorded in AudioSource.Played as (clip name, volume, pitch), not heard.</summary>
+    /// <summary>A source that plays nothing: no sound is heard here.</summary>
     public sealed class AudioSource : Behaviour
     {
-        /// <summary>Every PlayOneShot so far, on an active and enabled source.</summary>
-        public static readonly List<(string clip, float volume, float pitch)> Played = new List<(string clip, float volume, float pitch)>();
-
         public float pitch { get; set; } = 1f;
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip == null || !isActiveAndEnabled) return;
-            Played.Add((clip.name, volumeScale, pitch));
         }
     }
 }

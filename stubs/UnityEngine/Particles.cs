@@ -85,17 +85,12 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            public float constantMin { get; }
-            public float constantMax { get; }
-
             public MinMaxCurve(float constant) : this(constant, constant)
             {
             }
 
             public MinMaxCurve(float min, float max)
             {
-                constantMin = min;
-                constantMax = max;
             }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
@@ -103,13 +98,8 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public Color colorMin { get; }
-            public Color colorMax { get; }
-
             public MinMaxGradient(Color min, Color max)
             {
-                colorMin = min;
-                colorMax = max;
             }
         }
     }

@@ -77,7 +77,6 @@ namespace UnityEngine
     /// <summary>A rect of a texture drawn at pixelsPerUnit around a pivot.</summary>
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         /// <summary>Pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get; private set; }
@@ -99,7 +98,6 @@ namespace UnityEngine
             if (texture == null) return null;
             return new Sprite
             {
-                texture = texture,
                 rect = rect,
                 pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
                 pixelsPerUnit = pixelsPerUnit > 0f ? pixelsPerUnit : 100f,

@@ -12,7 +12,7 @@ namespace OtherverseCards.Cards
     {
         // Copies picked through this card type, per player. Counted here rather than read from
         // currentCards so the answer does not depend on when the game edits that list.
-        private static readonly Dictionary<Player, int> picked = new Dictionary<Player, int>();
+        private static readonly Dictionary<Player, int> Picked = new Dictionary<Player, int>();
 
         internal override Type Component => typeof(T);
 
@@ -20,25 +20,25 @@ namespace OtherverseCards.Cards
         {
             if (player == null) return;
             Prune();
-            picked.TryGetValue(player, out int n);
+            Picked.TryGetValue(player, out int n);
             if (player.GetComponent<T>() == null)
             {
                 n = 0;
                 player.gameObject.AddComponent<T>();
             }
-            picked[player] = n + 1;
+            Picked[player] = n + 1;
         }
 
         public override void OnRemoveCard(Player player)
         {
             if (player == null) return;
-            picked.TryGetValue(player, out int n);
+            Picked.TryGetValue(player, out int n);
             if (n > 1)
             {
-                picked[player] = n - 1;
+                Picked[player] = n - 1;
                 return;
             }
-            picked.Remove(player);
+            Picked.Remove(player);
             var effect = player.GetComponent<T>();
             // Immediate, so a copy picked again in the same frame adds a fresh component.
             if (effect != null) DestroyImmediate(effect);
@@ -48,9 +48,9 @@ namespace OtherverseCards.Cards
         private static void Prune()
         {
             List<Player> gone = null;
-            foreach (var p in picked.Keys)
+            foreach (var p in Picked.Keys)
                 if (p == null) (gone ??= new List<Player>()).Add(p);
-            if (gone != null) foreach (var p in gone) picked.Remove(p);
+            if (gone != null) foreach (var p in gone) Picked.Remove(p);
         }
     }
 }

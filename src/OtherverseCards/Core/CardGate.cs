@@ -12,15 +12,15 @@ namespace OtherverseCards.Core
     {
         // Card title -> groups; the card is offered only when the player holds a title from
         // every group. RequireAny adds one group, RequireEach several.
-        private static readonly Dictionary<string, List<string[]>> required = new Dictionary<string, List<string[]>>();
-        // Card title -> every exclusive set it belongs to.
-        private static readonly Dictionary<string, List<string[]>> exclusive = new Dictionary<string, List<string[]>>();
+        private static readonly Dictionary<string, List<string[]>> Required = new Dictionary<string, List<string[]>>();
+        // Card title -> every exclusive set it belongs to (named apart from the method Exclusive).
+        private static readonly Dictionary<string, List<string[]>> ExclusiveSets = new Dictionary<string, List<string[]>>();
 
         /// <summary>The card is offered once the player holds any of anyOf.</summary>
         internal static void RequireAny(string card, params string[] anyOf)
         {
             if (card == null || anyOf == null || anyOf.Length == 0) return;
-            Add(required, card, anyOf);
+            Add(Required, card, anyOf);
         }
 
         /// <summary>The card is offered once the player holds one title of each group.</summary>
@@ -28,7 +28,7 @@ namespace OtherverseCards.Core
         {
             if (card == null || groups == null) return;
             foreach (var g in groups)
-                if (g != null && g.Length > 0) Add(required, card, g);
+                if (g != null && g.Length > 0) Add(Required, card, g);
         }
 
         /// <summary>Once the player holds one of the cards, the others are not offered.</summary>
@@ -36,15 +36,15 @@ namespace OtherverseCards.Core
         {
             if (cards == null || cards.Length < 2) return;
             foreach (var c in cards)
-                if (c != null) Add(exclusive, c, cards);
+                if (c != null) Add(ExclusiveSets, c, cards);
         }
 
         /// <summary>Whether the rules let this player be offered the card titled title.</summary>
         internal static bool Allows(Player player, string title)
         {
             if (player == null || title == null) return true;
-            bool gated = required.TryGetValue(title, out var groups);
-            bool shut = exclusive.TryGetValue(title, out var sets);
+            bool gated = Required.TryGetValue(title, out var groups);
+            bool shut = ExclusiveSets.TryGetValue(title, out var sets);
             if (!gated && !shut) return true;
 
             var held = Held(player);

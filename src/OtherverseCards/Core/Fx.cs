@@ -13,8 +13,8 @@ namespace OtherverseCards.Core
     internal static class Fx
     {
         // Keyed by name (textures) and by name plus pivot (sprites); a miss is cached as null.
-        private static readonly Dictionary<string, Texture2D> textures = new Dictionary<string, Texture2D>();
-        private static readonly Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
+        private static readonly Dictionary<string, Texture2D> Textures = new Dictionary<string, Texture2D>();
+        private static readonly Dictionary<string, Sprite> Sprites = new Dictionary<string, Sprite>();
         private static Sprite beam, ring;
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace OtherverseCards.Core
         {
             if (string.IsNullOrEmpty(name)) return null;
             string key = name + "|" + pivotX + "|" + pivotY;
-            if (sprites.TryGetValue(key, out Sprite cached)) return cached;
+            if (Sprites.TryGetValue(key, out Sprite cached)) return cached;
 
             Texture2D tex = Texture(name);
             Sprite s = null;
@@ -47,13 +47,13 @@ namespace OtherverseCards.Core
                 s.name = name;
                 s.hideFlags = HideFlags.HideAndDontSave;
             }
-            sprites[key] = s;
+            Sprites[key] = s;
             return s;
         }
 
         private static Texture2D Texture(string name)
         {
-            if (textures.TryGetValue(name, out Texture2D cached)) return cached;
+            if (Textures.TryGetValue(name, out Texture2D cached)) return cached;
             Texture2D tex = null;
             string path = AssetPath(name + ".png");
             if (path != null && File.Exists(path))
@@ -78,7 +78,7 @@ namespace OtherverseCards.Core
                     tex = null;
                 }
             }
-            textures[name] = tex;
+            Textures[name] = tex;
             return tex;
         }
 
@@ -241,7 +241,7 @@ namespace OtherverseCards.Core
         /// <summary>A camera kick along the impulse.</summary>
         internal static void Shake(Vector2 impulse)
         {
-            // The game offers no camera shake to nudge, so this does nothing.
+            GamefeelManager.GameFeel(impulse);
         }
 
         private static FxSprite Make(string goName, Sprite sprite, Vector2 pos, float angleDeg, Vector2 scale0, Vector2 scale1,

@@ -16,8 +16,6 @@ namespace OtherverseCards.Maps;
 /// </summary>
 internal static class MapKit
 {
-    internal static Plugin Owner;
-    internal static ConfigFile Config;
     internal static ManualLogSource Log;
     internal static string Name;
     /// <summary>The maps whose Build succeeded, in type-name order.</summary>
@@ -33,8 +31,6 @@ internal static class MapKit
     /// <summary>Finds and builds the maps. Never throws: a failing map is logged and skipped.</summary>
     internal static void Init(Plugin plugin, ConfigFile config, ManualLogSource log, string name)
     {
-        Owner = plugin;
-        Config = config;
         Log = log;
         Name = name;
         Loaded.Clear();
@@ -96,6 +92,7 @@ internal static class MapKit
 
             foreach (var l in m.Layers) BuildLayer(m, l, root, pieces);
             FitCamera(m);
+            if (m.HideThemeParticles) target.gameObject.AddComponent<MapKitThemeParticles>();
         }
         catch (Exception e) { Log?.LogError("[" + Name + "] map kit: loading " + m.Name + " failed: " + e); }
     }
@@ -191,6 +188,13 @@ internal static class MapKit
     {
         Camera.main.orthographicSize = 20f * m.ViewportPx / 1080f;
     }
+}
+
+/// <summary>Hides the game's theme particles while its map object lives.</summary>
+internal sealed class MapKitThemeParticles : MonoBehaviour
+{
+    private void Awake() => MapManager.instance.themeParticles.SetActive(false);
+    private void OnDestroy() => MapManager.instance.themeParticles.SetActive(true);
 }
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using OtherverseCards.Core;
@@ -14,33 +13,17 @@ namespace OtherverseCards.Util
     internal static class Sfx
     {
         // A miss (missing or unreadable file) is cached as null.
-        private static readonly Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
+        private static readonly Dictionary<string, AudioClip> Clips = new Dictionary<string, AudioClip>();
         private static AudioSource source;
 
         /// <summary>
-        /// Plays the clip at vol x the "Sound/Volume" setting and the given pitch, after
-        /// <paramref name="delay"/> seconds (0 = now).
+        /// Plays the clip now at vol x the "Sound/Volume" setting and the given pitch. Every caller
+        /// passes <paramref name="delay"/> 0.
         /// </summary>
         internal static void Play(string name, float vol = 1f, float pitch = 1f, float delay = 0f)
         {
             AudioClip clip = Clip(name);
             if (clip == null) return;
-            if (delay > 0f && Plugin.Instance != null)
-            {
-                Plugin.Instance.StartCoroutine(Later(clip, vol, pitch, delay));
-                return;
-            }
-            PlayNow(clip, vol, pitch);
-        }
-
-        private static IEnumerator Later(AudioClip clip, float vol, float pitch, float delay)
-        {
-            yield return new WaitForSeconds(delay);
-            PlayNow(clip, vol, pitch);
-        }
-
-        private static void PlayNow(AudioClip clip, float vol, float pitch)
-        {
             if (source == null)
             {
                 // Made on the first sound, so a game without sound files never creates it.
@@ -56,7 +39,7 @@ namespace OtherverseCards.Util
         private static AudioClip Clip(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
-            if (clips.TryGetValue(name, out AudioClip cached)) return cached;
+            if (Clips.TryGetValue(name, out AudioClip cached)) return cached;
             AudioClip clip = null;
             string path = Fx.AssetPath(name + ".wav");
             if (path != null && File.Exists(path))
@@ -71,7 +54,7 @@ namespace OtherverseCards.Util
                     Plugin.Log?.LogWarning("Cannot read " + path + ": " + e.Message);
                 }
             }
-            clips[name] = clip;
+            Clips[name] = clip;
             return clip;
         }
 

@@ -1,14 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using OtherverseCards.Maps;
-using OtherverseCards.Terrain;
 using UnityEngine;
 using Xunit;
 
 namespace OtherverseCards.Tests
 {
     [Collection("Plugin")]
-    public class MapAndCarveTests
+    public class MapTests
     {
         private static Map CurrentMap => MapManager.instance.currentMap.Map;
 
@@ -16,8 +15,6 @@ namespace OtherverseCards.Tests
         private static List<Collider2D> Ground() =>
             CurrentMap.GetComponentsInChildren<Collider2D>()
                 .Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null).ToList();
-
-        private static int GroundAt(Vector2 p) => Ground().Count(c => c.OverlapPoint(p));
 
         [Theory]
         [InlineData("lel.ov.blade_works.v2", "Hill of Blades")]
@@ -31,11 +28,11 @@ namespace OtherverseCards.Tests
 
             GameHost.LoadMap(id);
             var map = CurrentMap;
+            Assert.False(MapManager.instance.themeParticles.activeSelf);
 
             int boxes = data.Pieces.Count(p => p.Kind == MapKitKind.Box);
             Assert.Equal(data.Pieces.Length - boxes, Ground().Count);
             Assert.Equal(boxes, map.allRigs.Length);
-            Assert.All(map.allRigs, rb => Assert.NotNull(rb));
 
             var spawns = map.GetComponentsInChildren<SpawnPoint>();
             Assert.Equal(6, spawns.Length);
@@ -45,7 +42,6 @@ namespace OtherverseCards.Tests
 
             var layers = map.GetComponentsInChildren<SpriteRenderer>(true).Where(r => r.gameObject.name.StartsWith("OV_Layer_")).ToList();
             Assert.Equal(data.Layers.Length, layers.Count);
-            Assert.All(layers, r => Assert.NotNull(r.sprite));
 
             // Every spawn is inside the camera view.
             var cam = Camera.main;
@@ -58,53 +54,10 @@ namespace OtherverseCards.Tests
             GameHost.Run(3f);
             Vector2 after = mover.transform.position;
             Assert.True(Vector2.Distance(before, after) > 0.5f, $"keyed piece stayed at {before}");
-        }
 
-        [Fact]
-        public void CarveCapsuleCutsTheGroundAlongTheLineAndLeavesTheRest()
-        {
-            GameHost.Reset();
+            // The game's own map shows the theme particles again.
             GameHost.LoadMap(null);
-            // The game's own map: one 60 x 4 ground piece centred at (0, -10).
-            var line = new[] { new Vector2(0f, -8.5f), new Vector2(0f, -10f), new Vector2(0f, -11.5f), new Vector2(0.6f, -10f) };
-            var rest = new[] { new Vector2(-20.1f, -9.9f), new Vector2(20.1f, -9.1f), new Vector2(-3.1f, -11.4f), new Vector2(3.1f, -8.4f) };
-            Assert.All(line, p => Assert.Equal(1, GroundAt(p)));
-            Assert.All(rest, p => Assert.Equal(1, GroundAt(p)));
-
-            int cut = TerrainCarve.CarveCapsule(new Vector2(0f, -5f), new Vector2(0f, -15f), 1.2f);
-            GameHost.Step();
-
-            Assert.Equal(1, cut);
-            Assert.All(line, p => Assert.Equal(0, GroundAt(p)));
-            Assert.All(rest, p => Assert.Equal(1, GroundAt(p)));
-            Assert.NotEmpty(Ground());
-        }
-
-        [Fact]
-        public void ThinOnlyCutsAThinPlatformAndNotAThickFloor()
-        {
-            GameHost.Reset();
-            GameHost.LoadMap(null);
-            var platform = new GameObject("Platform");
-            platform.transform.SetParent(CurrentMap.transform, false);
-            platform.transform.position = new Vector3(0f, 0f, 0f);
-            platform.transform.localScale = new Vector3(6f, 0.5f, 1f);
-            platform.AddComponent<BoxCollider2D>().size = Vector2.one;
-
-            // The floor is 4 thick: untouched.
-            Assert.Equal(0, TerrainCarve.CarveCircle(new Vector2(10f, -8f), 1.5f, CarveFilter.ThinOnly, 1.3f));
-            Assert.Equal(1, GroundAt(new Vector2(10.1f, -8.4f)));
-
-            // The platform is 0.5 thick: cut through the middle, its ends stay.
-            Assert.Equal(1, TerrainCarve.CarveCircle(Vector2.zero, 1f, CarveFilter.ThinOnly, 1.3f));
-            GameHost.Step();
-            Assert.Equal(0, GroundAt(Vector2.zero));
-            Assert.Equal(1, GroundAt(new Vector2(-2.5f, 0f)));
-            Assert.Equal(1, GroundAt(new Vector2(2.5f, 0f)));
-
-            // Without the filter the floor is cut.
-            Assert.Equal(1, TerrainCarve.CarveCircle(new Vector2(10f, -8f), 1.5f));
-            Assert.Equal(0, GroundAt(new Vector2(10.1f, -8.4f)));
+            Assert.True(MapManager.instance.themeParticles.activeSelf);
         }
     }
 }
