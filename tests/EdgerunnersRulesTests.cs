@@ -89,6 +89,15 @@ namespace OtherverseCards.Tests
         }
 
         [Fact]
+        public void AChainLungeOnATargetOnTopOfTheOwnerSlicesInPlaceForFullDamage()
+        {
+            // The chain's aim to a target 0.002 away is 0.2 long: too short to dash.
+            var p = Battle.Start("Mantis Blades", null, new Vector2(-6f, -7.5f), new Vector2(-5.5f, -7.5f));
+            p[0].GetComponent<ErMantis>().Lunge(new Vector2(0.2f, 0f), 1f, 1f);
+            Assert.Equal(40f, p[1].data.health, 2);
+        }
+
+        [Fact]
         public void SecondHeartIgnoresBlockedAndNonLethalHits()
         {
             var p = Battle.Start(null, "Second Heart");

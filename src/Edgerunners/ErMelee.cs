@@ -124,7 +124,7 @@ namespace OtherverseCards.Sections.Edgerunners
                 {
                     var h = target.data.healthHandler;
                     if ((UnityEngine.Object)h != (UnityEngine.Object)null)
-                        h.CallTakeDamage(lungeDir * ErMelee.Damage(player, ErConfig.MantisDamage.Value) * damageMult,
+                        h.CallTakeDamage(lungeDir.normalized * ErMelee.Damage(player, ErConfig.MantisDamage.Value) * damageMult,
                             tp, null, player, true);
                     ErNet.Knock(target, (lungeDir + Vector2.up * 0.3f).normalized
                         * Mathf.Max(0f, ErConfig.MantisKnockback.Value), 0.35f);

@@ -215,7 +215,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
         }
     }
 
-    private void EndDash()
+    internal void EndDash()
     {
         if (dashVel != null && dashTicks > 0 && !dashLogged)
         {
@@ -280,8 +280,9 @@ internal static class FateManaBurstPatch
         }
         catch (Exception ex)
         {
-            // A throwing dash is unbound so the next tick does not throw again; only the first
-            // error is logged.
+            // A throwing dash is ended and unbound so the next tick does not throw again; only
+            // the first error is logged.
+            if (FateManaBurstEffect.Dashing.TryGetValue(__instance, out var effect) && effect != null) effect.EndDash();
             FateManaBurstEffect.Dashing.Remove(__instance);
             if (warned) return;
             warned = true;

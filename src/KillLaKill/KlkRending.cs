@@ -70,7 +70,7 @@ namespace OtherverseCards.Sections.KillLaKill
             Fray f = Get(victim, true);
             int before = f.Stacks;
             int cap = MaxStacksFor(dealer);
-            int stacks = Mathf.Min(cap, before + 1);
+            int stacks = Mathf.Max(before, Mathf.Min(cap, before + 1));
             // Sever fires only on the hit that first reaches the cap, and only once the cooldown
             // since the last sever is over.
             bool sever = stacks >= cap && before < cap && UnityEngine.Time.time >= f.SeverReady;

@@ -24,7 +24,7 @@ internal static class CardTextFitPatch
     private const int DescriptionChars = 70;
 
     /// <summary>Base size per text, read once so repeated fits do not compound.</summary>
-    private static readonly Dictionary<int, float> BaseSizes = new Dictionary<int, float>();
+    private static readonly Dictionary<TMP_Text, float> BaseSizes = new Dictionary<TMP_Text, float>();
 
     /// <summary>
     /// Limits the warning log to the first failure in the session.
@@ -360,15 +360,15 @@ internal static class CardTextFitPatch
 
     private static float BaseSize(TMP_Text t)
     {
-        int id = t.GetInstanceID();
-        if (BaseSizes.TryGetValue(id, out float size)) return size;
+        if (BaseSizes.TryGetValue(t, out float size)) return size;
         // Under auto sizing, fontSizeMax is the base size, because fontSize then holds the last
         // size auto sizing chose.
         size = t.enableAutoSizing && t.fontSizeMax > 0f ? t.fontSizeMax : t.fontSize;
-        // Instance ids of destroyed cards pile up, so the cache is cleared after 4096 entries
-        // rather than grown without limit.
-        if (BaseSizes.Count > 4096) BaseSizes.Clear();
-        BaseSizes[id] = size;
+        // Texts of destroyed cards pile up, so past 4096 entries they are dropped rather than
+        // grown without limit; live texts keep the base size they were first read with.
+        if (BaseSizes.Count > 4096)
+            foreach (var dead in new List<TMP_Text>(BaseSizes.Keys)) if (dead == null) BaseSizes.Remove(dead);
+        BaseSizes[t] = size;
         return size;
     }
 
