@@ -1,7 +1,5 @@
-using OtherverseCards.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Sections.Edgerunners;
-using UnityEngine;
 using UnboundLib.Cards;
 
 namespace OtherverseCards.Sections

@@ -1,6 +1,5 @@
 using UnityEngine;
 using OtherverseCards.Cards;
-using OtherverseCards.Core;
 using OtherverseCards.Util;
 using UnboundLib;
 using UnboundLib.Networking;

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using Photon.Pun;
 using UnboundLib;
-using UnboundLib.Cards;
 using UnboundLib.Networking;
 using UnityEngine;
 using OtherverseCards.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Util;
-using Visuals = OtherverseCards.Util.Visuals;
-using CardInfoStat = global::CardInfoStat;
-using Gun = global::Gun;
-using CBlock = global::Block;
 
 namespace OtherverseCards.Sections.Edgerunners
 {

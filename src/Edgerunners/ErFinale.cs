@@ -1,17 +1,11 @@
 using System;
-using System.Linq;
 using BepInEx.Configuration;
 using HarmonyLib;
 using Photon.Pun;
-using UnboundLib;
 using UnboundLib.Cards;
-using UnboundLib.Networking;
 using UnityEngine;
 using OtherverseCards.Cards;
 using OtherverseCards.Core;
-using OtherverseCards.Util;
-using Visuals = OtherverseCards.Util.Visuals;
-using Gun = global::Gun;
 
 namespace OtherverseCards.Sections.Edgerunners
 {

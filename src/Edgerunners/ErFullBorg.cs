@@ -1,8 +1,6 @@
 using System;
-using OtherverseCards.Cards;
 using OtherverseCards.Util;
 using UnboundLib;
-using UnboundLib.Networking;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Edgerunners

@@ -1,4 +1,3 @@
-using OtherverseCards.Core;
 using OtherverseCards.Util;
 using UnityEngine;
 

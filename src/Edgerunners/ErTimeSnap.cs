@@ -5,7 +5,6 @@ using OtherverseCards.Util;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;
-using Players = OtherverseCards.Util.Players;
 
 namespace OtherverseCards.Sections.Edgerunners
 {
