@@ -13,8 +13,8 @@ namespace OtherverseCards.Sections.Edgerunners
         {
             // Negative base damage is clamped to zero before any multiplier.
             float dmg = Mathf.Max(0f, baseDamage);
-            if ((UnityEngine.Object)owner != (UnityEngine.Object)null &&
-                (UnityEngine.Object)owner.GetComponent<ErPsycho>() != (UnityEngine.Object)null)
+            if (owner != null &&
+                owner.GetComponent<ErPsycho>() != null)
                 dmg *= Mathf.Max(0f, ErConfig.PsychoDamage.Value);
             return dmg;
         }
@@ -100,7 +100,7 @@ namespace OtherverseCards.Sections.Edgerunners
 
         private void Contact(Vector2 a, Vector2 b)
         {
-            if ((UnityEngine.Object)PlayerManager.instance == (UnityEngine.Object)null) return;
+            if (PlayerManager.instance == null) return;
             float my = Players.Radius(player);
             float reach = Mathf.Max(0f, ErConfig.MantisReach.Value);
             foreach (Player target in PlayerManager.instance.players)
@@ -122,7 +122,7 @@ namespace OtherverseCards.Sections.Edgerunners
                 if (!blocked)
                 {
                     var h = target.data.healthHandler;
-                    if ((UnityEngine.Object)h != (UnityEngine.Object)null)
+                    if (h != null)
                         h.CallTakeDamage(lungeDir.normalized * ErMelee.Damage(player, ErConfig.MantisDamage.Value) * damageMult,
                             tp, null, player, true);
                     ErNet.Knock(target, (lungeDir + Vector2.up * 0.3f).normalized
@@ -142,7 +142,7 @@ namespace OtherverseCards.Sections.Edgerunners
         public static void RPCA_ErMantis(int playerID, float dx, float dy)
         {
             var owner = Players.ById(playerID);
-            if ((UnityEngine.Object)owner == (UnityEngine.Object)null) return;
+            if (owner == null) return;
             Sfx.Play("er_blade", vol: 0.9f,
                 pitch: UnityEngine.Random.Range(0.95f, 1.08f));
             new GameObject("OV_ErMantisSwing").AddComponent<ErMantisSwing>()
@@ -203,7 +203,7 @@ namespace OtherverseCards.Sections.Edgerunners
         private void Update()
         {
             age += Time.deltaTime;
-            if ((UnityEngine.Object)owner == (UnityEngine.Object)null
+            if (owner == null
                 || age >= Life || !owner.gameObject.activeInHierarchy)
             {
                 Destroy(gameObject);
@@ -231,7 +231,7 @@ namespace OtherverseCards.Sections.Edgerunners
 
         private void Place(float t)
         {
-            if ((UnityEngine.Object)owner == (UnityEngine.Object)null || upper == null) return;
+            if (owner == null || upper == null) return;
             bool visible = BodyVisibility.Visible(owner);
             upper.enabled = lower.enabled = visible;
             if (!visible) return;
@@ -261,9 +261,9 @@ namespace OtherverseCards.Sections.Edgerunners
 
         private void OnDestroy()
         {
-            if ((UnityEngine.Object)upper != (UnityEngine.Object)null)
+            if (upper != null)
                 Destroy(upper.gameObject);
-            if ((UnityEngine.Object)lower != (UnityEngine.Object)null)
+            if (lower != null)
                 Destroy(lower.gameObject);
         }
     }
@@ -284,7 +284,7 @@ namespace OtherverseCards.Sections.Edgerunners
             float threshold = Mathf.Cos(half);
             float meRadius = Players.Radius(player);
             int landed = 0;
-            if ((UnityEngine.Object)PlayerManager.instance != (UnityEngine.Object)null)
+            if (PlayerManager.instance != null)
             {
                 foreach (Player target in PlayerManager.instance.players)
                 {
@@ -305,7 +305,7 @@ namespace OtherverseCards.Sections.Edgerunners
                     // normalising.
                     Vector2 force = (aim * 0.75f + toward * 0.25f + Vector2.up * 0.35f).normalized;
                     var h = target.data.healthHandler;
-                    if ((UnityEngine.Object)h != (UnityEngine.Object)null)
+                    if (h != null)
                         h.CallTakeDamage(force * ErMelee.Damage(player, ErConfig.GorillaDamage.Value),
                             target.transform.position, null, player, true);
                     ErNet.Knock(target, force * Mathf.Max(0f, ErConfig.GorillaLaunch.Value), 0.7f);
@@ -339,7 +339,7 @@ namespace OtherverseCards.Sections.Edgerunners
             Fx.Shake(dir * (landed > 0 ? 2.2f : 1f));
             // Sound, shake and box pushes always run, but the visual is skipped when the owner's
             // body is hidden; a missing owner still gets the visual.
-            if ((UnityEngine.Object)owner != (UnityEngine.Object)null
+            if (owner != null
                 && !BodyVisibility.Visible(owner)) return;
             var fx = new GameObject("OV_ErPunch");
             fx.transform.position = new Vector3(origin.x, origin.y, 0f);

@@ -134,7 +134,7 @@ namespace OtherverseCards.Sections.Edgerunners
 
             // Tether opens from the player's shoulder, not their belly button.
             Vector2 anchor = owner != null && owner.gameObject.activeInHierarchy
-                ? (Vector2)owner.transform.position + ((Vector2)start - (Vector2)owner.transform.position).normalized * 0.5f
+                ? (Vector2)owner.transform.position + (start - (Vector2)owner.transform.position).normalized * 0.5f
                 : start;
 
             // Goes 0 to 1 over Out, holds, then back to 0 over Back; the clamp guards the last
