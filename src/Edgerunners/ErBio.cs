@@ -252,8 +252,7 @@ namespace OtherverseCards.Sections.Edgerunners
 
             red.transform.position  = at + offset;
             cyan.transform.position = at - offset;
-            float scale = size;
-            red.transform.localScale = cyan.transform.localScale = new Vector3(scale, scale, 1f);
+            red.transform.localScale = cyan.transform.localScale = new Vector3(size, size, 1f);
 
             red.color  = ErColors.A(ErColors.Red,  (0.18f + 0.22f * intensity) * (0.85f + 0.15f * Mathf.Sin(Time.time * 11f)));
             cyan.color = ErColors.A(ErColors.Cyan, 0.10f + 0.12f * intensity);
