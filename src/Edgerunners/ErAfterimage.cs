@@ -77,18 +77,18 @@ namespace OtherverseCards.Sections.Edgerunners
             Player best = null;
             // Starting from the range means only players strictly closer than the range can win.
             // Each new find then narrows the search.
-            float bd = range;
+            float bestDist = range;
             foreach (Player p in PlayerManager.instance.players)
             {
                 if (!ErNet.Hittable(player, p)) { continue; }
                 Vector2 pp = (Vector2)p.transform.position;
                 float d = Vector2.Distance(me, pp);
-                if (d >= bd) { continue; }
+                if (d >= bestDist) { continue; }
                 // The wall test runs after the distance check, so the cheaper test drops far
                 // players first. Players hidden behind walls are never picked.
                 if (ErMelee.Wall(me, pp)) { continue; }
                 best = p;
-                bd = d;
+                bestDist = d;
             }
             return best;
         }
@@ -102,12 +102,12 @@ namespace OtherverseCards.Sections.Edgerunners
         [UnboundLib.Networking.UnboundRPC]
         public static void RPCA_ErAfterimage(int playerID, bool start)
         {
-            Player bp = Players.ById(playerID);
+            Player owner = Players.ById(playerID);
             // Effects are skipped when the player is unknown on this client or their body is
             // hidden.
-            if (bp == null || !BodyVisibility.Visible(bp)) { return; }
-            Vector2 center = (Vector2)bp.transform.position;
-            float radius = Players.Radius(bp);
+            if (owner == null || !BodyVisibility.Visible(owner)) { return; }
+            Vector2 center = (Vector2)owner.transform.position;
+            float radius = Players.Radius(owner);
             if (start)
             {
                 Sfx.Play("er_snap", 0.7f, 1.15f, 0f);
@@ -119,7 +119,7 @@ namespace OtherverseCards.Sections.Edgerunners
             // instead of 8).
             for (int i = 0; i < ErColors.Trail.Length; i++)
             {
-                ErFx.Ghost(bp, ErColors.Trail[i], 0.3f + i * 0.06f, 0.5f);
+                ErFx.Ghost(owner, ErColors.Trail[i], 0.3f + i * 0.06f, 0.5f);
             }
             Fx.Sparks(center, Vector2.up, 360f, start ? 14 : 8, 5f, 12f, ErColors.Magenta, 0.25f, 0.1f);
         }

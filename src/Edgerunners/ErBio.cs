@@ -262,10 +262,10 @@ namespace OtherverseCards.Sections.Edgerunners
             {
                 // Higher intensity shortens the gap; at intensity 1 it runs 0.1 to 0.33s.
                 nextGlitch = Time.time + Random.Range(0.15f, 0.5f) / (0.5f + intensity);
-                float dx = Random.Range(-r, r);
+                float dy = Random.Range(-r, r);
                 float reach = r * Random.Range(1.4f, 2.6f);
-                Vector2 c = (Vector2)at + new Vector2(-reach, dx);
-                Vector2 d = (Vector2)at + new Vector2(reach, dx);
+                Vector2 c = (Vector2)at + new Vector2(-reach, dy);
+                Vector2 d = (Vector2)at + new Vector2(reach, dy);
                 Fx.Beam(c, d, Random.Range(0.05f, 0.14f), ErColors.A(Random.value < 0.5f ? ErColors.Red : ErColors.Cyan, 0.8f), 0.08f);
             }
         }

@@ -59,8 +59,8 @@ namespace OtherverseCards.Sections.Edgerunners
             // no longer be hit.
             if (owner == null || owner.data == null || owner.data.dead || !ErNet.Hittable(owner, target)) yield break;
 
-            bool crit = ErNet.Blocking(target);
-            if (!crit)
+            bool blocked = ErNet.Blocking(target);
+            if (!blocked)
             {
                 CharacterData td = target.data;
                 // Missing health is read at the moment of the bite, not at the hit, so damage
@@ -76,7 +76,7 @@ namespace OtherverseCards.Sections.Edgerunners
                 ErLog.First("bwbite", $"Blackwall Gateway bit for the first time ({dmg:0} damage, {missing:0} missing health).");
             }
 
-            Send(owner, target, crit ? 2 : 1);
+            Send(owner, target, blocked ? 2 : 1);
         }
 
         // phase 0: the breach opens on the victim · phase 1: the bite landed ·

@@ -58,11 +58,11 @@ namespace OtherverseCards.Sections.Edgerunners
         {
             if (glow == null) return;
             float pulse = 0.9f + Mathf.Sin(Time.time * 30f) * 0.2f;
-            Vector3 par = transform.lossyScale;
+            Vector3 worldScale = transform.lossyScale;
             // The glow is a child of the bullet, so dividing by the bullet's world scale keeps its
             // size steady whatever the bullet's own scale. The guard avoids dividing by a
             // near-zero scale.
-            float inv = Mathf.Abs(par.x) > 0.001f ? 1f / Mathf.Abs(par.x) : 1f;
+            float inv = Mathf.Abs(worldScale.x) > 0.001f ? 1f / Mathf.Abs(worldScale.x) : 1f;
             glow.transform.localScale = new Vector3(pulse * inv, pulse * inv, 1f);
         }
     }

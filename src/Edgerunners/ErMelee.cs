@@ -101,7 +101,7 @@ namespace OtherverseCards.Sections.Edgerunners
         private void Contact(Vector2 a, Vector2 b)
         {
             if (PlayerManager.instance == null) return;
-            float my = Players.Radius(player);
+            float meRadius = Players.Radius(player);
             float reach = Mathf.Max(0f, ErConfig.MantisReach.Value);
             foreach (Player target in PlayerManager.instance.players)
             {
@@ -112,7 +112,7 @@ namespace OtherverseCards.Sections.Edgerunners
                 Vector2 c = ErMelee.Closest(tp, a, b);
                 // Hit if the target's centre is within both body radii plus the configured reach
                 // of the swept segment.
-                if ((tp - c).magnitude > my + Players.Radius(target) + reach) continue;
+                if ((tp - c).magnitude > meRadius + Players.Radius(target) + reach) continue;
                 if (ErMelee.Wall(c, tp)) continue;
                 // A target that blocks is still marked as hit, so it cannot be struck later in the
                 // same lunge.
@@ -236,7 +236,7 @@ namespace OtherverseCards.Sections.Edgerunners
             upper.enabled = lower.enabled = visible;
             if (!visible) return;
 
-            float side = Mathf.Abs(owner.transform.lossyScale.x);
+            float bodyScale = Mathf.Abs(owner.transform.lossyScale.x);
             Vector2 origin = owner.transform.position;
             float baseAngle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
             // Blades open from 70 to 18 degrees in the first 20% of the swing, then spread again
@@ -245,10 +245,10 @@ namespace OtherverseCards.Sections.Edgerunners
             float outward = Mathf.Lerp(70f, 18f, reveal)
                 + (t > 0.75f ? (t - 0.75f) * 160f : 0f);
             // Forearm length: hands clear the body, not a giant circle centered on it.
-            float blade = 1.7f * side;
+            float blade = 1.7f * bodyScale;
             // Alpha holds at 1 until t = 0.7, then falls linearly to 0 at t = 1.
             float alpha = Mathf.Clamp01(1f - Mathf.Max(0f, t - 0.7f) / 0.3f);
-            Vector2 lateral = new Vector2(-dir.y, dir.x) * 0.35f * side;
+            Vector2 lateral = new Vector2(-dir.y, dir.x) * 0.35f * bodyScale;
             upper.transform.position = origin + lateral;
             lower.transform.position = origin - lateral;
             upper.transform.rotation = Quaternion.Euler(0f, 0f, baseAngle + outward);

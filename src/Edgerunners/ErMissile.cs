@@ -27,12 +27,12 @@ public class ErMissile : MonoBehaviour
     private SpriteRenderer body;
     private SpriteRenderer glow;
 
-    internal void Init(Player o, int missileId, Player t, Vector2 d)
+    internal void Init(Player owner, int missileId, Player target, Vector2 dir)
     {
-        this.owner = o;
+        this.owner = owner;
         this.id = missileId;
-        this.target = t;
-        this.dir = d;
+        this.target = target;
+        this.dir = dir;
 
         var sprite = Fx.Sprite("er_missile", 0.5f, 0.5f);
         glow = Fx.MakeSprite("OV_ErMissileGlow", Visuals.GlowSprite, ErColors.A(ErColors.Yellow, 0.7f), 16, transform);
@@ -46,11 +46,11 @@ public class ErMissile : MonoBehaviour
         Orient();
     }
 
-    internal static void Remove(Player o, int missileId)
+    internal static void Remove(Player owner, int missileId)
     {
         // Iterates a copy because Kill leads to OnDestroy, which removes entries from Live.
         foreach (var m in Live.ToArray())
-            if (m != null && m.owner == o && m.id == missileId) m.Kill();
+            if (m != null && m.owner == owner && m.id == missileId) m.Kill();
     }
 
     internal static void ClearAll()

@@ -52,13 +52,13 @@ namespace OtherverseCards.Sections.Edgerunners
                     float dragDist = dragTo.magnitude;
                     // Points back toward the caster with a slight upward lift; if the target sits
                     // on the caster, it uses the reverse aim instead.
-                    Vector2 from2 = (dragDist > 0.01f ? dragTo / dragDist : -aim) + Vector2.up * 0.25f;
+                    Vector2 dragDir = (dragDist > 0.01f ? dragTo / dragDist : -aim) + Vector2.up * 0.25f;
                     // Far targets get the full pull and near ones 35%, so a close enemy is not
                     // flung past the caster.
                     float pull = Mathf.Lerp(0.35f, 1f, Mathf.Clamp01(dragDist / reach)) * Mathf.Max(0f, ErConfig.WirePull.Value);
                     if (health != null)
                         health.CallTakeDamage(aim * ErMelee.Damage(player, ErConfig.WireDamage.Value), pos, null, player, true);
-                    ErNet.Knock(p, from2.normalized * pull, 0.45f);
+                    ErNet.Knock(p, dragDir.normalized * pull, 0.45f);
                     landed++;
                 }
             }

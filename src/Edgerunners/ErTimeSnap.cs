@@ -312,13 +312,13 @@ namespace OtherverseCards.Sections.Edgerunners
                     continue;
                 // Falloff from 1 at the centre to 0.5 at the radius. For example, half the radius
                 // gives 0.75. Targets past the radius but within body reach get 0.5.
-                float ef = Mathf.Lerp(1f, 0.5f, Mathf.Clamp01(dist / radius));
+                float falloff = Mathf.Lerp(1f, 0.5f, Mathf.Clamp01(dist / radius));
                 Vector2 d = dist > 0.05f ? dir / dist : Vector2.up;
                 HealthHandler hh = p.data.healthHandler;
                 if (hh != null)
-                    hh.CallTakeDamage(d * ErMelee.Damage(owner, ErConfig.PlsDamage.Value) * ef,
+                    hh.CallTakeDamage(d * ErMelee.Damage(owner, ErConfig.PlsDamage.Value) * falloff,
                         p.transform.position, null, owner, true);
-                ErNet.Knock(p, (d + Vector2.up * 0.3f).normalized * Mathf.Max(0f, ErConfig.PlsKnockback.Value) * ef, 0.35f);
+                ErNet.Knock(p, (d + Vector2.up * 0.3f).normalized * Mathf.Max(0f, ErConfig.PlsKnockback.Value) * falloff, 0.35f);
                 ErLog.First("plshit", "Projectile Launcher missile hit an enemy for the first time.");
             }
         }
