@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace OtherverseCards.Sections.Edgerunners
 {
-    /// <summary>Passive 1: everything the player takes is reduced, before block.</summary>
+    /// <summary>Passive: everything the player takes is reduced, before block.</summary>
     public class ErSubdermal : MonoBehaviour
     {
         internal const string CardName = "Subdermal Armor";
@@ -28,7 +28,7 @@ namespace OtherverseCards.Sections.Edgerunners
     }
 
     /// <summary>
-    /// Passive 2: lethal damage cancels into a brief invulnerability instead of a kill.
+    /// Passive: lethal damage cancels into a brief invulnerability instead of a kill.
     /// Block still comes first - a blocked hit lands idle and the heart stays put.
     /// </summary>
     public class ErSecondHeart : MonoBehaviour
@@ -166,7 +166,7 @@ namespace OtherverseCards.Sections.Edgerunners
         }
     }
 
-    /// <summary>Passive 3: per battle a flicker of red and cyan; damage taken ramps up.</summary>
+    /// <summary>Passive: per battle a flicker of red and cyan; damage taken ramps up.</summary>
     public class ErPsycho : MonoBehaviour
     {
         internal const string CardName = "Cyberpsychosis";
