@@ -50,7 +50,7 @@ namespace OtherverseCards.Sections.Edgerunners
 
         internal void Init()
         {
-            glow = OtherverseCards.Core.Fx.MakeSprite("OV_ErCritGlow", Visuals.GlowSprite, ErColors.A(ErColors.Yellow, 0.85f), 16, transform);
+            glow = Fx.MakeSprite("OV_ErCritGlow", Visuals.GlowSprite, ErColors.A(ErColors.Yellow, 0.85f), 16, transform);
             glow.transform.localPosition = Vector3.zero;
         }
 
@@ -271,8 +271,8 @@ namespace OtherverseCards.Sections.Edgerunners
             if (player != null && BodyVisibility.Visible(player))
             {
                 Vector2 at = player.transform.position;
-                OtherverseCards.Core.Fx.Flash(at, 2.4f, ErColors.A(ErColors.Cyan, 0.85f), 0.15f);
-                OtherverseCards.Core.Fx.Sparks(at, Vector2.up, 360f, 14, 4f, 10f, ErColors.Yellow, 0.3f, 0.1f);
+                Fx.Flash(at, 2.4f, ErColors.A(ErColors.Cyan, 0.85f), 0.15f);
+                Fx.Sparks(at, Vector2.up, 360f, 14, 4f, 10f, ErColors.Yellow, 0.3f, 0.1f);
             }
         }
 

@@ -169,7 +169,7 @@ namespace OtherverseCards.Sections.Edgerunners
         protected override string Section => "EDGERUNNERS";
         protected override CardInfo.Rarity NormalRarity => CardInfo.Rarity.Uncommon;
 
-        protected override void Stats(global::Gun gun, CharacterStatModifiers stats, global::Block block)
+        protected override void Stats(Gun gun, CharacterStatModifiers stats, Block block)
         {
             // The 0.1 floor stops a zero or negative config value from wiping out the holder's
             // health or gun damage.
@@ -209,7 +209,7 @@ namespace OtherverseCards.Sections.Edgerunners
         protected override string Section => "EDGERUNNERS";
         protected override CardInfo.Rarity NormalRarity => CardInfo.Rarity.Uncommon;
 
-        protected override void Stats(global::Gun gun, CharacterStatModifiers stats, global::Block block)
+        protected override void Stats(Gun gun, CharacterStatModifiers stats, Block block)
         {
             // Clamped to 0.1..3 so a bad config value can neither freeze the player nor make them
             // absurdly fast. The stats panel repeats the same clamp so the shown value matches.
