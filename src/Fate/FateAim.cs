@@ -1,5 +1,4 @@
 using OtherverseCards.Core;
-using OtherverseCards.Util;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate

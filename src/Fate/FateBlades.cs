@@ -1,5 +1,4 @@
 using System;
-using Photon.Pun;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;

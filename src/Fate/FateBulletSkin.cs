@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using OtherverseCards.Core;
-using OtherverseCards.Util;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate;

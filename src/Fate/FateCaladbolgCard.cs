@@ -1,11 +1,4 @@
-using UnityEngine;
-using HarmonyLib;
-using Photon.Pun;
-using UnboundLib;
-using UnboundLib.Networking;
-using OtherverseCards.Core;
 using OtherverseCards.Cards;
-using OtherverseCards.Util;
 
 namespace OtherverseCards.Sections.Fate
 {

@@ -1,7 +1,4 @@
-using System.Collections.Generic;
 using OtherverseCards.Core;
-using OtherverseCards.Util;
-using UnboundLib;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate;

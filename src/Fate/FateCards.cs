@@ -1,8 +1,4 @@
-using BepInEx.Configuration;
 using OtherverseCards.Cards;
-using OtherverseCards.Core;
-using OtherverseCards.Util;
-using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate
 {

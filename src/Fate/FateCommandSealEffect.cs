@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnboundLib;
-using UnboundLib.GameModes;
 using UnboundLib.Networking;
 using UnityEngine;
-using OtherverseCards;
 using OtherverseCards.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Util;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Photon.Pun;
 using UnboundLib;
 using UnityEngine;
 

@@ -1,12 +1,6 @@
-using System;
 using System.Collections.Generic;
-using OtherverseCards.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Util;
-using UnboundLib;
-using UnboundLib.Cards;
-using UnboundLib.GameModes;
-using UnboundLib.Networking;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate

@@ -4,8 +4,6 @@ using OtherverseCards.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Util;
 using UnboundLib;
-using UnboundLib.Cards;
-using UnboundLib.GameModes;
 using UnboundLib.Networking;
 using UnityEngine;
 
