@@ -15,7 +15,7 @@ namespace OtherverseCards.Sections.Fate
     {
         private const float Step = 1.5f;
         private const float RemoteLag = 1.5f;
-        private const float TrailRings = 8f;
+        private const int TrailRings = 8;
 
         private Player owner;
         private int ownerId;
@@ -59,7 +59,7 @@ namespace OtherverseCards.Sections.Fate
             drill.speed = Mathf.Max(3f, FateCfg.EeSpeed.Value);
             drill.scar = Core.Fx.MakeSprite("OV_FateEeScar", Core.Fx.BeamSprite, Color.clear, 14);
             drill.core = Core.Fx.MakeSprite("OV_FateEeHead", Util.Visuals.GlowSprite, Color.clear, 17);
-            for (int i = 0; i < (int)TrailRings; i++) drill.rings.Add(Core.Fx.MakeSprite("OV_FateEeTrail", Core.Fx.RingSprite, Color.clear, 16));
+            for (int i = 0; i < TrailRings; i++) drill.rings.Add(Core.Fx.MakeSprite("OV_FateEeTrail", Core.Fx.RingSprite, Color.clear, 16));
             drill.drill = Core.Fx.MakeSprite("OV_FateEeDrillHead", FateSprites.Drill, Color.white, 18);
             All.Add(drill);
 

@@ -118,7 +118,7 @@ namespace OtherverseCards.Sections.Fate
             charging = false;
             // The aim and origin are read when the beam fires, not when the block started it.
             Vector2 aim = AimOwner();
-            Vector2 origin = (Vector2)transform.position;
+            Vector2 origin = transform.position;
 
             // Camelot: each petal broken during the charge raises the beam's
             // damage and width.

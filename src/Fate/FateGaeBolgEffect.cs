@@ -257,7 +257,7 @@ namespace OtherverseCards.Sections.Fate
 
             if (target != null)
             {
-                Vector2 tp = (Vector2)target.transform.position;
+                Vector2 tp = target.transform.position;
                 // Tests the whole segment moved this frame, so a fast spear cannot pass through a
                 // target between frames.
                 float closest = Bullets.DistanceToSegment(tp, from, to);
