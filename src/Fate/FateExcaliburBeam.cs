@@ -86,7 +86,7 @@ namespace OtherverseCards.Sections.Fate
             halo.transform.position = new Vector3(centre.x, centre.y, 0f);
             float haloSize = s * (1.6f + 2.4f * buildup) * (1f + 0.1f * Mathf.Sin(age * 30f));
             halo.transform.localScale = new Vector3(haloSize, haloSize, 1f);
-            this.halo.color = FateColors.A(FateColors.Gold, 0.25f + 0.5f * buildup);
+            halo.color = FateColors.A(FateColors.Gold, 0.25f + 0.5f * buildup);
 
             ring.transform.position = player.transform.position;
             // The ring closes in from 6 to 1.6 player scales as the charge fills.
@@ -233,10 +233,10 @@ namespace OtherverseCards.Sections.Fate
             // widens.
             Fx.Stretch(hot, start, end, Mathf.Max(0.001f, w * 0.38f * (2f - flick)));
             hot.color = new Color(1f, 1f, 0.95f, 0.95f * t);
-            float flare = (width * 2.6f + 1f) * flick * Mathf.Lerp(0.6f, 1f, grow);
-            this.flare.transform.position = new Vector3(start.x, start.y, 0f);
-            this.flare.transform.localScale = new Vector3(flare, flare, 1f);
-            this.flare.color = new Color(1f, 0.95f, 0.75f, 0.9f * t);
+            float flareSize = (width * 2.6f + 1f) * flick * Mathf.Lerp(0.6f, 1f, grow);
+            flare.transform.position = new Vector3(start.x, start.y, 0f);
+            flare.transform.localScale = new Vector3(flareSize, flareSize, 1f);
+            flare.color = new Color(1f, 0.95f, 0.75f, 0.9f * t);
             sparkTimer -= Time.deltaTime;
             if (active && sparkTimer <= 0f)
             {
