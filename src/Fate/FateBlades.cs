@@ -79,7 +79,7 @@ namespace OtherverseCards.Sections.Fate
             }
         }
 
-        private static float R(System.Random r, float a, float b)
+        private static float RandomRange(System.Random r, float a, float b)
         {
             return a + (float)r.NextDouble() * (b - a);
         }
@@ -115,18 +115,18 @@ namespace OtherverseCards.Sections.Fate
                 // from -1.6 to 2.4 units sideways.
                 float f = count == 1 ? 0.5f : (float)i / (count - 1);
                 Vector2 spawn = origin
-                    - forward * R(rnd, 1.3f, 2.3f) * scale
+                    - forward * RandomRange(rnd, 1.3f, 2.3f) * scale
                     + side * Mathf.Lerp(-1.6f, 2.4f, f) * scale
-                    + Vector2.up * R(rnd, 0.9f, 2f) * scale;
+                    + Vector2.up * RandomRange(rnd, 0.9f, 2f) * scale;
                 spawn = Clear(origin, Core.MapBounds.Clamp(spawn));
 
                 int type = rnd.Next(3);
                 // Each blade launches 0.06 s after the one before, with up to 0.04 s of seeded
                 // jitter.
-                float life = 0.16f + i * 0.06f + R(rnd, 0f, 0.04f);
+                float delay = 0.16f + i * 0.06f + RandomRange(rnd, 0f, 0.04f);
                 Color col = type == 0 ? FateColors.Gold : type == 1 ? FateColors.PaleGold : new Color(1f, 0.55f, 0.3f, 1f);
-                FateBlade.Spawn(p, isOwner, seed + i, Babylon, spawn, target, life, speed, 1.7f * scale, type, col, dmg);
-                Core.Fx.Spinner(FateSprites.Portal, spawn, 1.5f * scale, new Color(1f, 0.9f, 0.55f, 0.95f), life + 0.35f, 220f, 16);
+                FateBlade.Spawn(p, isOwner, seed + i, Babylon, spawn, target, delay, speed, 1.7f * scale, type, col, dmg);
+                Core.Fx.Spinner(FateSprites.Portal, spawn, 1.5f * scale, new Color(1f, 0.9f, 0.55f, 0.95f), delay + 0.35f, 220f, 16);
                 Core.Fx.Flash(spawn, 1.1f * scale, FateColors.A(FateColors.Gold, 0.6f), 0.2f);
             }
             Util.Sfx.Play("fate_portal", 0.55f, UnityEngine.Random.Range(0.95f, 1.1f));
@@ -167,10 +167,10 @@ namespace OtherverseCards.Sections.Fate
             float ceiling = Core.MapBounds.Top;
             for (int i = 0; i < count; i++)
             {
-                Vector2 anchor = new Vector2(target.x + R(rnd, -0.6f, 0.6f), target.y);
+                Vector2 anchor = new Vector2(target.x + RandomRange(rnd, -0.6f, 0.6f), target.y);
                 // Rain starts at least 9 above the target, and never lower than 0.5 above the map
                 // top.
-                Vector2 spawn = new Vector2(anchor.x + R(rnd, -3f, 3f), Mathf.Max(anchor.y + 9f, ceiling + 0.5f));
+                Vector2 spawn = new Vector2(anchor.x + RandomRange(rnd, -3f, 3f), Mathf.Max(anchor.y + 9f, ceiling + 0.5f));
                 int type = rnd.Next(3);
                 FateBlade.Spawn(p, isOwner, seed + i, Rain, spawn, anchor, 0.12f + i * 0.05f, 48f, 2.1f, type,
                     new Color(1f, 0.45f, 0.25f, 1f), dmg, Mathf.Max(0f, Vector2.Distance(spawn, anchor) - 3.5f));

@@ -27,15 +27,15 @@ namespace OtherverseCards.Sections.Fate
             // of the old visual instead of stacking.
             End(p);
             var go = new GameObject("OV_FateExCharge");
-            var a = go.AddComponent<FateExcaliburChargeFx>();
-            a.player = p;
+            var charge = go.AddComponent<FateExcaliburChargeFx>();
+            charge.player = p;
             // The extra 0.4s keeps the sword visible briefly after the charge ends. Update
             // subtracts it again so that buildup reaches 1 exactly at the end of the charge time.
-            a.life = seconds + 0.4f;
-            a.halo = Fx.MakeSprite("OV_FateExHalo", Visuals.GlowSprite, FateColors.A(FateColors.Gold, 0f), 17);
-            a.sword = Fx.MakeSprite("OV_FateExSword", FateSprites.Blade(0), Color.white, 18);
-            a.ring = Fx.MakeSprite("OV_FateExRing", Fx.RingSprite, FateColors.A(FateColors.Gold, 0f), 17);
-            All.Add(a);
+            charge.life = seconds + 0.4f;
+            charge.halo = Fx.MakeSprite("OV_FateExHalo", Visuals.GlowSprite, FateColors.A(FateColors.Gold, 0f), 17);
+            charge.sword = Fx.MakeSprite("OV_FateExSword", FateSprites.Blade(0), Color.white, 18);
+            charge.ring = Fx.MakeSprite("OV_FateExRing", Fx.RingSprite, FateColors.A(FateColors.Gold, 0f), 17);
+            All.Add(charge);
         }
 
         internal static void End(Player p)
@@ -151,42 +151,42 @@ namespace OtherverseCards.Sections.Fate
         internal static void Spawn(Player p, Vector2 origin, Vector2 dir, float mult = 1f, float widthMult = 1f)
         {
             var go = new GameObject("OV_FateExcaliburBeam");
-            var a = go.AddComponent<FateExcaliburBeam>();
-            a.owner = p;
-            a.origin = origin;
-            a.dir = dir;
-            a.width = Mathf.Max(0.2f, FateCfg.ExWidth.Value) * Mathf.Clamp(widthMult, 0.5f, 3f);
-            a.duration = Mathf.Max(0.1f, FateCfg.ExSeconds.Value);
+            var beam = go.AddComponent<FateExcaliburBeam>();
+            beam.owner = p;
+            beam.origin = origin;
+            beam.dir = dir;
+            beam.width = Mathf.Max(0.2f, FateCfg.ExWidth.Value) * Mathf.Clamp(widthMult, 0.5f, 3f);
+            beam.duration = Mathf.Max(0.1f, FateCfg.ExSeconds.Value);
             // Starts a little in front of the caster, at 60% of its radius, so the beam does not
             // begin inside the body.
-            a.start = origin + dir * (Players.Radius(p) * 0.6f);
-            a.end = origin + dir * Mathf.Max(2f, FateCfg.ExLength.Value);
+            beam.start = origin + dir * (Players.Radius(p) * 0.6f);
+            beam.end = origin + dir * Mathf.Max(2f, FateCfg.ExLength.Value);
             // Only the caster's client computes damage and knockback. Other clients get only
             // visuals and bullet erasing, which keeps hits from being applied once per client.
-            a.isOwner = Players.IsLocal(p.data);
-            a.ticks = Mathf.Clamp(FateCfg.ExTicks.Value, 1, 20);
-            if (a.isOwner)
+            beam.isOwner = Players.IsLocal(p.data);
+            beam.ticks = Mathf.Clamp(FateCfg.ExTicks.Value, 1, 20);
+            if (beam.isOwner)
             {
                 Gun g = p.data.weaponHandler != null ? p.data.weaponHandler.gun : null;
                 // Total damage is split evenly over the ticks. For example, damage 100 with 5
                 // ticks gives 20 per tick before scaling. mult is clamped to 0..10.
-                a.dmgPerTick = Mathf.Max(0f, FateCfg.ExDamage.Value) * Technique.DamageScale(g) * Mathf.Clamp(mult, 0f, 10f) / a.ticks;
-                a.launchSpeed = Mathf.Max(0f, FateCfg.ExLaunch.Value);
+                beam.dmgPerTick = Mathf.Max(0f, FateCfg.ExDamage.Value) * Technique.DamageScale(g) * Mathf.Clamp(mult, 0f, 10f) / beam.ticks;
+                beam.launchSpeed = Mathf.Max(0f, FateCfg.ExLaunch.Value);
             }
-            a.glow = Fx.MakeSprite("OV_FateExGlow", Fx.BeamSprite, Color.clear, 15);
-            a.core = Fx.MakeSprite("OV_FateExCore", Fx.BeamSprite, Color.clear, 16);
-            a.hot = Fx.MakeSprite("OV_FateExHot", Fx.BeamSprite, Color.clear, 17);
-            a.flare = Fx.MakeSprite("OV_FateExFlare", Visuals.GlowSprite, Color.clear, 18);
-            All.Add(a);
+            beam.glow = Fx.MakeSprite("OV_FateExGlow", Fx.BeamSprite, Color.clear, 15);
+            beam.core = Fx.MakeSprite("OV_FateExCore", Fx.BeamSprite, Color.clear, 16);
+            beam.hot = Fx.MakeSprite("OV_FateExHot", Fx.BeamSprite, Color.clear, 17);
+            beam.flare = Fx.MakeSprite("OV_FateExFlare", Visuals.GlowSprite, Color.clear, 18);
+            All.Add(beam);
             // Lays out the sprites right away so the first rendered frame does not show them at
             // their defaults.
-            a.Apply();
+            beam.Apply();
 
             Sfx.Play("fate_excalibur", 1f, 1f, 0f);
             Fx.Shake(dir * 2.5f);
-            Fx.Flash(a.start, 5f + a.width * 2f, new Color(1f, 0.97f, 0.8f), Fade);
-            Fx.Ring(a.start, 0.5f, 4f + a.width * 2f, FateColors.Gold, 0.35f);
-            Fx.Ring(a.start, 0.3f, 7f, new Color(1f, 1f, 1f, 0.5f), Fade);
+            Fx.Flash(beam.start, 5f + beam.width * 2f, new Color(1f, 0.97f, 0.8f), Fade);
+            Fx.Ring(beam.start, 0.5f, 4f + beam.width * 2f, FateColors.Gold, 0.35f);
+            Fx.Ring(beam.start, 0.3f, 7f, new Color(1f, 1f, 1f, 0.5f), Fade);
         }
 
         internal static void ClearAll()

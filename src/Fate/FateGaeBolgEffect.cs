@@ -40,9 +40,9 @@ namespace OtherverseCards.Sections.Fate
             // Each extra copy, up to the cap, multiplies the cooldown by the per-copy factor. For
             // example, a 6s cooldown with factor 0.8 and 3 copies gives 6 × 0.64 = 3.84s. The
             // result is never below 0.5s.
-            int c = Copies.Capped<FateGaeBolgEffect>(p, FateCfg.GaeMaxCopies.Value);
+            int copies = Copies.Capped<FateGaeBolgEffect>(p, FateCfg.GaeMaxCopies.Value);
             return Mathf.Max(0.5f, FateCfg.GaeCooldown.Value *
-                Mathf.Pow(Mathf.Clamp(FateCfg.GaeCooldownPerCopy.Value, 0.1f, 1f), c - 1));
+                Mathf.Pow(Mathf.Clamp(FateCfg.GaeCooldownPerCopy.Value, 0.1f, 1f), copies - 1));
         }
 
         private void Start()
@@ -244,10 +244,10 @@ namespace OtherverseCards.Sections.Fate
             if (target != null && age > 0.08f)
             {
                 Vector2 want = ((Vector2)target.transform.position - pos).normalized;
-                float a = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
-                float b = Mathf.Atan2(want.y, want.x) * Mathf.Rad2Deg;
-                float n = Mathf.MoveTowardsAngle(a, b, turn * (1f + age * 2f) * dt);
-                dir = new Vector2(Mathf.Cos(n * Mathf.Deg2Rad), Mathf.Sin(n * Mathf.Deg2Rad));
+                float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
+                float wantAngle = Mathf.Atan2(want.y, want.x) * Mathf.Rad2Deg;
+                float turned = Mathf.MoveTowardsAngle(angle, wantAngle, turn * (1f + age * 2f) * dt);
+                dir = new Vector2(Mathf.Cos(turned * Mathf.Deg2Rad), Mathf.Sin(turned * Mathf.Deg2Rad));
             }
 
             // Accelerates from 65% to 115% of base speed over the first half second.
