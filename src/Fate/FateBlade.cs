@@ -176,8 +176,7 @@ namespace OtherverseCards.Sections.Fate
             // Only once clear of the owner's close-range ghost does terrain stop a blade.
             if (travelled >= ghostFor)
             {
-                // `n` is unused here; only the hit distance matters.
-                float hit = Technique.CastTerrain(pos, dir, move, out Vector2 n);
+                float hit = Technique.CastTerrain(pos, dir, move, out _);
                 if (hit < move)
                 {
                     // Pushed 0.3 past the hit point so the tip sits inside the terrain.
