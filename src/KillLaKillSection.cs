@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using OtherverseCards.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Sections.KillLaKill;
 using UnboundLib.Cards;
-using UnityEngine;
 
 namespace OtherverseCards.Sections
 {

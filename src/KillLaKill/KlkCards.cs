@@ -1,6 +1,4 @@
 using OtherverseCards.Cards;
-using OtherverseCards.Core;
-using OtherverseCards.Util;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.KillLaKill

@@ -1,6 +1,4 @@
 using UnityEngine;
-using OtherverseCards.Cards;
-using OtherverseCards.Util;
 using System.Collections.Generic;
 
 namespace OtherverseCards.Sections.KillLaKill

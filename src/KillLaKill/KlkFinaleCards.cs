@@ -1,5 +1,4 @@
 using OtherverseCards.Cards;
-using OtherverseCards.Util;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.KillLaKill

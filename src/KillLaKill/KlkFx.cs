@@ -1,5 +1,3 @@
-using BepInEx;
-using OtherverseCards.Core;
 using OtherverseCards.Util;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using OtherverseCards.Core;
 using OtherverseCards.Util;
 using UnboundLib;

@@ -1,5 +1,4 @@
 using System;
-using HarmonyLib;
 using UnityEngine;
 using UnboundLib;
 using UnboundLib.Networking;

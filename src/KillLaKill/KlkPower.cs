@@ -1,7 +1,5 @@
 using UnityEngine;
-using OtherverseCards.Cards;
 using OtherverseCards.Util;
-using Photon.Pun;
 using UnboundLib;
 using UnboundLib.Networking;
 using System.Reflection;

@@ -1,5 +1,4 @@
 using OtherverseCards.Cards;
-using UnityEngine;
 
 namespace OtherverseCards.Sections.KillLaKill
 {
