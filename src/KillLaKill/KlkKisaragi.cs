@@ -59,7 +59,7 @@ namespace OtherverseCards.Sections.KillLaKill
 				// even when the configured minimum is lower.
 				nextFan = Time.time + Mathf.Max(Mathf.Max(0.05f, KlkFinaleConfig.KsMinInterval.Value), 0.05f + burstSpan);
 				Vector2 forward = AimOwner();
-				Vector2 from = (Vector2)transform.position;
+				Vector2 from = transform.position;
 				float r = Players.Radius(player) + 0.2f;
 				float legal = CastTerrain(from, forward, r, out _); // clamp the front needle start out of terrain
 				// Starts the fan just outside the body, pulled 0.1 short of any wall in front; if
@@ -225,7 +225,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			if (owner == null) { Kill(); return; }
 
 			float fly = speed * dt;
-			Vector2 from = (Vector2)transform.position;
+			Vector2 from = transform.position;
 			float legal = Technique.CastTerrain(from, dir, fly + 0.1f, out _);
 			// Blocked when terrain lies within this step plus a 0.1 margin; the needle then stops
 			// 0.05 short of the hit.
@@ -250,7 +250,7 @@ namespace OtherverseCards.Sections.KillLaKill
 					if (!e.gameObject.activeInHierarchy) continue;
 					// Sweeps the segment covered this frame, so a fast needle cannot skip past a
 					// player between frames.
-					if (Bullets.DistanceToSegment((Vector2)e.transform.position, from, to) <= Players.Radius(e) + 0.15f) { hit = e; break; }
+					if (Bullets.DistanceToSegment(e.transform.position, from, to) <= Players.Radius(e) + 0.15f) { hit = e; break; }
 				}
 			if (hit == null && !blocked && travelled < range) return; // still flying
 
@@ -268,7 +268,7 @@ namespace OtherverseCards.Sections.KillLaKill
 					// Gun damage scaling is held to 0.5..3 times the base needle damage.
 					float dmg = Mathf.Max(0f, KlkFinaleConfig.KsDamage.Value) * Mathf.Clamp(Technique.DamageScale(g), 0.5f, 3f);
 					if (hit.data.healthHandler != null)
-						hit.data.healthHandler.CallTakeDamage(dir * dmg, (Vector2)hit.transform.position, null, owner, true);
+						hit.data.healthHandler.CallTakeDamage(dir * dmg, hit.transform.position, null, owner, true);
 					KlkLog.Once("needlehit", "A Senketsu Kisaragi needle hit an enemy for the first time.");
 				}
 			}

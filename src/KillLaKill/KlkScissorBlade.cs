@@ -446,7 +446,7 @@ namespace OtherverseCards.Sections.KillLaKill
             bool blocked = target.data.block != null && target.data.block.sinceBlock < 0.3f;
             if (!blocked)
             {
-                Vector2 away = (Vector2)(origin - (Vector2)target.transform.position);
+                Vector2 away = origin - (Vector2)target.transform.position;
                 Vector2 dir = away.sqrMagnitude > 0.01f ? away.normalized : Vector2.up;
                 HealthHandler hh = target.data.healthHandler;
                 if (hh != null)

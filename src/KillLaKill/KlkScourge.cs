@@ -51,7 +51,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			int copies = Cards.Copies.Capped<KlkScourge>(player, KlkFinaleConfig.ScMaxCopies.Value);
 			float damage = Mathf.Max(0f, KlkFinaleConfig.ScDamage.Value) * (1f + Mathf.Max(0f, KlkFinaleConfig.ScPerCopy.Value) * (copies - 1));
 			float radius = Mathf.Max(1f, KlkFinaleConfig.ScRadius.Value);
-			Vector2 center = (Vector2)transform.position;
+			Vector2 center = transform.position;
 
 			int hit = 0;
 			if (PlayerManager.instance != null)
@@ -67,7 +67,7 @@ namespace OtherverseCards.Sections.KillLaKill
 					// vector.
 					Vector2 dir = d.sqrMagnitude > 0.01f ? d.normalized : Vector2.up;
 					if (e.data.healthHandler != null)
-						e.data.healthHandler.CallTakeDamage(dir * damage, (Vector2)e.transform.position, null, player, true);
+						e.data.healthHandler.CallTakeDamage(dir * damage, e.transform.position, null, player, true);
 					// The launch is tilted upward by 0.4 before normalizing, so enemies level with
 					// the user are still lifted.
 					KlkNet.Launch(e, (dir + Vector2.up * 0.4f).normalized * Mathf.Max(0f, KlkFinaleConfig.ScLaunch.Value));
@@ -88,7 +88,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			if (s != null) s.stored = 0f;
 			Sfx.Play("klk_scourge", 0.95f, UnityEngine.Random.Range(0.95f, 1.05f), 0f);
 			if (owner == null || !BodyVisibility.Visible(owner)) return;
-			Vector2 center = (Vector2)owner.transform.position;
+			Vector2 center = owner.transform.position;
 			for (int i = 0; i < 10; i++)
 			{
 				float a = i * Mathf.PI * 2f / 10f + UnityEngine.Random.Range(-0.15f, 0.15f);
@@ -119,7 +119,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			float frac = Mathf.Clamp01(stored / Need);
 			// The 0.001 lifts a fraction like 0.99999 so a full charge lights all 8 links.
 			int lit = Mathf.FloorToInt(frac * Links + 0.001f);
-			Vector2 center = (Vector2)player.transform.position;
+			Vector2 center = player.transform.position;
 			float ringR = Players.Radius(player) + 0.45f;
 			float pulse = frac >= 1f ? 1f + 0.25f * Mathf.Sin(Time.time * 18f) : 1f;
 			for (int i = 0; i < links.Count; i++)

@@ -42,7 +42,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			syncedUntil = Time.time + Mathf.Clamp(KlkFinaleConfig.ShWindow.Value, 0.1f, 4f);
 			if (BodyVisibility.Visible(player))
 			{
-				Vector2 at = (Vector2)player.transform.position;
+				Vector2 at = player.transform.position;
 				for (int i = 0; i < 3; i++)
 					Core.Fx.Ring(at, 0.4f + i * 0.3f, 2.4f + i * 0.5f, KlkRainbow.At(Time.time * 2f + i * 0.33f, 0.8f), 0.30f + i * 0.05f);
 			}
@@ -63,7 +63,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			catch (Exception ex) { KlkLog.WarnOnce("syncheal", "Shinra-Koketsu heal failed: " + ex.Message); }
 			if (!BodyVisibility.Visible(owner)) return;
 			Vector2 at = new Vector2(x, y);
-			Vector2 to = (Vector2)owner.transform.position;
+			Vector2 to = owner.transform.position;
 			for (int i = 0; i < 3; i++)
 				Core.Fx.Beam(at + UnityEngine.Random.insideUnitCircle * 0.3f, to, 0.07f, KlkRainbow.At(Time.time + i * 0.33f, 0.85f), 0.25f);
 		}

@@ -39,7 +39,7 @@ namespace OtherverseCards.Sections.KillLaKill
 			if (sparkTimer > 0f) return;
 			// Emits a spark about every 0.03s, at most one per frame.
 			sparkTimer = 0.03f;
-			Core.Fx.Spark((Vector2)p, UnityEngine.Random.insideUnitCircle * 2f, 0.09f, KlkRainbow.At(t + 0.5f, 0.85f), 0.22f, 15);
+			Core.Fx.Spark(p, UnityEngine.Random.insideUnitCircle * 2f, 0.09f, KlkRainbow.At(t + 0.5f, 0.85f), 0.22f, 15);
 		}
 
 		private void OnDisable() { if (glow != null) glow.enabled = false; if (core != null) core.enabled = false; }
