@@ -87,10 +87,9 @@ namespace OtherverseCards.Sections.KillLaKill
             if (!returning)
             {
                 float step = speed * dt;
-                Vector2 hit;
                 // The cast reaches 0.3 beyond this frame's step so the blade stops 0.3 short of
                 // the wall, not inside it.
-                float blocked = Technique.CastTerrain(pos, dir, step + 0.3f, out hit);
+                float blocked = Technique.CastTerrain(pos, dir, step + 0.3f, out _);
                 bool hitWall = blocked < step + 0.3f;
                 next = pos + dir * (hitWall ? Mathf.Max(0f, blocked - 0.3f) : step);
                 // Counts the full step even when a wall shortened the move; the wall already

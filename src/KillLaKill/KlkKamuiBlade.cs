@@ -170,10 +170,9 @@ namespace OtherverseCards.Sections.KillLaKill
             // For example, at speed 30, dt 0.02 and 0.3 left, the step is 0.3 rather than 0.6.
             float step = Mathf.Min(speed * dt, range - travelled);
 
-            Vector2 n;
             // The cast looks 0.2 further than the step and the wave stops 0.2 short of a hit, so
             // the sprite never sinks into the wall.
-            float t = Technique.CastTerrain(from, dir, step + 0.2f, out n);
+            float t = Technique.CastTerrain(from, dir, step + 0.2f, out _);
             bool hitTerrain = t < step + 0.2f;
             Vector2 to = from + dir * (hitTerrain ? Mathf.Max(0f, t - 0.2f) : step);
             // Full step is counted even when terrain stopped it short; the wave then ends anyway.
