@@ -155,7 +155,7 @@ namespace OtherverseCards.Sections.KillLaKill
             Vector2 seg = b - a;
             // Falls back to the throw direction when the blade barely moved, so damage and
             // knockback always have a direction.
-            Vector2 f = seg.sqrMagnitude > 0.0001f ? seg.normalized : dir;
+            Vector2 heading = seg.sqrMagnitude > 0.0001f ? seg.normalized : dir;
             // Loops over a copy of the player list.
             foreach (Player t in new List<Player>(pm.players))
             {
@@ -175,17 +175,17 @@ namespace OtherverseCards.Sections.KillLaKill
                     Gun gun = owner.data.weaponHandler != null ? owner.data.weaponHandler.gun : null;
                     float damage = Mathf.Max(0f, KlkConfig.TwDamage.Value) * Technique.DamageScale(gun) * (decap ? 1.5f : 1f);
                     HealthHandler h = t.data.healthHandler;
-                    if (h != null) h.CallTakeDamage(f * damage, t.transform.position, null, owner, true);
+                    if (h != null) h.CallTakeDamage(heading * damage, t.transform.position, null, owner, true);
                     float kb = Mathf.Max(0f, KlkConfig.TwKnockback.Value);
                     // The knockback tilts upward by adding 0.3 of up before normalizing.
-                    if (kb > 0.1f) KlkNet.Launch(t, (f + Vector2.up * 0.3f).normalized * kb);
+                    if (kb > 0.1f) KlkNet.Launch(t, (heading + Vector2.up * 0.3f).normalized * kb);
                     KlkLog.Once("twinhit", "Twin Scissor Blades cut an enemy for the first time.");
                 }
 
                 Vector2 p = t.transform.position;
                 // Runs locally, then on other clients by RPC, so every screen shows the cut.
-                KlkTwinBlades.KlkRpcTwinCut(p.x, p.y, f.x, f.y, blocked);
-                if (Players.Networked) UnboundLib.NetworkingManager.RPC_Others(typeof(KlkTwinBlades), nameof(KlkTwinBlades.KlkRpcTwinCut), p.x, p.y, f.x, f.y, blocked);
+                KlkTwinBlades.KlkRpcTwinCut(p.x, p.y, heading.x, heading.y, blocked);
+                if (Players.Networked) UnboundLib.NetworkingManager.RPC_Others(typeof(KlkTwinBlades), nameof(KlkTwinBlades.KlkRpcTwinCut), p.x, p.y, heading.x, heading.y, blocked);
             }
         }
     }

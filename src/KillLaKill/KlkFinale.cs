@@ -19,8 +19,8 @@ namespace OtherverseCards.Sections.KillLaKill
             if (obj == null || __instance == null || __instance.player == null) return;
             try
             {
-                KlkShinra ks = __instance.player.GetComponent<KlkShinra>();
-                if (ks == null || !ks.Synced) return;
+                KlkShinra shinra = __instance.player.GetComponent<KlkShinra>();
+                if (shinra == null || !shinra.Synced) return;
 
                 // The marker stops a second pass on the same object from multiplying its damage
                 // again.

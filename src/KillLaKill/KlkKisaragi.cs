@@ -87,10 +87,10 @@ namespace OtherverseCards.Sections.KillLaKill
 			Player owner = Players.ById(ownerID);
 			if (owner == null || owner.data == null || owner.data.dead) return;
 			Vector2 origin = new Vector2(ox, oy);
-			Vector2 f = new Vector2(ax, ay);
+			Vector2 forward = new Vector2(ax, ay);
 			// A zero direction would make Atan2 meaningless, so it falls back to facing right.
-			if (f.sqrMagnitude < 0.0001f) f = Vector2.right;
-			float baseAngle = Mathf.Atan2(f.y, f.x) * Mathf.Rad2Deg;
+			if (forward.sqrMagnitude < 0.0001f) forward = Vector2.right;
+			float baseAngle = Mathf.Atan2(forward.y, forward.x) * Mathf.Rad2Deg;
 			Sfx.Play("klk_needle", 0.7f, UnityEngine.Random.Range(0.95f, 1.08f), 0f);
 			for (int i = 0; i < count; i++)
 			{

@@ -36,8 +36,8 @@ namespace OtherverseCards.Sections.KillLaKill
             if (!IsLocal || !Alive || Time.time < readyAt) return;
 
             var kam = (GetComponent<KlkKamuiBlade>() != null) ? GetComponent<KlkKamui>() : null;
-            bool riptide = kam != null;
-            bool awoke = riptide && kam.TryAwaken();
+            bool combo = kam != null;
+            bool awoke = combo && kam.TryAwaken();
             bool decapOn = IsDecap(player);
             // The cooldown is at least 0.1 s and Decapitation adds a non-negative extra. For
             // example, BladeCooldown 0.5 plus DecapExtraCooldown 0.3 lets the next swing land 0.8
@@ -45,11 +45,11 @@ namespace OtherverseCards.Sections.KillLaKill
             readyAt = Time.time + Mathf.Max(0.1f, KlkConfig.BladeCooldown.Value)
                 + (decapOn ? Mathf.Max(0f, KlkConfig.DecapExtraCooldown.Value) : 0f);
 
-            Slash(combo: riptide, awoke: awoke);
+            Slash(combo: combo, awoke: awoke);
             float echo = Mathf.Max(0f, KlkConfig.KsEchoDelay.Value);
             // The echo is only scheduled when Kamui is awake after TryAwaken and the delay is
             // positive. Zero here means no echo is pending.
-            echoAt = riptide && kam.IsAwake && echo > 0f ? Time.time + echo : 0f;
+            echoAt = combo && kam.IsAwake && echo > 0f ? Time.time + echo : 0f;
         }
 
         // The Kamui combo's second sweep: re-reads the aim at its later timestamp.
@@ -76,7 +76,7 @@ namespace OtherverseCards.Sections.KillLaKill
             var kam = GetComponent<KlkKamui>();
             // Only combo swings get the wave. The echo passes combo true and awoke false, so it
             // can also send a wave while Kamui stays awake.
-            bool cutApart = combo && kam != null && kam.IsAwake;
+            bool sendWave = combo && kam != null && kam.IsAwake;
             Vector2 aim = AimOwner();
             Vector2 origin = transform.position;
             // The reach multipliers stack. For example, reach 3 with DecapReach 1.5 and KsReach
@@ -109,7 +109,7 @@ namespace OtherverseCards.Sections.KillLaKill
             var twins = GetComponent<KlkTwinBlades>();
             if (twins != null) twins.Throw(origin, aim, decap);
             // An awakened Kamui combo swing also sends out a wave from the cut.
-            if (cutApart) KlkKamuiBlade.Wave(player, origin, aim, decap, awoke);
+            if (sendWave) KlkKamuiBlade.Wave(player, origin, aim, decap, awoke);
             KlkLog.Once(decap ? "decap" : "slash",
                 (decap ? "Decapitation slash" : "Scissor Blade slash")
                 + $" fired (reach {reach:0.0}, arc ±{half:0}°).");
