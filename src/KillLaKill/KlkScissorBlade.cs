@@ -541,7 +541,7 @@ namespace OtherverseCards.Sections.KillLaKill
                 float wave = Mathf.Sin(t * Mathf.PI * 4f + phase + age * 45f) * amp * Mathf.Sin(t * Mathf.PI);
                 Vector2 pt = Vector2.Lerp(a, tip, t) + perp * wave;
                 Fx.Stretch(glow[i], prev, pt, 0.22f);
-                Fx.Stretch(core[i], prev, pt, Out);
+                Fx.Stretch(core[i], prev, pt, 0.08f);
                 glow[i].color = KlkColors.A(KlkColors.Crimson, 0.5f * fade);
                 var cc = core[i].color;
                 cc.a = fade;
