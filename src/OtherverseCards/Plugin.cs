@@ -1,18 +1,10 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using Photon.Pun;
-using UnboundLib;
-using UnboundLib.Cards;
 using UnboundLib.GameModes;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace OtherverseCards
 {

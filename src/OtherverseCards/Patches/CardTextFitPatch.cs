@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using OtherverseCards.Core;
 using TMPro;
 using UnboundLib.Cards;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace OtherverseCards.Terrain
 {
     /// <summary>

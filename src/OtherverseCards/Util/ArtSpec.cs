@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using UnboundLib;
-using UnityEngine;
 
 namespace OtherverseCards.Util
 {

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace OtherverseCards.Maps.Gen {
     /// <summary>
     /// The attribute marks this class for discovery, so Build is expected to be found through it

@@ -1,7 +1,3 @@
-using OtherverseCards;
-using OtherverseCards.Core;
-using UnityEngine;
-
 namespace OtherverseCards.Maps.Gen
 {
     [MapKitData]
