@@ -121,7 +121,7 @@ namespace OtherverseCards.Core
         internal static void SortWithBody(Player p, SpriteRenderer sr, bool behind = false)
         {
             if (p == null || sr == null) return;
-            var art = p.transform.Find("Art") ?? (Component)p.transform;
+            var art = p.transform.Find("Art") ?? p.transform;
             bool any = false;
             int layer = 0, lo = 0, hi = 0;
             var srs = art.GetComponentsInChildren<SpriteRenderer>(true);
