@@ -161,7 +161,7 @@ internal static class CardTextFitPatch
 
         // The labels are measured against 60 % of the row width and the amounts against 40 %, when
         // their width follows their content.
-        FitUniform(labels, TitleChars, 0.6f, log, "stat label");
+        FitUniform(labels, LabelChars, 0.6f, log, "stat label");
         FitUniform(amounts, AmountChars, 0.4f, log, "stat amount");
     }
 
