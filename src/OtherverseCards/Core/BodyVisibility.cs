@@ -172,8 +172,7 @@ namespace OtherverseCards.Core
             // Pruning runs only once the list reaches 256 entries, and at most once per frame, so
             // frequent adds stay cheap.
             if (Live.Count >= 256) Prune();
-            var e = new Entry { Go = bullet, Move = bullet.GetComponent<MoveTransform>(), Hit = bullet.GetComponent<ProjectileHit>(), Owner = owner, Id = bullet.GetInstanceID() };
-            Live.Add(e);
+            Live.Add(new Entry { Go = bullet, Move = bullet.GetComponent<MoveTransform>(), Hit = bullet.GetComponent<ProjectileHit>(), Owner = owner, Id = bullet.GetInstanceID() });
         }
 
         private static void Prune()

@@ -61,9 +61,8 @@ internal static class MapKit
     /// <summary>Registers every built map with the game under its Id and Name.</summary>
     internal static void Start()
     {
-        foreach (var map in Loaded)
+        foreach (var m in Loaded)
         {
-            var m = map;
             MapManager.instance.RegisterMap(m.Id, m.Name, root => Load(m, root));
         }
         Log?.LogInfo("[" + Name + "] map kit: " + Loaded.Count + " map(s) registered.");

@@ -70,8 +70,7 @@ namespace OtherverseCards.Terrain
             else if (circle != null)
             {
                 // Unity scales a circle collider by the larger axis of the scale.
-                float m = Mathf.Max(sx, sy);
-                worldR = Mathf.Abs(circle.radius) * m;
+                worldR = Mathf.Abs(circle.radius) * Mathf.Max(sx, sy);
                 offset = circle.offset;
                 half = new Vector2(worldR / sx, worldR / sy);
                 worldCenter = t.TransformPoint(offset);
