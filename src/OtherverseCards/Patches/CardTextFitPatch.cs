@@ -421,14 +421,13 @@ internal static class CardTextFitPatch
         var fit = rt.GetComponent<ContentSizeFitter>();
         if (fit != null && fit.enabled && fit.verticalFit != ContentSizeFitter.FitMode.Unconstrained)
             return false;
-        float box;
         var parent = rt.parent;
         if (parent != null)
         {
             var col = parent.GetComponent<VerticalLayoutGroup>();
             if (col != null && col.enabled && col.childControlHeight) return false;
         }
-        box = rt.rect.height - t.margin.y - t.margin.w;
+        float box = rt.rect.height - t.margin.y - t.margin.w;
         float current = t.fontSize;
         t.fontSize = baseSize;
         float height = t.GetPreferredValues(t.text, float.PositiveInfinity, float.PositiveInfinity).y;
