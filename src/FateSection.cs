@@ -1,6 +1,5 @@
 using OtherverseCards.Core;
 using OtherverseCards.Sections.Fate;
-using UnityEngine;
 using UnboundLib.Cards;
 
 namespace OtherverseCards.Sections

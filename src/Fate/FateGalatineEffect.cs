@@ -1,5 +1,4 @@
 using UnityEngine;
-using HarmonyLib;
 using UnboundLib;
 using UnboundLib.Networking;
 using OtherverseCards.Core;

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using UnboundLib;
-using UnboundLib.Networking;
 using UnityEngine;
 using OtherverseCards.Core;
 using OtherverseCards.Util;

@@ -1,6 +1,5 @@
 using OtherverseCards.Core;
 using OtherverseCards.Util;
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using OtherverseCards.Core;
 using OtherverseCards.Util;
 using UnityEngine;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using BepInEx;
-using BepInEx.Configuration;
 using HarmonyLib;
 using Photon.Pun;
 using UnboundLib;
-using UnboundLib.Cards;
 using UnboundLib.Networking;
 using UnityEngine;
 using OtherverseCards.Core;

@@ -1,9 +1,7 @@
-using System.Linq;
 using UnityEngine;
 using UnboundLib.Cards;
 using OtherverseCards.Core;
 using OtherverseCards.Cards;
-using OtherverseCards.Util;
 
 namespace OtherverseCards.Sections.Fate
 {

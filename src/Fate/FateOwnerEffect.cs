@@ -1,5 +1,3 @@
-using OtherverseCards.Core;
-using OtherverseCards.Util;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate;

@@ -1,7 +1,4 @@
-using System.Collections.Generic;
 using UnityEngine;
-using HarmonyLib;
-using Photon.Pun;
 using UnboundLib;
 using UnboundLib.Networking;
 using OtherverseCards.Core;

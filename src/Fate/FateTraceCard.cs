@@ -1,7 +1,4 @@
 using OtherverseCards.Cards;
-using OtherverseCards.Core;
-using OtherverseCards.Util;
-using Photon.Pun;
 using UnityEngine;
 
 namespace OtherverseCards.Sections.Fate

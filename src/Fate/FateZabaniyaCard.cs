@@ -1,9 +1,5 @@
 using UnityEngine;
-using UnboundLib;
-using UnboundLib.Networking;
 using OtherverseCards.Cards;
-using OtherverseCards.Core;
-using OtherverseCards.Util;
 
 namespace OtherverseCards.Sections.Fate
 {
