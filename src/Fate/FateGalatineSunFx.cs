@@ -106,7 +106,7 @@ namespace OtherverseCards.Sections.Fate
                 Vector2 nrm = d > 0.05f ? off / d : Vector2.up;
                 var hh = who.data.healthHandler;
                 if (hh != null && dmg > 0f)
-                    hh.CallTakeDamage(nrm * dmg * mul, (Vector2)who.transform.position, null, owner, true);
+                    hh.CallTakeDamage(nrm * dmg * mul, who.transform.position, null, owner, true);
                 // The launch gets a 0.4 upward bias before normalising, so enemies hit side-on
                 // still lift.
                 FateNet.Launch(who, ((nrm + Vector2.up * 0.4f).normalized) * Mathf.Max(0f, FateCfg.GalLaunch.Value) * mul, 0.5f, false);

@@ -117,7 +117,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
         if (!input.jumpWasPressed || lastJumpFrame == Time.frameCount) return;
         if (!Alive || data.isStunned || input.stunnedInput || IsDashing || Time.time < readyAt) return;
         if (data.isGrounded || data.currentJumps > 0 || data.sinceWallGrab <= 0.1f || data.sinceJump < 0.1f) return;
-        Vector2 raw = (Vector2)input.direction;
+        Vector2 raw = input.direction;
         // Below a stick length of 0.3 the input counts as neutral, and the aim is used instead.
         if (raw.sqrMagnitude < 0.09f) raw = AimOwner();
         if (raw.sqrMagnitude < 0.0001f) return;
@@ -137,7 +137,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
         // travel and a 0.37 s budget, so a blocked dash still ends.
         dashTimeLeft = (dist / speed) * 1.6f + 0.05f;
         dashVel = pv;
-        dashStart = (Vector2)transform.position;
+        dashStart = transform.position;
         dashStartedAt = Time.time;
         dashTicks = 0;
         dashHits.Clear();
@@ -187,7 +187,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
         // becomes 15 so the dash ends exactly on distance.
         float vel = speed * tick > dashLeft ? dashLeft / tick : speed;  // exact remaining distance: snap, no curve
         FateNet.VelocityField.SetValue(pv, dashDir * vel);
-        Vector2 a = (Vector2)transform.position;
+        Vector2 a = transform.position;
         // Hits are checked along this tick's predicted path, not the path actually travelled.
         Contact(a, a + dashDir * vel * tick);
         dashLeft -= vel * tick;
@@ -206,7 +206,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
         foreach (var e in PlayerManager.instance.players)
         {
             if (!FateAim.IsEnemy(player, e) || dashHits.Contains(e.playerID)) continue;
-            Vector2 pos = (Vector2)e.transform.position;
+            Vector2 pos = e.transform.position;
             if (Bullets.DistanceToSegment(pos, a, b) > r + Players.Radius(e) + 0.2f) continue;
             dashHits.Add(e.playerID);
             if (e.data.healthHandler != null)

@@ -62,7 +62,7 @@ namespace OtherverseCards.Sections.Fate
                 // The floor of 0.05 seconds means at most 20 volleys per second however low the
                 // setting.
                 nextVolley = Time.time + Mathf.Max(0.05f, FateCfg.GbInterval.Value);
-                Vector2 muzzle = (Vector2)transform.position;
+                Vector2 muzzle = transform.position;
                 Vector2 aim = AimOwner();
                 float range = Mathf.Max(4f, FateCfg.GbRange.Value);
                 Vector2 anchor = FateAim.Target(player, muzzle, aim, range, 10f);
@@ -149,7 +149,7 @@ namespace OtherverseCards.Sections.Fate
             charging = false;
 
             Vector2 aim = AimOwner();
-            Vector2 center = (Vector2)transform.position;
+            Vector2 center = transform.position;
             // Starts 0.6 beyond the player's radius so the drill begins in front of the body.
             Vector2 origin = center + aim * (Players.Radius(player) + 0.6f);
             // Range is computed on the owner and sent, so every client draws the same length.

@@ -111,7 +111,7 @@ namespace OtherverseCards.Sections.Fate
         {
             // Iterates a copy because Destroy leads to OnDestroy, which removes entries from All.
             foreach (var f in All.ToArray())
-                if ((Object)f != (Object)null) Destroy(f.gameObject);
+                if (f != null) Destroy(f.gameObject);
             All.Clear();
         }
 
@@ -121,14 +121,14 @@ namespace OtherverseCards.Sections.Fate
             float dt = Time.deltaTime;
             age += dt;
             // Own lifetime, so the field ends even if the projectile object is odd.
-            if ((Object)owner == (Object)null || age >= life + Fade)
+            if (owner == null || age >= life + Fade)
             {
                 Destroy(gameObject);
                 return;
             }
             // Raining and embers stop once life is reached or the owner dies, while the fade still
             // runs.
-            bool live = age < life && (Object)owner.data != (Object)null && !owner.data.dead;
+            bool live = age < life && owner.data != null && !owner.data.dead;
             // Fades in over 0.5 s, holds at 1, then falls to 0 across Fade; for example age = life
             // + 0.3 gives 0.5.
             float appear = age < life ? Mathf.Clamp01(age / 0.5f)
@@ -184,7 +184,7 @@ namespace OtherverseCards.Sections.Fate
 
         private void TrackAndRain(float dt)
         {
-            if ((Object)PlayerManager.instance == (Object)null) return;
+            if (PlayerManager.instance == null) return;
             // Velocity smoothing for lead-aiming the rain.
             var enemies = new List<Player>();
             foreach (var pl in PlayerManager.instance.players)
@@ -227,10 +227,10 @@ namespace OtherverseCards.Sections.Fate
         {
             All.Remove(this);
             foreach (var s in new[] { sky, rim, rim2 })
-                if ((Object)s != (Object)null) Destroy(s.gameObject);
-            foreach (var g in gears) if ((Object)g != (Object)null) Destroy(g.gameObject);
+                if (s != null) Destroy(s.gameObject);
+            foreach (var g in gears) if (g != null) Destroy(g.gameObject);
             foreach (var sr in planted)
-                if ((Object)sr != (Object)null) Destroy(sr.gameObject);
+                if (sr != null) Destroy(sr.gameObject);
         }
     }
 
