@@ -282,7 +282,7 @@ namespace OtherverseCards.Sections.Fate
     [HarmonyPatch(typeof(ProjectileHit), "RPCA_DoHit")]
     internal static class FateRhoHitPatch
     {
-        [HarmonyPriority(600)]
+        [HarmonyPriority(Priority.High)]
         private static bool Prefix(ProjectileHit __instance, Vector2 hitPoint, int viewID, ref bool wasBlocked, bool __runOriginal)
         {
             // If an earlier prefix has already cancelled the original method, this one stays out

@@ -77,14 +77,14 @@ namespace OtherverseCards.Sections.Fate
             // unfolds.
             bool unfold = HasUbw && count >= MaxSwords && Time.time >= nextUnfold;
             int k = count;
-            FateBlades.Volley(player, 1, origin, target, k, FateBlades.NewSeed());
+            FateBlades.Volley(player, FateBlades.Traced, origin, target, k, FateBlades.NewSeed());
             FateLog.Once("trace", $"Trace On: fired {k} traced swords.");
             // Sword Barrel: every traced sword portals in an additional sword fired the same way.
             if (HasBarrel)
             {
                 // A second volley on its own seed, so the portal blades do not repeat the traced
                 // swords' pattern.
-                FateBlades.Volley(player, 0, origin, target, Mathf.Clamp(k, 1, 12), FateBlades.NewSeed());
+                FateBlades.Volley(player, FateBlades.Babylon, origin, target, Mathf.Clamp(k, 1, 12), FateBlades.NewSeed());
                 FateLog.Once("barrel", $"Sword Barrel: {k} traced swords + {k} portal blades.");
             }
             if (unfold) { OwnerUnfold(origin); FateLog.Once("ubw", "Unlimited Blade Works unfolded by block."); }

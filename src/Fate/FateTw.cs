@@ -67,7 +67,7 @@ namespace OtherverseCards.Sections.Fate
                 float range = Mathf.Max(4f, FateCfg.GbRange.Value);
                 Vector2 anchor = FateAim.Target(player, muzzle, aim, range, 10f);
                 int count = Blades(player);
-                FateBlades.Volley(player, 0, muzzle, anchor, count, FateBlades.NewSeed());
+                FateBlades.Volley(player, FateBlades.Babylon, muzzle, anchor, count, FateBlades.NewSeed());
                 FateLog.Once("babylon", string.Format("Gate of Babylon volley ({0} blades).", count));
                 // With Sword Barrel, each volley adds trace.
                 if (GetComponent<FateSwordBarrelEffect>() != null)

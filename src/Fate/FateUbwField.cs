@@ -220,7 +220,7 @@ namespace OtherverseCards.Sections.Fate
             Vector2 aim = tp + new Vector2(cv.x * Mathf.Min(flight, 0.8f) * 0.6f,
                 cv.y * Mathf.Min(flight, 0.8f) * 0.3f);
             // One blade per tick, at the lead-aimed point.
-            FateBlades.Volley(owner, 2, aim, aim, 1, FateBlades.NewSeed());
+            FateBlades.Volley(owner, FateBlades.Rain, aim, aim, 1, FateBlades.NewSeed());
         }
 
         private void OnDestroy()
