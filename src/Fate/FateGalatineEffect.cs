@@ -43,13 +43,13 @@ namespace OtherverseCards.Sections.Fate
                 first = target.transform.position;
             else
             {
-                float max = Mathf.Max(2f, FateCfg.GalRange.Value), rs;
+                float max = Mathf.Max(2f, FateCfg.GalRange.Value), dist;
                 Vector2 _;
-                rs = Technique.CastTerrain(origin, dir, max, out _);
+                dist = Technique.CastTerrain(origin, dir, max, out _);
                 // The sun lands 0.4 before the terrain hit, but never closer than 1. With no
                 // terrain, it lands at 3/4 of the range. Example with a range of 10: terrain at 5
                 // gives 4.6, terrain at 1.2 gives 1, no terrain gives 7.5.
-                first = origin + dir * (rs < max ? Mathf.Max(1f, rs - 0.4f) : max * 0.75f);
+                first = origin + dir * (dist < max ? Mathf.Max(1f, dist - 0.4f) : max * 0.75f);
             }
 
             // The delay is always kept within 0.05..3s.

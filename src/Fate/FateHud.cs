@@ -72,8 +72,8 @@ namespace OtherverseCards.Sections.Fate
             }
             if (!draw) return;
 
-            float parent = Mathf.Max(0.8f, Mathf.Abs(transform.lossyScale.x));
-            Vector2 center = (Vector2)transform.position + Vector2.up * (1.2f * parent);
+            float scale = Mathf.Max(0.8f, Mathf.Abs(transform.lossyScale.x));
+            Vector2 center = (Vector2)transform.position + Vector2.up * (1.2f * scale);
 
             int index = 0;
             foreach (IFateGauge g in gauges)

@@ -205,14 +205,14 @@ namespace OtherverseCards.Sections.Fate
             {
                 var sr = petalSr[i];
                 if (!sr) continue;
-                float days = petalBreak[i];
+                float brokeAt = petalBreak[i];
                 float ang = PetalAngle(i);
                 float wall = r * 1.02f * grow;
                 float op = 0.8f * burn * flicker;
-                if (days >= 0f)
+                if (brokeAt >= 0f)
                 {
                     // Shattered: the petal flashes outward, thins and fades.
-                    float k = Mathf.Clamp01((age - days) / 0.22f);
+                    float k = Mathf.Clamp01((age - brokeAt) / 0.22f);
                     // A fully faded broken petal stays hidden and is skipped from then on.
                     if (k >= 1f) { sr.enabled = false; continue; }
                     wall *= 1f + 0.5f * k;

@@ -268,7 +268,7 @@ namespace OtherverseCards.Sections.Fate
             // The scale floor of 0.8 keeps the effect readable on small players.
             float scale = Mathf.Max(0.8f, Mathf.Abs(player.transform.lossyScale.x));
             // Progress runs 0 to 1 over the charge time, without the 0.4-second tail.
-            float p = Mathf.Clamp01(age / Mathf.Max(0.05f, life - 0.4f));
+            float progress = Mathf.Clamp01(age / Mathf.Max(0.05f, life - 0.4f));
             Vector2 frame = (Vector2)player.transform.position + Vector2.up * (0.9f * scale);
 
             // The drill above the player, growing in, pulsing and flipping as it charges.
@@ -279,14 +279,14 @@ namespace OtherverseCards.Sections.Fate
             drill.transform.localScale = new Vector3(size, size * (0.85f + 0.15f * wobble), 1f);
             // Flips 24 times a second for a spinning look.
             drill.flipY = Mathf.Repeat(age * 24f, 1f) < 0.5f;
-            drill.color = Color.Lerp(Color.white, new Color(1f, 0.6f, 0.55f, 1f), p);
+            drill.color = Color.Lerp(Color.white, new Color(1f, 0.6f, 0.55f, 1f), progress);
 
             // The core grows and brightens with the charge, and the rings are stacked along the drill.
             Vector2 mid = frame + Vector2.up * size * 0.45f;
             core.transform.position = new Vector3(mid.x, mid.y, 0f);
-            float coreSize = scale * (1.5f + 2.5f * p) * (1f + 0.12f * Mathf.Sin(age * 40f));
+            float coreSize = scale * (1.5f + 2.5f * progress) * (1f + 0.12f * Mathf.Sin(age * 40f));
             core.transform.localScale = new Vector3(coreSize, coreSize, 1f);
-            core.color = new Color(0.9f, 0.1f, 0.12f, 0.3f + 0.45f * p);
+            core.color = new Color(0.9f, 0.1f, 0.12f, 0.3f + 0.45f * progress);
             for (int i = 0; i < 3; i++)
             {
                 SpriteRenderer ring = rings[i];

@@ -213,7 +213,7 @@ namespace OtherverseCards.Sections.Fate
             // Estimated fall time from at least 9 units above the target, or just above the map
             // top if that is higher, at 48 units/s plus 0.12 s. Example: 9 units gives 0.3075 s.
             float flight = (Mathf.Max(tp.y + 9f, MapBounds.Top + 0.5f) - tp.y) / 48f + 0.12f;
-            var tv = vel.TryGetValue(target.playerID, out var tvv) ? tvv : Vector2.zero;
+            var tv = vel.TryGetValue(target.playerID, out var tracked) ? tracked : Vector2.zero;
             Vector2 cv = Vector2.ClampMagnitude(tv, 25f);
             // Lead uses at most 0.8 s of flight and only part of the velocity (60% horizontal, 30%
             // vertical), with speed capped at 25, so fast movers do not fling the aim far off.
