@@ -12,7 +12,7 @@ using OtherverseCards.Util;
 namespace OtherverseCards.Sections.Fate
 {
     /// <summary>
-    /// Wave-2 Noble Phantasms on the Fate gun:
+    /// Noble Phantasms on the Fate gun:
     ///  - Knight of Owner: gun fires faster, more ammo, more damage, and
     ///    its bullets get a dark crimson look.
     ///  - Caladbolg II: once its cooldown is up, the next shot is an
