@@ -43,9 +43,8 @@ namespace OtherverseCards.Sections.Fate
                 first = target.transform.position;
             else
             {
-                float max = Mathf.Max(2f, FateCfg.GalRange.Value), dist;
-                Vector2 _;
-                dist = Technique.CastTerrain(origin, dir, max, out _);
+                float max = Mathf.Max(2f, FateCfg.GalRange.Value);
+                float dist = Technique.CastTerrain(origin, dir, max, out _);
                 // The sun lands 0.4 before the terrain hit, but never closer than 1. With no
                 // terrain, it lands at 3/4 of the range. Example with a range of 10: terrain at 5
                 // gives 4.6, terrain at 1.2 gives 1, no terrain gives 7.5.

@@ -165,8 +165,7 @@ namespace OtherverseCards.Sections.Fate
 
         private void Update()
         {
-            float dt = Time.deltaTime;
-            age += dt;
+            age += Time.deltaTime;
             // The shield is removed when its player is gone, dead or inactive. Later lines rely on
             // player being valid.
             if (!player || !player.data || player.data.dead || !player.gameObject.activeInHierarchy) { Destroy(gameObject); return; }
