@@ -53,7 +53,7 @@ internal static class FateEmpoweredShot
     /// Only the local, living owner arms a charge; remote clients never hold one, and the setup
     /// patch also skips non-local guns.
     /// </summary>
-    internal static void Arm(Player p, float mult, float seconds, UnityEngine.Color tint, string why)
+    internal static void Arm(Player p, float mult, float seconds, Color tint, string why)
     {
         if (p == null || p.data == null || p.data.dead || !Players.IsLocal(p.data)) return;
         // A multiplier of 1 or less, or a non-positive window, would arm nothing useful, so it is
@@ -63,8 +63,8 @@ internal static class FateEmpoweredShot
         // prints the unclamped multiplier.
         Charges[p.playerID] = new Charge
         {
-            Mult = UnityEngine.Mathf.Min(mult, 5f),
-            Until = Time.time + UnityEngine.Mathf.Min(seconds, 8f),
+            Mult = Mathf.Min(mult, 5f),
+            Until = Time.time + Mathf.Min(seconds, 8f),
             Tint = tint,
             Why = why,
         };
@@ -82,7 +82,7 @@ internal static class FateEmpoweredShot
     /// Firing, and every bullet until VolleyUntil is boosted. The next bullet after that window
     /// drops the charge.
     /// </summary>
-    internal static void OnBulletSetup(Player owner, UnityEngine.GameObject obj)
+    internal static void OnBulletSetup(Player owner, GameObject obj)
     {
         if (!Charges.TryGetValue(owner.playerID, out Charge c)) return;
         float now = Time.time;
@@ -121,11 +121,11 @@ internal static class FateEmpoweredShot
     {
         try
         {
-            var at = new UnityEngine.Vector2(x, y);
-            var col = new UnityEngine.Color(r, g, b, 1f);
-            Fx.Flash(at, 2.2f, new UnityEngine.Color(r, g, b, 0.8f), 0.18f);
+            var at = new Vector2(x, y);
+            var col = new Color(r, g, b, 1f);
+            Fx.Flash(at, 2.2f, new Color(r, g, b, 0.8f), 0.18f);
             Fx.Ring(at, 0.3f, 1.8f, col, 0.25f);
-            Fx.Star(at, 1.4f, UnityEngine.Color.Lerp(col, UnityEngine.Color.white, 0.4f), 0.3f);
+            Fx.Star(at, 1.4f, Color.Lerp(col, Color.white, 0.4f), 0.3f);
             Sfx.Play("fate_impact", 0.7f, UnityEngine.Random.Range(1.05f, 1.2f));
         }
         catch (Exception ex) { FateLog.Warn("Empowered shot FX", ex); }
@@ -140,7 +140,7 @@ internal static class FateEmpoweredShot
         public float Until;
         public float Mult = 1f;
         public float VolleyUntil;
-        public UnityEngine.Color Tint;
+        public Color Tint;
         public string Why;
         public bool Firing;
     }
@@ -151,17 +151,17 @@ internal static class FateEmpoweredShot
 /// the projectile (its scale divided out so it keeps its size when the bullet
 /// is scaled), plus the hit flash.
 /// </summary>
-public class FateEmpoweredBullet : UnityEngine.MonoBehaviour
+public class FateEmpoweredBullet : MonoBehaviour
 {
-    internal UnityEngine.Color Tint = UnityEngine.Color.white;
+    internal Color Tint = Color.white;
     /// <summary>
     /// Set on the first enemy hit so that a bullet passing through several targets flashes only
     /// once.
     /// </summary>
     internal bool Flashed;
-    private UnityEngine.SpriteRenderer glow;
+    private SpriteRenderer glow;
 
-    internal void Init(UnityEngine.Color tint)
+    internal void Init(Color tint)
     {
         Tint = tint;
         if (glow == null)
@@ -169,9 +169,9 @@ public class FateEmpoweredBullet : UnityEngine.MonoBehaviour
             // Parented to the bullet, so the glow is destroyed with it and follows it without
             // extra work.
             glow = Fx.MakeSprite("OV_FateEmpoweredGlow", Visuals.GlowSprite,
-                new UnityEngine.Color(tint.r, tint.g, tint.b, 0.85f), 16, transform);
+                new Color(tint.r, tint.g, tint.b, 0.85f), 16, transform);
         }
-        glow.transform.localPosition = UnityEngine.Vector3.zero;
+        glow.transform.localPosition = Vector3.zero;
     }
 
     private void Update()
@@ -180,10 +180,10 @@ public class FateEmpoweredBullet : UnityEngine.MonoBehaviour
         var s = transform.lossyScale;
         // The bullet's scale is divided out: at lossyScale 2 the glow's local scale is 0.5, so its
         // world size stays the same. A near-zero scale skips the division to avoid infinity.
-        float inv = UnityEngine.Mathf.Abs(s.x) > 0.001f ? 1f / UnityEngine.Mathf.Abs(s.x) : 1f;
+        float inv = Mathf.Abs(s.x) > 0.001f ? 1f / Mathf.Abs(s.x) : 1f;
         // Pulses between 0.75x and 1.25x.
-        float k = (1f + 0.25f * UnityEngine.Mathf.Sin(Time.time * 28f)) * inv;
-        glow.transform.localScale = new UnityEngine.Vector3(k, k, 1f);
+        float k = (1f + 0.25f * Mathf.Sin(Time.time * 28f)) * inv;
+        glow.transform.localScale = new Vector3(k, k, 1f);
     }
 }
 
@@ -194,7 +194,7 @@ internal static class FateEmpoweredSetupPatch
     /// Runs after the game has applied its own projectile stats, so the multiplier scales the final
     /// damage.
     /// </summary>
-    private static void Postfix(Gun __instance, UnityEngine.GameObject obj)
+    private static void Postfix(Gun __instance, GameObject obj)
     {
         if (obj == null || __instance == null) return;
         try
@@ -216,7 +216,7 @@ internal static class FateEmpoweredSetupPatch
 internal static class FateEmpoweredHitPatch
 {
     private static void Postfix(ProjectileHit __instance, bool ___hasControl,
-        UnityEngine.Vector2 hitPoint, int viewID, bool wasBlocked)
+        Vector2 hitPoint, int viewID, bool wasBlocked)
     {
         // Only the client with control over the bullet acts, which keeps it from sending duplicate
         // RPCs. Blocked hits and hits with no target view are skipped.

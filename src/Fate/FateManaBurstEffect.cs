@@ -30,7 +30,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
 
     private int lastJumpFrame = -1;
     private PlayerVelocity dashVel;
-    private UnityEngine.Vector2 dashDir, dashStart;
+    private Vector2 dashDir, dashStart;
     private float dashLeft, dashTimeLeft, dashDamage;
     private int dashTicks;
     private bool dashLogged, dashWarned;
@@ -40,7 +40,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
     public int GaugeOrder { get { return 60; } }
     public int GaugeCount { get { return 1; } }
     public int GaugeLit { get { return Time.time >= readyAt ? 1 : 0; } }
-    public UnityEngine.Color GaugeColor { get { return FateColors.Sky; } }
+    public Color GaugeColor { get { return FateColors.Sky; } }
     /// <summary>
     /// True only while a dash is bound and still has distance to cover.
     /// </summary>
@@ -251,7 +251,7 @@ public class FateManaBurstEffect : Technique, IFateGauge
         if (effect != null)
             effect.readyAt = Time.time + Mathf.Max(0.1f, FateCfg.MbCooldown.Value);
         // The trail lasts 0.08 s longer than the dash so it does not cut off early.
-        FateManaTrail.Show(p, new UnityEngine.Vector2(dx, dy), seconds + 0.08f);
+        FateManaTrail.Show(p, new Vector2(dx, dy), seconds + 0.08f);
         Sfx.Play("fate_burst", 0.8f, UnityEngine.Random.Range(0.95f, 1.08f));
     }
 }

@@ -187,7 +187,7 @@ namespace OtherverseCards.Sections.Fate
             // The cooldown starts at block time, not at release; its minimum is 0.5 seconds.
             if (eff != null) eff.readyAt = Time.time + Mathf.Max(0.5f, FateCfg.EeCooldown.Value);
             FateEnumaChargeFx.Spawn(p, seconds);
-            OtherverseCards.Util.Sfx.Play("fate_enuma_charge", 0.85f);
+            Sfx.Play("fate_enuma_charge", 0.85f);
         }
 
         /// <summary>Ends the charge effect and spawns the drill on every client.</summary>
@@ -235,9 +235,9 @@ namespace OtherverseCards.Sections.Fate
             // ends it earlier.
             fx.life = seconds + 0.4f;
             // Sprites have no parent, so OnDestroy destroys them itself.
-            fx.core = Core.Fx.MakeSprite("OV_FateEeCore", Visuals.GlowSprite, Color.clear, 17, null);
-            fx.drill = Core.Fx.MakeSprite("OV_FateEeDrill", FateSprites.Drill, Color.white, 18, null);
-            for (int i = 0; i < 3; i++) fx.rings[i] = Core.Fx.MakeSprite("OV_FateEeRing", Core.Fx.RingSprite, Color.clear, 19, null);
+            fx.core = Fx.MakeSprite("OV_FateEeCore", Visuals.GlowSprite, Color.clear, 17, null);
+            fx.drill = Fx.MakeSprite("OV_FateEeDrill", FateSprites.Drill, Color.white, 18, null);
+            for (int i = 0; i < 3; i++) fx.rings[i] = Fx.MakeSprite("OV_FateEeRing", Fx.RingSprite, Color.clear, 19, null);
             All.Add(fx);
         }
 
@@ -308,7 +308,7 @@ namespace OtherverseCards.Sections.Fate
                 Vector2 tangent = new Vector2(-Mathf.Sin(a), Mathf.Cos(a));
                 // Velocity pulls toward the core at four times the offset plus a sideways swirl of
                 // 8.
-                Core.Fx.Spark(sp, (mid - sp) * 4f + tangent * 8f, 0.12f, new Color(0.8f, 0.05f, 0.08f, 0.9f), 0.3f, 18);
+                Fx.Spark(sp, (mid - sp) * 4f + tangent * 8f, 0.12f, new Color(0.8f, 0.05f, 0.08f, 0.9f), 0.3f, 18);
             }
         }
 
